@@ -1,0 +1,25 @@
+using Microsoft.Extensions.Logging;
+using OblivionMpCSharpMod.ECS.Components;
+using OblivionMpCSharpMod.Interop.Systems;
+using BraviLor.Api.Multiplayer.ECS.Components;
+using BraviLor.Relay.Common.Oblivion.ECS.Components;
+
+namespace OblivionMpCSharpMod.ECS.Systems;
+
+/// <summary>
+/// Passes doorway state of entities with a local ref to native code, during gameplay levels only.
+/// </summary>
+internal class DoorSyncSystem : NativeQuerySystem<MetadataComponent,
+    LocalRefIdComponent,
+    DoorwayComponent> {
+    private readonly OblivionMpEventBus _eventBus;
+
+    public DoorSyncSystem(OblivionMpEventBus eventBus, ILogger logger) : base(logger) {
+        _eventBus = eventBus;
+    }
+
+    protected override void OnUpdateGroup() {
+        if (_eventBus.IsGameplayLevel)
+            base.OnUpdateGroup();
+    }
+}

@@ -1,0 +1,324 @@
+using System.Runtime.CompilerServices;
+using Friflo.Engine.ECS;
+using Friflo.Engine.ECS.Query;
+using Friflo.Engine.ECS.Systems;
+using Microsoft.Extensions.Logging;
+using OblivionMpCSharpMod.Attributes;
+using OblivionMpCSharpMod.ECS.Components;
+using OblivionMpCSharpMod.ECS.Registry;
+using OblivionMpCSharpMod.ECS.Values;
+using BraviLor.Api.Attributes;
+using BraviLor.Api.ECS.Components;
+using BraviLor.Api.ECS.Components.Mapping;
+using BraviLor.Api.ECS.Worlds;
+using BraviLor.Api.Idents;
+using BraviLor.Api.Multiplayer.Client;
+using BraviLor.Api.Multiplayer.ECS.Components;
+using BraviLor.Api.Multiplayer.ECS.Values;
+using BraviLor.Api.Multiplayer.Relay.ECS.Actions;
+using BraviLor.Api.SimpleMultiplayer.ECS.Values;
+using BraviLor.Relay.Common.Oblivion.ECS.Components;
+using BraviLor.Relay.Common.Oblivion.ECS.Values;
+using BraviLor.SDK.Client.Relay.State;
+using BraviLor.Relay.Common.Oblivion;
+using OblivionMpCSharpMod.State;
+
+namespace OblivionMpCSharpMod.ECS.Systems;
+
+/// <summary>
+/// Tracks the characters spawned here and the npcs that took a load door: copies of npcs that
+/// followed another player or left on their own are disabled, and door followers that stand in the
+/// local player's cell with no entity are announced to the relay.
+/// </summary>
+internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataComponent, MappingComponent<IntPtr>, LocalRefIdComponent, LocalSyncedComponent> {
+    /// <summary>
+    /// Stays default until BindNative is called, and OnUpdate does nothing while it is.
+    /// </summary>
+    private NativeBinding _binding;
+    /// <summary>
+    /// Every character currently spawned here, keyed both ways.
+    /// </summary>
+    private readonly Dictionary<uint, NetworkId> _characterByRefId;
+    /// <summary>
+    /// Keyed by local refId, valued by the npc refId sent to the relay; entries are removed once
+    /// sent or once found already mapped.
+    /// </summary>
+    private readonly Dictionary<uint, uint> _doorFollowers;
+    private readonly Dictionary<NetworkId, uint> _refIdByCharacter;
+    /// <summary>
+    /// Local refIds that already have a server refId; rebuilt every gameplay tick, and a door
+    /// follower listed here is dropped without being sent.
+    /// </summary>
+    private readonly Dictionary<uint, uint> _serverRefIdByLocalRefId;
+    private readonly List<uint> _followersSent;
+    /// <summary>
+    /// Npcs that followed another player through a load door; the copy is disabled once the entity
+    /// is no longer seen in a tick.
+    /// </summary>
+    private readonly HashSet<uint> _followersOfOthers;
+    /// <summary>
+    /// Copies already disabled for leaving on their own, so DisableRef runs once per leave and not
+    /// every tick.
+    /// </summary>
+    private readonly HashSet<uint> _copiesDisabledForLeave;
+    /// <summary>
+    /// Local refIds whose entity was seen in the current tick; the two cleanup passes compare their
+    /// sets against it.
+    /// </summary>
+    private readonly HashSet<uint> _placedNpcsSeen;
+    /// <summary>
+    /// Scratch lists reused each tick so the sets are not modified while being enumerated.
+    /// </summary>
+    private readonly List<uint> _followersVanished;
+    private readonly List<uint> _leaveCopiesGone;
+    private readonly ClientOwnershipManager _clientOwnership;
+    private readonly OblivionMpEventBus _eventBus;
+    private readonly RpcHandlers _rpc;
+    private readonly IRelayClient _relayClient;
+    private readonly ClientState _clientState;
+    private readonly TesUeRegistry _tesUeRegistry;
+    private readonly OblivionMpEntityActorState _entityActorState;
+
+    /// <summary>
+    /// Every character currently spawned, owned or not.
+    /// </summary>
+    private readonly Query<MetadataComponent, MainCharacterComponent, LocalRefIdComponent> _characters;
+    private CellId _localPlayerCell;
+    private bool _localPlayerCellKnown;
+    private int _localTransitionsThisTick;
+
+    public NpcSimulationOwnershipSystem(ClientOwnershipManager clientOwnership, OblivionMpEventBus eventBus, Store world, RpcHandlers rpc, IRelayClient relayClient, ClientState clientState, TesUeRegistry tesUeRegistry, OblivionMpEntityActorState entityActorState) {
+        _clientOwnership = clientOwnership;
+        _eventBus = eventBus;
+        _rpc = rpc;
+        _relayClient = relayClient;
+        _clientState = clientState;
+        _tesUeRegistry = tesUeRegistry;
+        _entityActorState = entityActorState;
+        _characters      = world.Query<MetadataComponent, MainCharacterComponent, LocalRefIdComponent>();
+        _characterByRefId = new Dictionary<uint, NetworkId>();
+        _refIdByCharacter = new Dictionary<NetworkId, uint>();
+        _serverRefIdByLocalRefId = new Dictionary<uint, uint>();
+        _doorFollowers = new Dictionary<uint, uint>();
+        _followersSent = new List<uint>();
+        _followersOfOthers = new HashSet<uint>();
+        _copiesDisabledForLeave = new HashSet<uint>();
+        _placedNpcsSeen = new HashSet<uint>();
+        _followersVanished = new List<uint>();
+        _leaveCopiesGone = new List<uint>();
+    }
+    public void BindNative(NativeBinding binding) {
+        binding.EnsureValid();
+        _binding = binding;
+    }
+
+    /// <summary>
+    /// The area id is read as a null-terminated 8-bit string; an interior cell carries no
+    /// coordinates, so every interior maps to the same CellId.
+    /// </summary>
+    private static unsafe FullCellId CellOf(DoorDestination destination) {
+        return new FullCellId(
+            new AreaId(new string((sbyte*)destination.AreaId)),
+            destination.IsExterior != 0
+                ? OblivionCellIds.Exterior(destination.CellX, destination.CellY)
+                : OblivionCellIds.Interior);
+    }
+
+    /// <summary>
+    /// Every character currently spawned here.
+    /// </summary>
+    private void CollectCharacters() {
+        // Rebuilt from scratch each tick, so characters despawned since the last tick drop out of
+        // both maps.
+        _characterByRefId.Clear();
+        _refIdByCharacter.Clear();
+        // Stays false unless an owned character has an exterior or interior parent cell; a parent
+        // of None leaves the cell unknown.
+        _localPlayerCellKnown = false;
+        _characters.ForEachEntity((ref metaComp, ref characterComp, ref refIdComp, entity) => {
+            // A character with no actor yet has refId 0 and is left out of both maps.
+            if (refIdComp.RefId == 0u) return;
+            _characterByRefId[refIdComp.RefId] = metaComp.NetId;
+            _refIdByCharacter[metaComp.NetId] = refIdComp.RefId;
+            // Only the locally owned character sets the local player's cell; with several, the
+            // last one visited wins.
+            if (!_clientOwnership.OwnsEntity(metaComp) ||
+                !entity.TryGetComponent(out ParentCellComponent parent))
+                return;
+            switch (parent.Kind) {
+                case ParentCellKind.WorldspaceExterior:
+                    _localPlayerCell = OblivionCellIds.Exterior(parent.X, parent.Y);
+                    _localPlayerCellKnown = true;
+                    break;
+                case ParentCellKind.Interior:
+                    _localPlayerCell = OblivionCellIds.Interior;
+                    _localPlayerCellKnown = true;
+                    break;
+                case ParentCellKind.None:
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(parent.Kind), parent.Kind, "Unhandled parent cell kind.");
+            }
+        });
+    }
+
+    /// <summary>
+    /// Marks an npc that took a load door after another player, or disables our copy of one that
+    /// another client owns and that left through a load door on its own.
+    /// </summary>
+    private void TrackFollowerOfAnotherPlayer(Entity entity) {
+        // Runs once per entity per tick; refId 0 and server-assigned refIds are skipped and never
+        // counted as seen.
+        if (!entity.TryGetComponent(out RefIdComponent refId)) return;
+        var refIdValue = refId.RefId;
+        if (refIdValue == 0u || OblivionRefIds.IsServerAssigned(refIdValue)) return;
+        _placedNpcsSeen.Add(refIdValue);
+        if (_clientState.LocalPlayerId is { } owner
+            && entity.TryGetComponent(out DoorFollowComponent follow)) {
+            // Only the first tick that marks a follower of another player logs; the copy itself is
+            // disabled later, once the entity goes unseen.
+            if (follow.Result == DoorFollowResult.LeaveTargetGone
+                && follow.FollowedPlayer != owner) {
+                if (_followersOfOthers.Add(refIdValue))
+                    Logging.Logging.LogInformation(
+                        $"Npc refId={refIdValue:X8} took a load door after {follow.FollowedPlayer}, our copy goes once its entity leaves our scope");
+                return;
+            }
+            // Applies only to copies owned by another client; a local owner's npc falls through
+            // and has its markers cleared.
+            if (follow.Result == DoorFollowResult.LeftOnOwn
+                && entity.GetComponent<MetadataComponent>().Owner != owner) {
+                if (_copiesDisabledForLeave.Add(refIdValue)) {
+                    Logging.Logging.LogInformation(
+                        $"Npc refId={refIdValue:X8} left through a load door on its own, disabling our copy until its entity reaches a cell we have");
+                    _entityActorState.DisableRef(refIdValue);
+                }
+                return;
+            }
+        }
+        // Any other door result, or no local player id, clears both markers so the npc is treated
+        // normally again.
+        _copiesDisabledForLeave.Remove(refIdValue);
+        if (_followersOfOthers.Remove(refIdValue))
+            Logging.Logging.LogInformation(
+                $"Npc refId={refIdValue:X8} is no longer marked as following another player through a load door");
+    }
+
+    /// <summary>
+    /// Clears a follower-of-another-player record when its entity was not seen this tick, and disables
+    /// that copy.
+    /// </summary>
+    private void DisableVanishedFollowersOfOthers() {
+        // Must run after every entity was checked this tick, since it treats an entity not in
+        // _placedNpcsSeen as having left scope.
+        if (_followersOfOthers.Count == 0) return;
+        _followersVanished.Clear();
+        foreach (var refIdValue in _followersOfOthers) {
+            if (!_placedNpcsSeen.Contains(refIdValue)) _followersVanished.Add(refIdValue);
+        }
+        foreach (var refIdValue in _followersVanished) {
+            _followersOfOthers.Remove(refIdValue);
+            Logging.Logging.LogInformation(
+                $"Npc refId={refIdValue:X8} took the load door after another player and left our scope, disabling our copy of it");
+            _entityActorState.DisableRef(refIdValue);
+        }
+    }
+
+    /// <summary>
+    /// Clears the disabled-for-leave marker for a copy whose entity was not seen this tick.
+    /// </summary>
+    private void ForgetLeaveCopiesGone() {
+        // Dropping the marker lets DisableRef run again if the same refId later leaves on its own
+        // once more.
+        if (_copiesDisabledForLeave.Count == 0) return;
+        _leaveCopiesGone.Clear();
+        foreach (var refIdValue in _copiesDisabledForLeave) {
+            if (!_placedNpcsSeen.Contains(refIdValue)) _leaveCopiesGone.Add(refIdValue);
+        }
+        foreach (var refIdValue in _leaveCopiesGone) {
+            _copiesDisabledForLeave.Remove(refIdValue);
+        }
+    }
+
+    /// <summary>
+    /// Announces door followers that stand in the cell this client is in now with no entity.
+    /// </summary>
+    private void SendArrivedDoorFollowers() {
+        // Waits without dropping entries until the local cell and area are both known.
+        if (_doorFollowers.Count == 0 || !_localPlayerCellKnown || _clientState.CurrentAreaId is not
+                { } areaId)
+            return;
+        _followersSent.Clear();
+        foreach ((var localRefId, var npcRefId) in _doorFollowers) {
+            // An npc that already has a server refId is settled and is removed without an
+            // announcement.
+            if (_serverRefIdByLocalRefId.ContainsKey(localRefId)) {
+                _followersSent.Add(localRefId);
+                continue;
+            }
+            // A copy that is already here but carries no entity is announced itself.
+            if (_tesUeRegistry.FindOwner(localRefId) == IntPtr.Zero) continue;
+            Logging.Logging.LogInformation(
+                $"Npc refId={npcRefId:X8} took the load door after us and stands here with no entity, sending it as {new FullCellId(areaId, _localPlayerCell)}");
+            // The send is scheduled on the relay client instead of issued inside the loop; the
+            // entry is removed whether or not it has been delivered.
+            _relayClient.Scheduler.Schedule(static (_, rpc, cell, refId) =>
+                rpc.SendDiscoveredUnmappedActor(cell, refId), _rpc, new FullCellId(areaId, _localPlayerCell), npcRefId);
+            _followersSent.Add(localRefId);
+        }
+        // Removal happens after the loop because a dictionary cannot be modified while it is
+        // enumerated.
+        foreach (var sent in _followersSent) _doorFollowers.Remove(sent);
+    }
+
+    protected override void OnUpdate() {
+        if (!_binding.IsValid) return;
+
+        // These run before the gameplay-level check, so they also happen outside gameplay levels.
+        ForgetDoorFollowersOnAreaLeave();
+        SendDoorResults();
+
+        if (!_eventBus.IsGameplayLevel) return;
+
+        // Must precede the entity pass and SendArrivedDoorFollowers, which rely on the character
+        // maps and local cell set here.
+        CollectCharacters();
+
+        _localTransitionsThisTick = 0;
+        _serverRefIdByLocalRefId.Clear();
+        // Placed-in-a-scene-ness is re-proven each tick rather than remembered.
+        _placedNpcsSeen.Clear();
+
+        // Fills _placedNpcsSeen and _serverRefIdByLocalRefId, which the three following passes
+        // read; keep this order.
+        Query.ForEachEntity(CheckSpawnedEntity);
+
+        DisableVanishedFollowersOfOthers();
+        ForgetLeaveCopiesGone();
+        SendArrivedDoorFollowers();
+    }
+
+    [DeriveNativeBinding]
+    public partial struct NativeBinding {
+        public unsafe bool IsValid =>
+            (nint)Target != 0 &&
+            (nint)SetMode != 0 &&
+            (nint)GetCombatTarget != 0 &&
+            (nint)StartCombat != 0 &&
+            (nint)TakeDoorResult != 0;
+
+        public void EnsureValid() => EnsureValid("NativeBinding");
+
+        public unsafe void EnsureValid(string path) {
+            Require((nint)Target, path, nameof(Target));
+            Require((nint)SetMode, path, nameof(SetMode));
+            Require((nint)GetCombatTarget, path, nameof(GetCombatTarget));
+            Require((nint)StartCombat, path, nameof(StartCombat));
+            Require((nint)TakeDoorResult, path, nameof(TakeDoorResult));
+        }
+
+        private static void Require(nint pointer, string path, string name) {
+            if (pointer == 0) throw new InvalidOperationException($"{path}.{name} is null");
+        }
+    }
+}

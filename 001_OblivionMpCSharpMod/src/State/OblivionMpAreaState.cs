@@ -1,0 +1,87 @@
+using System;
+using System.Runtime.InteropServices;
+using OblivionMpCSharpMod.Bindings.GameObjects;
+using OblivionMpCSharpMod.ECS.Entities;
+using OblivionMpCSharpMod.Logging;
+using BraviLor.Api.ECS.Components;
+using BraviLor.Api.Idents;
+using BraviLor.SDK.Client.Relay.Publishment;
+using BraviLor.SDK.Client.Relay.State;
+
+namespace OblivionMpCSharpMod.State;
+
+class OblivionMpAreaState
+{
+    public struct ManagedBinding
+    {
+        public IntPtr ManagedTarget;
+    }
+    
+    public delegate bool GetIsInRoomDelegate(IntPtr areaStatePtr);
+    public delegate bool GetIsMasterClientDelegate(IntPtr areaStatePtr);
+    
+    ClientState _state;
+
+    public OblivionMpAreaState(ClientState state)
+    {
+        _state = state;
+    }
+    
+    /// <summary>
+    /// Each call allocates a new GCHandle that keeps this instance reachable until the handle is
+    /// freed. Native code passes ManagedTarget back to the static callbacks below.
+    /// </summary>
+    public ManagedBinding GetManagedBinding()
+    {
+        return new ManagedBinding
+        {
+            ManagedTarget = GCHandle.ToIntPtr(GCHandle.Alloc(this)),
+        };
+    }
+    
+    public bool InRoom => _state.CurrentAreaId != null;
+    /// <summary>
+    /// False when there is no area, no master client, or no local player id.
+    /// </summary>
+    public bool IsMasterClient => MasterClientId is {} masterId && masterId == _state.LocalPlayerId;
+    public PlayerId? MasterClientId => CurrentArea?.Scope.MasterClient;
+    public AreaEntity? CurrentArea => _state.CurrentAreaEntity is {} e ? new AreaEntity(e) : null;
+
+
+    /// <summary>
+    /// Native callback. Exceptions must not cross into native code, so any failure, including a
+    /// stale handle, is logged and reported as false.
+    /// </summary>
+    public static bool GetIsInRoom(IntPtr areaStatePtr)
+    {
+        try
+        {
+            var h = GCHandle.FromIntPtr(areaStatePtr);
+            var areaState = ((OblivionMpAreaState)h.Target!);
+            return areaState.InRoom;
+        }
+        catch (Exception e)
+        {
+            Logging.Logging.LogException(e, "Exception in GetIsInRoom");
+            return default;
+        }
+    }
+    
+    /// <summary>
+    /// Same contract as GetIsInRoom: errors are logged and yield false.
+    /// </summary>
+    public static bool GetIsMasterClient(IntPtr areaStatePtr)
+    {
+        try
+        {
+            var h = GCHandle.FromIntPtr(areaStatePtr);
+            var areaState = ((OblivionMpAreaState)h.Target!);
+            return areaState.IsMasterClient;
+        }
+        catch (Exception e)
+        {
+            Logging.Logging.LogException(e, "Exception in GetIsMasterClient");
+            return default;
+        }
+    }
+}

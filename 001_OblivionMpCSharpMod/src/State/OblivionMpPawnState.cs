@@ -1,0 +1,20 @@
+using System;
+using BraviLor.Api.ECS.Components;
+using BraviLor.Api.ECS.Worlds;
+using Friflo.Engine.ECS;
+
+namespace OblivionMpCSharpMod.State;
+
+partial class OblivionMpPawnState
+{
+    readonly Store _world;
+    readonly ComponentIndex<MappingComponent<IntPtr>, IntPtr> _ix;
+
+    public OblivionMpPawnState(Store world)
+    {
+        _world = world;
+        // Indexing MappingComponent values maps a game-object pointer back to its entity without
+        // scanning the world.
+        _ix = world.ComponentIndex<MappingComponent<IntPtr>, IntPtr>();
+    }
+}

@@ -1,0 +1,39 @@
+using System.ComponentModel;
+using OblivionMP.SDK.Common.Archetypes;
+using BraviLor.SDK.Entities.Variants;
+
+namespace OblivionMP.SDK.Archetypes.Mixins;
+
+/// <summary>
+/// Synthetic <see cref="LocalVisibility"/> accessors on the
+/// <see cref="OblivionMP.SDK.Common.Archetypes.MainCharacter"/> shape — the extension's components as native
+/// <c>get_</c>/<c>set_</c> members combining to the same IL as writing
+/// through <see cref="LocalVisibilityAccessors"/> against the shape's handle.
+/// Generated — regenerate rather than editing.
+/// </summary>
+[EditorBrowsable(EditorBrowsableState.Never)]
+public static class LocalVisibilityOnMainCharacter
+{
+    /// <summary>Reads the <see cref="LocalVisibility"/> <c>hidden</c> property.</summary>
+    public static float get_Hidden(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape)
+    {
+        // Goes through the handle, not a chunk. This read expects the MainCharacter to already
+        // have the component, since only Extend on line 308 attaches it.
+        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+        return LocalVisibilityAccessors.GetHidden(in a);
+    }
+    /// <summary>Writes the <see cref="LocalVisibility"/> <c>hidden</c> property.</summary>
+    public static void set_Hidden(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape, float value)
+    {
+        // Same store as SetHidden below; the two differ only in call syntax.
+        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+        LocalVisibilityAccessors.SetHidden(in a, value);
+    }
+    /// <summary>Self-receiver setter — sugar for the same store as the assignment accessor.</summary>
+    public static void SetHidden(this in OblivionMP.SDK.Common.Archetypes.MainCharacter shape, float value)
+    {
+        // Extension form of set_Hidden; the write goes through the entity handle.
+        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+        LocalVisibilityAccessors.SetHidden(in a, value);
+    }
+}
