@@ -6,9 +6,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using System.Threading;
-using OblivionMpCSharpMod.Bindings;
 using OblivionMpCSharpMod.Logging;
-using OblivionObject = OblivionMpCSharpMod.Bindings.OblivionObject;
 
 namespace OblivionMpCSharpMod.SnippetRuntime;
 

@@ -4,11 +4,8 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using OblivionMpCSharpMod.Bindings;
-using OblivionMpCSharpMod.Commands;
 using OblivionMpCSharpMod.Logging;
 using Microsoft.Extensions.Logging;
-using OblivionObject = OblivionMpCSharpMod.Bindings.OblivionObject;
 
 namespace OblivionMpCSharpMod.SnippetRuntime;
 
