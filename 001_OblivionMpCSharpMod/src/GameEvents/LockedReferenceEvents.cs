@@ -1,5 +1,4 @@
 using OblivionMpCSharpMod.ECS.Values;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;
 using BraviLor.Native;

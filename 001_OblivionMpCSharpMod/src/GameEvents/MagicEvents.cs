@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Numerics;
 using Friflo.Engine.ECS;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Friflo.Engine.ECS;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;
 

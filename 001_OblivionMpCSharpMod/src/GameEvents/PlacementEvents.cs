@@ -1,6 +1,5 @@
 using System.Numerics;
 using Friflo.Engine.ECS;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;

@@ -1,4 +1,3 @@
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;
 using BraviLor.Relay.Common.Oblivion.Rpc;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Friflo.Engine.ECS;
 using OblivionMpCSharpMod.ECS.Values;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;
 using BraviLor.Native;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using LiteNetLib.Utils;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using BraviLor.Api.Generated.Oblivion;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Interop.Registry;
 using BraviLor.Api.Mapping.Tags;

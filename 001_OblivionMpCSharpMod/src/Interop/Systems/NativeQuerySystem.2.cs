@@ -4,7 +4,6 @@ using Friflo.Engine.ECS.Systems;
 using Microsoft.Extensions.Logging;
 using BraviLor.Api.Attributes;
 using BraviLor.Api.Interop;
-using BraviLor.Api.Logging;
 
 namespace OblivionMpCSharpMod.Interop.Systems;
 

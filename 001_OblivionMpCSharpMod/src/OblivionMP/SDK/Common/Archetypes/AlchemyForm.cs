@@ -1,0 +1,36 @@
+using System.ComponentModel;
+using BraviLor.Relay.Common.Oblivion.ECS.Components;
+using BraviLor.SDK.Archetypes;
+using BraviLor.SDK.Entities;
+
+namespace OblivionMP.SDK.Common.Archetypes;
+
+/// <summary>
+/// A potion a player made: a form that exists only at run time, networked so every game can create its own copy.
+/// </summary>
+public readonly struct AlchemyForm : IArchetypeQueryable, IEntityShape
+{
+    private readonly EntityHandle _handle;
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public AlchemyForm(EntityHandle handle)
+    {
+        _handle = handle;
+    }
+
+    /// <summary>
+    /// Components every entity of this archetype carries. The archetype itself is told by the
+    /// binding of this type's full name to its archetype id.
+    /// </summary>
+    public static ComponentSet Components { get; } = ComponentSet.Of<AlchemyFormComponent>();
+
+    EntityHandle IArchetypeQueryable.Handle
+    {
+        get => _handle;
+        init => _handle = value;
+    }
+
+    EntityHandle IEntityShape.Handle => _handle;
+
+    ComponentSet IArchetypeQueryable.Components => Components;
+}

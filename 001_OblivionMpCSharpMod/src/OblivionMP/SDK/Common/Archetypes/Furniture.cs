@@ -1,0 +1,36 @@
+using System.ComponentModel;
+using BraviLor.Relay.Common.Oblivion.ECS.Components;
+using BraviLor.SDK.Archetypes;
+using BraviLor.SDK.Entities;
+
+namespace OblivionMP.SDK.Common.Archetypes;
+
+/// <summary>
+/// A piece of furniture a character can dock on: a chair, a bed, a horse's saddle.
+/// </summary>
+public readonly struct Furniture : IArchetypeQueryable, IEntityShape
+{
+    private readonly EntityHandle _handle;
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public Furniture(EntityHandle handle)
+    {
+        _handle = handle;
+    }
+
+    /// <summary>
+    /// Components every entity of this archetype carries. The archetype itself is told by the
+    /// binding of this type's full name to its archetype id.
+    /// </summary>
+    public static ComponentSet Components { get; } = ComponentSet.Of<RefIdComponent>();
+
+    EntityHandle IArchetypeQueryable.Handle
+    {
+        get => _handle;
+        init => _handle = value;
+    }
+
+    EntityHandle IEntityShape.Handle => _handle;
+
+    ComponentSet IArchetypeQueryable.Components => Components;
+}

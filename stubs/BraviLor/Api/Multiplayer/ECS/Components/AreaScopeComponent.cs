@@ -1,0 +1,13 @@
+// Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
+using System.Runtime.InteropServices;
+using BraviLor.Api.Idents;
+using Friflo.Engine.ECS;
+
+namespace BraviLor.Api.Multiplayer.ECS.Components;
+
+/// <summary>Marks the entity that holds an area's shared state; the master client decides for the area.</summary>
+[StructLayout(LayoutKind.Sequential)]
+public struct AreaScopeComponent : IComponent
+{
+    public PlayerId MasterClient;
+}
