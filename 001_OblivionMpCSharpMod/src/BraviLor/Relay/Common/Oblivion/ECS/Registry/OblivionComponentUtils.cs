@@ -46,6 +46,7 @@ public static class OblivionComponentUtils
         .Add<AiIntentComponent>()
         .Add<AiStateComponent>()
         .Add<DoorFollowComponent>()
+        .Add<RiddenByComponent>()
         .Add<ScriptVariablesComponent>()
         .Add<ScriptPolicyComponent>();
 
