@@ -16,6 +16,8 @@ public class QuerySystem : BaseSystem
 
     public QueryFilter Filter { get; } = new();
 
+    public ArchetypeQuery Query => CurrentQuery;
+
     protected override void OnUpdateGroup() => OnUpdate();
 
     protected virtual void OnUpdate()
@@ -39,7 +41,7 @@ public class QuerySystem<T1> : QuerySystem
     {
     }
 
-    public ArchetypeQuery<T1> Query => (ArchetypeQuery<T1>)CurrentQuery;
+    public new ArchetypeQuery<T1> Query => (ArchetypeQuery<T1>)CurrentQuery;
 
     private protected override ArchetypeQuery CreateQuery(EntityStore store) => new ArchetypeQuery<T1>(store, Filter);
 }
@@ -51,7 +53,7 @@ public class QuerySystem<T1, T2> : QuerySystem
     {
     }
 
-    public ArchetypeQuery<T1, T2> Query => (ArchetypeQuery<T1, T2>)CurrentQuery;
+    public new ArchetypeQuery<T1, T2> Query => (ArchetypeQuery<T1, T2>)CurrentQuery;
 
     private protected override ArchetypeQuery CreateQuery(EntityStore store) => new ArchetypeQuery<T1, T2>(store, Filter);
 }
@@ -63,7 +65,7 @@ public class QuerySystem<T1, T2, T3> : QuerySystem
     {
     }
 
-    public ArchetypeQuery<T1, T2, T3> Query => (ArchetypeQuery<T1, T2, T3>)CurrentQuery;
+    public new ArchetypeQuery<T1, T2, T3> Query => (ArchetypeQuery<T1, T2, T3>)CurrentQuery;
 
     private protected override ArchetypeQuery CreateQuery(EntityStore store)
         => new ArchetypeQuery<T1, T2, T3>(store, Filter);
@@ -77,7 +79,7 @@ public class QuerySystem<T1, T2, T3, T4> : QuerySystem
     {
     }
 
-    public ArchetypeQuery<T1, T2, T3, T4> Query => (ArchetypeQuery<T1, T2, T3, T4>)CurrentQuery;
+    public new ArchetypeQuery<T1, T2, T3, T4> Query => (ArchetypeQuery<T1, T2, T3, T4>)CurrentQuery;
 
     private protected override ArchetypeQuery CreateQuery(EntityStore store)
         => new ArchetypeQuery<T1, T2, T3, T4>(store, Filter);
@@ -91,7 +93,7 @@ public class QuerySystem<T1, T2, T3, T4, T5> : QuerySystem
     {
     }
 
-    public ArchetypeQuery<T1, T2, T3, T4, T5> Query => (ArchetypeQuery<T1, T2, T3, T4, T5>)CurrentQuery;
+    public new ArchetypeQuery<T1, T2, T3, T4, T5> Query => (ArchetypeQuery<T1, T2, T3, T4, T5>)CurrentQuery;
 
     private protected override ArchetypeQuery CreateQuery(EntityStore store)
         => new ArchetypeQuery<T1, T2, T3, T4, T5>(store, Filter);
@@ -105,7 +107,7 @@ public class QuerySystem<T1, T2, T3, T4, T5, T6> : QuerySystem
     {
     }
 
-    public ArchetypeQuery<T1, T2, T3, T4, T5, T6> Query => (ArchetypeQuery<T1, T2, T3, T4, T5, T6>)CurrentQuery;
+    public new ArchetypeQuery<T1, T2, T3, T4, T5, T6> Query => (ArchetypeQuery<T1, T2, T3, T4, T5, T6>)CurrentQuery;
 
     private protected override ArchetypeQuery CreateQuery(EntityStore store)
         => new ArchetypeQuery<T1, T2, T3, T4, T5, T6>(store, Filter);

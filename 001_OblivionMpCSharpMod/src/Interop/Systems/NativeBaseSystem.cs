@@ -43,4 +43,10 @@ internal class NativeBaseSystem : BaseSystem, INativeBindable<NativeBaseSystem.N
 		binding.EnsureValid();
 		_binding = binding;
 	}
+
+	protected override void OnUpdateGroup() {
+		unsafe {
+			_binding.Callback(_binding.Target);
+		}
+	}
 }

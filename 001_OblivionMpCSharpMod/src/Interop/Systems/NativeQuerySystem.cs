@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System;
 using Friflo.Engine.ECS;
 using Friflo.Engine.ECS.Systems;
@@ -51,6 +52,14 @@ internal class NativeQuerySystem(ILogger logger) : QuerySystem, INativeBindable<
 		binding.EnsureValid();
 		_binding = binding;
 	}
+
+	protected override void OnUpdate() {
+		foreach (var entity in Query.Entities) {
+			unsafe {
+				_binding.Callback(_binding.Target, entity.RawEntity);
+			}
+		}
+	}
 }
 
 /// <summary>
@@ -92,6 +101,14 @@ internal class NativeQuerySystem<T>(ILogger logger) : QuerySystem<T>, INativeBin
 		binding.EnsureValid();
 		_binding = binding;
 	}
+
+	protected override void OnUpdate() {
+		Query.ForEachEntity((ref T c0, Entity entity) => {
+			unsafe {
+				_binding.Callback(_binding.Target, (T*)Unsafe.AsPointer(ref c0), entity.RawEntity);
+			}
+		});
+	}
 }
 
 /// <summary>
@@ -128,6 +145,15 @@ internal class NativeQuerySystem<T0, T1>(ILogger logger) : QuerySystem<T0, T1>, 
 	public void BindNative(NativeBinding binding) {
 		binding.EnsureValid();
 		_binding = binding;
+	}
+
+	protected override void OnUpdate() {
+		Query.ForEachEntity((ref T0 c0, ref T1 c1, Entity entity) => {
+			unsafe {
+				_binding.Callback(_binding.Target, (T0*)Unsafe.AsPointer(ref c0), (T1*)Unsafe.AsPointer(ref c1),
+					entity.RawEntity);
+			}
+		});
 	}
 }
 
@@ -166,5 +192,14 @@ internal class NativeQuerySystem<T0, T1, T2>(ILogger logger) : QuerySystem<T0, T
 	public void BindNative(NativeBinding binding) {
 		binding.EnsureValid();
 		_binding = binding;
+	}
+
+	protected override void OnUpdate() {
+		Query.ForEachEntity((ref T0 c0, ref T1 c1, ref T2 c2, Entity entity) => {
+			unsafe {
+				_binding.Callback(_binding.Target, (T0*)Unsafe.AsPointer(ref c0), (T1*)Unsafe.AsPointer(ref c1),
+					(T2*)Unsafe.AsPointer(ref c2), entity.RawEntity);
+			}
+		});
 	}
 }
