@@ -107,6 +107,24 @@ namespace OblivionMpCSharpMod.Resources {
         }
         
         /// <summary>
+        ///  Looks up the localized string GroupActionPlayerInCombat.
+        /// </summary>
+        public static string GroupActionPlayerInCombat {
+            get {
+                return ResourceManager.GetString("GroupActionPlayerInCombat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///  Looks up the localized string GroupActionPlayerInDialogue.
+        /// </summary>
+        public static string GroupActionPlayerInDialogue {
+            get {
+                return ResourceManager.GetString("GroupActionPlayerInDialogue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///  Looks up the localized string IncompatibleVersion.
         /// </summary>
         public static string IncompatibleVersion {
