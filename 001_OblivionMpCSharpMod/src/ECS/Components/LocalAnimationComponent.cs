@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Friflo.Engine.ECS;
 using BraviLor.Api.Attributes;
+using BraviLor.Api.ECS.Managers;
 
 namespace OblivionMpCSharpMod.ECS.Components;
 
@@ -17,7 +18,7 @@ internal partial struct LocalAnimationComponent : IComponent
     /// Tells the game an entity with this component is being deleted, while the component is still
     /// there, so it can release what it kept for the actor.
     /// </summary>
-    internal sealed partial class NativeEntityDeleteImpl : INativeBindable<NativeEntityDeleteImpl.NativeBinding>
+    internal sealed partial class NativeEntityDeleteImpl : IEntityDeleteImpl, INativeBindable<NativeEntityDeleteImpl.NativeBinding>
     {
         [DeriveNativeBinding]
         public unsafe partial struct NativeBinding
