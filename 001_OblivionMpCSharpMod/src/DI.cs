@@ -94,11 +94,13 @@ internal sealed class DI : DependencyContainerBase
     public NativeHudControl HudControl => Container.Resolve<NativeHudControl>();
     public NativeCharacterCreatorControl CharacterCreatorControl => Container.Resolve<NativeCharacterCreatorControl>();
     public NativeMarkerControl MarkerControl => Container.Resolve<NativeMarkerControl>();
+    public NativeSleepWaitControl SleepWaitControl => Container.Resolve<NativeSleepWaitControl>();
     public ConnectionManager Connection => Container.Resolve<ConnectionManager>();
     public PingIndicatorWidget PingIndicatorWidget => Container.Resolve<PingIndicatorWidget>();
     public ModVersionWidget ModVersionWidget => Container.Resolve<ModVersionWidget>();
     public InfoMessageWidget InfoMessageWidget => Container.Resolve<InfoMessageWidget>();
     public GameMessageWidget GameMessageWidget => Container.Resolve<GameMessageWidget>();
+    public LobbyStatusWidget LobbyStatusWidget => Container.Resolve<LobbyStatusWidget>();
     public AreaManager AreaManager => Container.Resolve<AreaManager>();
     public TesUeRegistry TesUeRegistry => Container.Resolve<TesUeRegistry>();
     public NetworkIdRegistry NetworkIdRegistry => Container.Resolve<NetworkIdRegistry>();
@@ -273,6 +275,7 @@ internal sealed class DI : DependencyContainerBase
         Container.Register<NativeHudControl>();
         Container.Register<NativeCharacterCreatorControl>();
         Container.Register<NativeMarkerControl>();
+        Container.Register<NativeSleepWaitControl>();
         
         Container.Register<OblivionMpEventBus>();
         Container.Register<ArchetypeEventRouter>();
@@ -326,6 +329,8 @@ internal sealed class DI : DependencyContainerBase
         Container.Register<GameMessageWidget>();
         Container.Register<DisconnectBannerCoordinator>();
         Container.Register<RebirthPromptCoordinator>();
+        Container.Register<LobbyStatusWidget>();
+        Container.Register<LobbyStatusCoordinator>();
         Container.Register<AreaManager>();
         
         Container.Register<BraviLor.Modloader.ModLoader>();
@@ -387,6 +392,7 @@ internal sealed class DI : DependencyContainerBase
         HudControl.BindNative(binding.HudControl);
         CharacterCreatorControl.BindNative(binding.CharacterCreatorControl);
         MarkerControl.BindNative(binding.MarkerControl);
+        SleepWaitControl.BindNative(binding.SleepWaitControl);
         OblivionClientState.BindNative(binding.OblivionClientState);
         CellDiscovery.BindNative(binding.CellDiscovery);
         TesUeRegistry.BindNative(binding.TesUeRegistry);
@@ -448,6 +454,7 @@ internal sealed class DI : DependencyContainerBase
         ModVersionWidget.BindNative(binding.ModVersionWidget);
         InfoMessageWidget.BindNative(binding.InfoMessageWidget);
         GameMessageWidget.BindNative(binding.GameMessageWidget);
+        LobbyStatusWidget.BindNative(binding.LobbyStatusWidget);
         AreaManager.BindNative(binding.AreaManager);
     }
 

@@ -169,6 +169,18 @@ public sealed class Container : IContainer
         }
     }
 
+    /// <summary>
+    /// The service types registered so far, in the order each was first registered (open generic
+    /// definitions are not listed). Lets a host find, e.g., every registration of a hosted service.
+    /// </summary>
+    public IReadOnlyList<Type> GetServiceTypes()
+    {
+        lock (_sync)
+        {
+            return _registrations.OrderBy(r => r.Value[0].Order).Select(r => r.Key).ToArray();
+        }
+    }
+
     public void Dispose()
     {
         IDisposable[] owned;

@@ -60,7 +60,7 @@ public class EntityStore
         var key = typeof(ComponentIndex<TComponent, TValue>);
         if (!_componentIndexes.TryGetValue(key, out var index))
         {
-            index = new ComponentIndex<TComponent, TValue>();
+            index = new ComponentIndex<TComponent, TValue>(this);
             _componentIndexes.Add(key, index);
         }
         return (ComponentIndex<TComponent, TValue>)index;

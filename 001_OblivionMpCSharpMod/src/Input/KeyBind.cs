@@ -1,5 +1,4 @@
 using BraviLor.Api.Multiplayer.Client;
-using BraviLor.Api.Utils;
 
 namespace OblivionMpCSharpMod.Input;
 

@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using BraviLor.Api.Attributes;
 using BraviLor.Api.Interop;
 
 namespace OblivionMpCSharpMod.Input;
@@ -8,6 +10,11 @@ internal partial class OblivionInputHandler : IDisposable
     private readonly PinnedDelegateStore _delegateStore = new();
     private readonly Lock _lock = new();
     private readonly Dictionary<KeyCombination, Combination> _combinations = new();
+    /// <summary>
+    /// Default until the game hands its binding over; combinations registered before then are
+    /// told to the game by BindNative.
+    /// </summary>
+    private NativeBinding _binding;
 
     public void Dispose()
     {
@@ -28,7 +35,25 @@ internal partial class OblivionInputHandler : IDisposable
         public volatile KeyBind[] Binds = [];
     }
 
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     private delegate byte PressedDelegate();
+
+    /// <summary>
+    /// The game's side of key binds: it is told each combination once, with the function it calls
+    /// on every key down of that combination.
+    /// </summary>
+    [DeriveNativeBinding]
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe partial struct NativeBinding
+    {
+        public void* Target;
+
+        /// <summary>(target, key, modifiers, source, pressed); pressed returns 1 when a handler ran.</summary>
+        public delegate* unmanaged[Cdecl]<void*, Key, ModifierKeys, KeySource, delegate* unmanaged[Cdecl]<byte>, void> BindKeydown;
+
+        /// <summary>(target) → 1 while the game lets the player's input act, 0 in menus or the console.</summary>
+        public delegate* unmanaged[Cdecl]<void*, byte> CanApplyInput;
+    }
 
     public void BindNative(NativeBinding binding)
     {
@@ -60,6 +85,27 @@ internal partial class OblivionInputHandler : IDisposable
         BindNatively(bind.Combination, combination);
 
         return bind;
+    }
+
+    /// <summary>
+    /// Whether the game lets the player's input act right now; only the game knows (menus, the
+    /// console, loading).
+    /// </summary>
+    public unsafe bool CanApplyInput() => _binding.CanApplyInput(_binding.Target) != 0;
+
+    /// <summary>
+    /// Tells the game about a combination the first time it can: once per combination, however many
+    /// binds share it, since Press runs them all. Called under the lock.
+    /// </summary>
+    private unsafe void BindNatively(KeyCombination combination, Combination combinationData)
+    {
+        if (combinationData.BoundNatively || !_binding.IsValid) return;
+
+        // Pinned for the handler's lifetime: the game keeps calling it after the last bind of the
+        // combination is gone, and Press then answers 0.
+        var pressed = (delegate* unmanaged[Cdecl]<byte>)_delegateStore.Pin<PressedDelegate>(() => Press(combinationData));
+        _binding.BindKeydown(_binding.Target, combination.Key, combination.Modifiers, combination.Source, pressed);
+        combinationData.BoundNatively = true;
     }
 
     internal void Remove(KeyBind bind)

@@ -30,4 +30,29 @@ internal static unsafe class NativeImports
             Marshal.FreeCoTaskMem(utf8);
         }
     }
+
+    /// <summary><c>void SetPlayerNickname(uint playerId, const char* utf8Nickname)</c>.</summary>
+    internal static nint SetPlayerNicknamePtr;
+
+    /// <summary>
+    /// Nicknames are sent again on every update, so one sent before the game fills the pointer is
+    /// dropped rather than kept.
+    /// </summary>
+    public static void SetPlayerNickname(uint playerId, string nickname)
+    {
+        if (SetPlayerNicknamePtr == 0)
+        {
+            return;
+        }
+
+        var utf8 = Marshal.StringToCoTaskMemUTF8(nickname);
+        try
+        {
+            ((delegate* unmanaged[Cdecl]<uint, nint, void>)SetPlayerNicknamePtr)(playerId, utf8);
+        }
+        finally
+        {
+            Marshal.FreeCoTaskMem(utf8);
+        }
+    }
 }

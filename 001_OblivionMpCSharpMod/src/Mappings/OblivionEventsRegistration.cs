@@ -1,27 +1,16 @@
-using BraviLor.Api;
 using BraviLor.Api.ECS.Registry;
 
-using Microsoft;
-using Friflo.Engine.ECS.View;
-using Friflo.Engine.ECS.Collections;
-using Friflo.Engine.ECS.Relations;
 using System.Diagnostics.CodeAnalysis;
 using BraviLor.Api.Idents;
-using BraviLor.Api.ECS.EntityEvent.Tags;
 
 using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.Api.Multiplayer.ECS.Values;
 
 using BraviLor.Api.Multiplayer.ECS.Registry;
-using BraviLor.Api.Multiplayer.ECS.EntityEvent.Policies;
-using BraviLor.Api.Multiplayer.ECS.MagicConsts.Reserved;
-using BraviLor.Api.Multiplayer.ECS.EntityEvent.Contexts;
 
 using OblivionMpCSharpMod.ECS.Entities;
 using OblivionMpCSharpMod.ECS.Values;
 using OblivionMpCSharpMod.ECS.Components;
-using OblivionMpCSharpMod.ECS.Events;
-using OblivionMpCSharpMod.ECS.Tags;
 
 using OblivionMpCSharpMod.GameEvents;
 
@@ -63,6 +52,9 @@ internal class OblivionEventsRegistration : INativeComponentRegistration
         registry.RegisterComponent(default(BowReleaseEvent));
         registry.RegisterComponent(default(PlayerConsumeEvent));
         registry.RegisterComponent(default(TimeSkipRequestEvent));
+        registry.RegisterComponent(default(TimeChangeEvent));
+        registry.RegisterComponent(default(GroupTimeSkipRequestEvent));
+        registry.RegisterComponent(default(GroupTimeSkipResultEvent));
         registry.RegisterComponent(default(WeatherChangeEvent));
         registry.RegisterComponent(default(DockEvent));
         registry.RegisterComponent(default(UndockEvent));

@@ -1,24 +1,15 @@
-using BraviLor.Api;
 using System.Diagnostics.CodeAnalysis;
 using BraviLor.Api.Idents;
-using BraviLor.Api.ECS.EntityEvent.Tags;
 
 using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.Api.Multiplayer.ECS.Values;
 
-using BraviLor.Api.Multiplayer.ECS.EntityEvent.Policies;
-using BraviLor.Api.Multiplayer.ECS.MagicConsts.Reserved;
-using BraviLor.Api.Multiplayer.ECS.EntityEvent.Contexts;
-
 using OblivionMpCSharpMod.ECS.Entities;
 using OblivionMpCSharpMod.ECS.Values;
 using OblivionMpCSharpMod.ECS.Components;
-using OblivionMpCSharpMod.ECS.Events;
-using OblivionMpCSharpMod.ECS.Tags;
 
 using OblivionMpCSharpMod.ECS.Registry;
 using OblivionMpCSharpMod.GameEvents;
-using OblivionMpCSharpMod.Handlers;
 
 namespace OblivionMpCSharpMod.Mappings;
 

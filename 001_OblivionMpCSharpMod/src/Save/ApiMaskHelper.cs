@@ -2,18 +2,11 @@ using Friflo.Engine.ECS;
 using OblivionMpCSharpMod.ECS.Entities;
 using OblivionMpCSharpMod.ECS.Values;
 using OblivionMpCSharpMod.ECS.Components;
-using OblivionMpCSharpMod.ECS.Events;
-using OblivionMpCSharpMod.ECS.Tags;
 
 using System;
 using System.Collections.Generic;
-using Microsoft;
-using Friflo.Engine.ECS.View;
-using Friflo.Engine.ECS.Collections;
-using Friflo.Engine.ECS.Relations;
 using System.Diagnostics.CodeAnalysis;
 using BraviLor.Api.Idents;
-using BraviLor.Api.ECS.EntityEvent.Tags;
 
 using BraviLor.Api;
 using BraviLor.Api.Multiplayer;
@@ -21,9 +14,6 @@ using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.Api.Multiplayer.ECS.Values;
 
 using BraviLor.Api.Multiplayer.ECS.Registry;
-using BraviLor.Api.Multiplayer.ECS.EntityEvent.Policies;
-using BraviLor.Api.Multiplayer.ECS.MagicConsts.Reserved;
-using BraviLor.Api.Multiplayer.ECS.EntityEvent.Contexts;
 
 namespace OblivionMpCSharpMod.Save;
 

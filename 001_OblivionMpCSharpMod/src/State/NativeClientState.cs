@@ -135,6 +135,24 @@ internal partial class NativeClientState : INativeBindable<NativeClientState.Nat
         }
     }
     
+    unsafe void OnDisconnected(PlayerId playerId, Entity? playerEntity, DisconnectedReason reason)
+    {
+        var binding = _binding;
+        if (!binding.IsValid)
+        {
+            _logger.LogDebug("Native binding not bound");
+        }
+        else
+        {
+            // Invalid and the default entity read as no player, so native code sees the client as
+            // not connected; once disconnected no player is known, the local one included.
+            *binding.LocalPlayerId = PlayerId.Invalid;
+            *binding.LocalPlayerEntity = default;
+            binding.AllPlayers->Clear();
+            binding.AllPlayerEntities->Clear();
+        }
+    }
+
     public void BindNative(NativeBinding binding)
     {
         // Validates before assigning, so a partly null binding never replaces the current one.

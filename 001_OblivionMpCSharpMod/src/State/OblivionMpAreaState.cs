@@ -1,26 +1,38 @@
 using System;
 using System.Runtime.InteropServices;
-using OblivionMpCSharpMod.Bindings.GameObjects;
 using OblivionMpCSharpMod.ECS.Entities;
 using OblivionMpCSharpMod.Logging;
 using BraviLor.Api.ECS.Components;
 using BraviLor.Api.Idents;
-using BraviLor.SDK.Client.Relay.Publishment;
 using BraviLor.SDK.Client.Relay.State;
 
 namespace OblivionMpCSharpMod.State;
 
 class OblivionMpAreaState
 {
+    [StructLayout(LayoutKind.Sequential)]
     public struct ManagedBinding
     {
         public IntPtr ManagedTarget;
+
+        /// <summary>
+        /// <see cref="GetIsInRoomDelegate"/> and <see cref="GetIsMasterClientDelegate"/>, called by
+        /// the game with <see cref="ManagedTarget"/>.
+        /// </summary>
+        public IntPtr GetIsInRoom;
+        public IntPtr GetIsMasterClient;
     }
     
     public delegate bool GetIsInRoomDelegate(IntPtr areaStatePtr);
     public delegate bool GetIsMasterClientDelegate(IntPtr areaStatePtr);
     
     ClientState _state;
+
+    /// <summary>
+    /// Held for the life of the process, so the functions handed to the game stay callable.
+    /// </summary>
+    static readonly GetIsInRoomDelegate _getIsInRoom = GetIsInRoom;
+    static readonly GetIsMasterClientDelegate _getIsMasterClient = GetIsMasterClient;
 
     public OblivionMpAreaState(ClientState state)
     {
@@ -36,6 +48,8 @@ class OblivionMpAreaState
         return new ManagedBinding
         {
             ManagedTarget = GCHandle.ToIntPtr(GCHandle.Alloc(this)),
+            GetIsInRoom = Marshal.GetFunctionPointerForDelegate(_getIsInRoom),
+            GetIsMasterClient = Marshal.GetFunctionPointerForDelegate(_getIsMasterClient),
         };
     }
     

@@ -1,14 +1,9 @@
 using System;
-using OblivionMpCSharpMod.Bindings;
 using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.Logging;
-using OblivionMpCSharpMod.Native.Bindings.Oblivion;
-using OblivionMpCSharpMod.Native.Errors;
 using BraviLor.Api.ECS.Components;
 using BraviLor.Api.Multiplayer.ECS.Components;
-using BraviLor.Api.Multiplayer.ECS.Mapping;
 using BraviLor.Api.Multiplayer.ECS.Values;
-using OblivionMpCSharpMod.Native;
 using BraviLor.Api.Multiplayer.ECS.Managers;
 
 namespace OblivionMpCSharpMod.State;

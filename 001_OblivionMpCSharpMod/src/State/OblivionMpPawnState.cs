@@ -17,4 +17,14 @@ partial class OblivionMpPawnState
         // scanning the world.
         _ix = world.ComponentIndex<MappingComponent<IntPtr>, IntPtr>();
     }
+
+    /// <summary>
+    /// The entity mapped to the game object, or null when none is. A game object is mapped to one
+    /// entity at a time, so the first found is the one.
+    /// </summary>
+    public Entity? GetEntityByPawn(IntPtr pawn)
+    {
+        var entities = _ix[pawn];
+        return entities.Count > 0 ? entities[0] : null;
+    }
 }

@@ -18,6 +18,39 @@ internal sealed class GameMessageWidget : INativeBindable<GameMessageWidget.Nati
         _binding = binding;
     }
 
+    /// <summary>
+    /// A pinned string ends in a null char, so the game reads it as a terminated UTF-16 string and
+    /// may not keep the pointer past the call.
+    /// </summary>
+    public unsafe void SetMainText(string text)
+    {
+        fixed (char* chars = text)
+        {
+            _binding.SetMainText(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void SetSecondText(string text)
+    {
+        fixed (char* chars = text)
+        {
+            _binding.SetSecondText(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void SetThirdText(string text)
+    {
+        fixed (char* chars = text)
+        {
+            _binding.SetThirdText(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void SetVisibility(bool visible)
+    {
+        _binding.SetVisibility(_binding.Target, visible ? 1 : 0);
+    }
+
     [DeriveNativeBinding]
     public unsafe struct NativeBinding
     {

@@ -16,6 +16,23 @@ internal sealed class InfoMessageWidget : INativeBindable<InfoMessageWidget.Nati
         _binding = binding;
     }
 
+    /// <summary>
+    /// A pinned string ends in a null char, so the game reads it as a terminated UTF-16 string and
+    /// may not keep the pointer past the call.
+    /// </summary>
+    public unsafe void SetText(string text)
+    {
+        fixed (char* chars = text)
+        {
+            _binding.SetText(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void SetVisibility(bool visible)
+    {
+        _binding.SetVisibility(_binding.Target, visible ? 1 : 0);
+    }
+
     [DeriveNativeBinding]
     public unsafe struct NativeBinding
     {

@@ -17,6 +17,44 @@ internal sealed class LobbyStatusWidget : INativeBindable<LobbyStatusWidget.Nati
         _binding = binding;
     }
 
+    public unsafe void SetConnectedCount(int count)
+    {
+        _binding.SetConnectedCount(_binding.Target, count);
+    }
+
+    /// <summary>
+    /// A pinned string ends in a null char, so the game reads it as a terminated UTF-16 string and
+    /// may not keep the pointer past the call.
+    /// </summary>
+    public unsafe void AddPlayer(string nickname)
+    {
+        fixed (char* chars = nickname)
+        {
+            _binding.AddPlayer(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void RemovePlayer(string nickname)
+    {
+        fixed (char* chars = nickname)
+        {
+            _binding.RemovePlayer(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void SetConnectedText(string text)
+    {
+        fixed (char* chars = text)
+        {
+            _binding.SetConnectedText(_binding.Target, chars);
+        }
+    }
+
+    public unsafe void SetVisibility(bool visible)
+    {
+        _binding.SetVisibility(_binding.Target, visible ? 1 : 0);
+    }
+
     [DeriveNativeBinding]
     public unsafe struct NativeBinding
     {

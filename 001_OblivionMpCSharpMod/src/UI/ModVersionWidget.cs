@@ -1,3 +1,4 @@
+using System.Reflection;
 using OblivionMpCSharpMod.Interop.Systems;
 using BraviLor.Api.Attributes;
 
@@ -15,6 +16,27 @@ internal sealed class ModVersionWidget : INativeBindable<ModVersionWidget.Native
         // pass.
         binding.EnsureValid();
         _binding = binding;
+        // The version does not change while the mod runs, so it is shown once, as soon as the game
+        // hands over the widget.
+        SetVersionText(Version);
+    }
+
+    /// <summary>
+    /// The version the build stamped into the mod's assembly.
+    /// </summary>
+    private static string Version =>
+        typeof(ModVersionWidget).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()!.InformationalVersion;
+
+    /// <summary>
+    /// A pinned string ends in a null char, so the game reads it as a terminated UTF-16 string and
+    /// may not keep the pointer past the call.
+    /// </summary>
+    private unsafe void SetVersionText(string text)
+    {
+        fixed (char* chars = text)
+        {
+            _binding.SetVersionText(_binding.Target, chars);
+        }
     }
 
     [DeriveNativeBinding]

@@ -16,6 +16,16 @@ internal sealed class PingIndicatorWidget : INativeBindable<PingIndicatorWidget.
         _binding = binding;
     }
 
+    public unsafe void SetPingValue(int pingMs)
+    {
+        _binding.SetPingValue(_binding.Target, pingMs);
+    }
+
+    public unsafe void SetVisibility(bool visible)
+    {
+        _binding.SetVisibility(_binding.Target, visible ? 1 : 0);
+    }
+
     [DeriveNativeBinding]
     public unsafe struct NativeBinding
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Friflo.Engine.ECS;
 using OblivionMpCSharpMod.Logging;
@@ -15,8 +16,12 @@ namespace OblivionMpCSharpMod.ECS.Managers;
 /// Manages the AreaId as made by the player/rpc. Does not join the area,
 /// this is done by client state. This "manager" is also responsible for changing/raising the areaId events
 /// </summary>
-internal partial class AreaManager : IDisposable
+internal class AreaManager : IDisposable
 {
+    private readonly OblivionMpEventBus _eventBus;
+    private readonly ClientState _clientState;
+    private readonly OblivionMpAreaState _areaState;
+    private NativeBinding _binding;
 
     /// <summary>
     /// Subscribes to the client state's area events. Dispose must be called to unsubscribe,
@@ -27,12 +32,11 @@ internal partial class AreaManager : IDisposable
         _eventBus = eventBus;
         _clientState = client;
         _areaState = areaState;
-        
+
         _clientState.OnJoinedArea += OnJoinedArea;
         _clientState.OnLeftArea += OnLeftArea;
     }
 
-    
     public void Dispose()
     {
         _clientState.OnJoinedArea -= OnJoinedArea;
@@ -40,21 +44,64 @@ internal partial class AreaManager : IDisposable
     }
 
     /// <summary>
+    /// Validated before storing, so an incomplete binding throws and leaves the previous one in
+    /// place.
+    /// </summary>
+    public void BindNative(NativeBinding binding)
+    {
+        binding.EnsureValid();
+        _binding = binding;
+    }
+
+    /// <summary>
     /// The handle keeps this manager reachable while native code holds the pointer. Each call
     /// allocates a new one.
     /// </summary>
-    public ManagedBinding GetManagedBinding()
+    public unsafe ManagedBinding GetManagedBinding()
     {
         return new ManagedBinding
         {
-            ManagedTarget = GCHandle.ToIntPtr(GCHandle.Alloc(this))
+            ManagedTarget = GCHandle.ToIntPtr(GCHandle.Alloc(this)),
+            BeginPlay = &BeginPlayNative,
+            EndPlay = &EndPlayNative,
         };
     }
 
     /// <summary>
+    /// The game learns the area is joined only once the client state has joined it, with the
+    /// area's entity.
+    /// </summary>
+    private unsafe void OnJoinedArea(AreaId areaId, Entity areaEntity)
+    {
+        _binding.OnJoinedArea(_binding.Target, areaId, areaEntity.RawEntity);
+    }
+
+    private unsafe void OnLeftArea(AreaId areaId, Entity areaEntity)
+    {
+        _binding.OnLeftArea(_binding.Target, areaId, areaEntity.RawEntity);
+    }
+
+    /// <summary>
+    /// Called once the area's master client is written. The game is only told that it changed, for
+    /// the area it is in; it asks the area state who the master is.
+    /// </summary>
+    public unsafe void NotifyMasterChanged()
+    {
+        if (_clientState.CurrentAreaId is not { } areaId) return;
+        _binding.OnMasterChanged(_binding.Target, areaId);
+    }
+
+    [UnmanagedCallersOnly(CallConvs = [typeof(CallConvCdecl)])]
+    private static void BeginPlayNative(nint areaManagerPtr, NativeString256 areaId) => BeginPlay(areaManagerPtr, areaId);
+
+    [UnmanagedCallersOnly(CallConvs = [typeof(CallConvCdecl)])]
+    private static void EndPlayNative(nint areaManagerPtr) => EndPlay(areaManagerPtr);
+
+    /// <summary>
     /// Native entry point taking the pointer from GetManagedBinding. The log line comes first, so a
     /// call is visible even when resolving the handle fails. Exceptions are logged and never reach
-    /// the native caller.
+    /// the native caller, so a failure here never unwinds through the native level start or end
+    /// hook.
     /// </summary>
     public static void BeginPlay(nint areaManagerPtr, NativeString256 areaId)
     {
@@ -62,7 +109,7 @@ internal partial class AreaManager : IDisposable
         {
             Logging.Logging.LogInformation(nameof(BeginPlay) + " called in C#");
             GCHandle handle = GCHandle.FromIntPtr(areaManagerPtr);
-            AreaManager areaManager = (AreaManager)handle.Target;
+            AreaManager areaManager = (AreaManager)handle.Target!;
 
             areaManager.BeginPlay(areaId);
         }
@@ -73,7 +120,8 @@ internal partial class AreaManager : IDisposable
     }
 
     /// <summary>
-    /// Only raises the gameplay-level event; joining the area is left to the client state.
+    /// Only raises the gameplay-level event; joining the area is left to the client state. The
+    /// event bus declines a repeated begin.
     /// </summary>
     protected void BeginPlay(NativeString256 areaId)
     {
@@ -89,7 +137,7 @@ internal partial class AreaManager : IDisposable
         {
             Logging.Logging.LogInformation(nameof(EndPlay) + " called in C#");
             GCHandle handle = GCHandle.FromIntPtr(areaManagerPtr);
-            AreaManager areaManager = (AreaManager)handle.Target;
+            AreaManager areaManager = (AreaManager)handle.Target!;
 
             areaManager.EndPlay();
         }
@@ -103,71 +151,54 @@ internal partial class AreaManager : IDisposable
     {
         _eventBus.TryInvokeEndPlayGameplayLevel();
     }
-    
 
     /// <summary>
-    /// Validated before storing, so an incomplete binding throws and leaves the previous one in
-    /// place.
+    /// Handed to the game by value: the handle and the two level hooks it calls with it.
     /// </summary>
-    public void BindNative(NativeBinding binding)
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct ManagedBinding
     {
-        binding.EnsureValid();
-        _binding = binding;
-    }
+        public nint ManagedTarget;
 
-    
-    
+        /// <summary>(ManagedTarget, area name): a gameplay level began.</summary>
+        public delegate* unmanaged[Cdecl]<nint, NativeString256, void> BeginPlay;
+
+        /// <summary>(ManagedTarget): the gameplay level ends.</summary>
+        public delegate* unmanaged[Cdecl]<nint, void> EndPlay;
+    }
 
     /// <summary>
     /// Callbacks into native code. IsValid requires Target and all three handlers.
     /// </summary>
     [DeriveNativeBinding]
-    public struct NativeBinding
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct NativeBinding
     {
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void OnJoinedAreaHandler(nint ptr, AreaId areaId, Entity player);
+        public void* Target;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void OnLeftAreaHandler(nint ptr, AreaId areaId, Entity player);
+        /// <summary>(target, area, the area's entity).</summary>
+        public delegate* unmanaged[Cdecl]<void*, AreaId, RawEntity, void> OnJoinedArea;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void OnMasterChangedHandler(nint ptr, AreaId areaId);
-        public nint Target { get; set; }
+        /// <summary>(target, area, the area's entity).</summary>
+        public delegate* unmanaged[Cdecl]<void*, AreaId, RawEntity, void> OnLeftArea;
 
-        public OnJoinedAreaHandler OnJoinedArea { get; set; }
+        /// <summary>(target, area).</summary>
+        public delegate* unmanaged[Cdecl]<void*, AreaId, void> OnMasterChanged;
 
-        public OnLeftAreaHandler OnLeftArea { get; set; }
+        public readonly bool IsValid =>
+            Target != null
+            && OnJoinedArea != null
+            && OnLeftArea != null
+            && OnMasterChanged != null;
 
-        public OnMasterChangedHandler OnMasterChanged { get; set; }
+        public readonly void EnsureValid() => EnsureValid(nameof(NativeBinding));
 
-        public bool IsValid
+        public readonly void EnsureValid(string path)
         {
-            get
-            {
-                unsafe
-                {
-                    return Target != 0
-                        && OnJoinedArea != null
-                        && OnLeftArea != null
-                        && OnMasterChanged != null;
-                }
-            }
-        }
-
-        public void EnsureValid()
-        {
-            EnsureValid(nameof(NativeBinding));
-        }
-
-        public void EnsureValid(string path)
-        {
-            unsafe
-            {
-                if (Target == 0) throw new InvalidOperationException(path + ".Target is null");
-                if (OnJoinedArea == null) throw new InvalidOperationException(path + ".OnJoinedArea is null");
-                if (OnLeftArea == null) throw new InvalidOperationException(path + ".OnLeftArea is null");
-                if (OnMasterChanged == null) throw new InvalidOperationException(path + ".OnMasterChanged is null");
-            }
+            if (Target == null) throw new InvalidOperationException(path + ".Target is null");
+            if (OnJoinedArea == null) throw new InvalidOperationException(path + ".OnJoinedArea is null");
+            if (OnLeftArea == null) throw new InvalidOperationException(path + ".OnLeftArea is null");
+            if (OnMasterChanged == null) throw new InvalidOperationException(path + ".OnMasterChanged is null");
         }
     }
 }

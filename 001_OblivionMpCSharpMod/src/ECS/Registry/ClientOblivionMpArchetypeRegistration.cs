@@ -1,5 +1,4 @@
 using Friflo.Engine.ECS;
-using BraviLor.Api.Multiplayer.ECS.Archetypes;
 using BraviLor.Api.Multiplayer.ECS.Managers;
 using BraviLor.Api.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
@@ -7,6 +6,10 @@ using OblivionMpCSharpMod.ECS.Components;
 using BraviLor.Api.ECS.Registry;
 using BraviLor.Api.ECS.Worlds;
 using BraviLor.Api.Idents;
+using BraviLor.Api.Multiplayer.ECS.Components;
+using BraviLor.Relay.Common.Oblivion;
+using BraviLor.Relay.Common.Oblivion.ECS.Values;
+using OblivionMpCSharpMod.ECS.Values;
 using static BraviLor.Relay.Common.Oblivion.ECS.Registry.OblivionComponentUtils;
 
 namespace OblivionMpCSharpMod.ECS.Registry;
@@ -260,5 +263,31 @@ internal class DynamicFormRegistry
         return localFormId == 0
             ? DynamicFormLookupResult.Materializing
             : DynamicFormLookupResult.Materialized;
+    }
+
+    /// <summary>
+    /// The way back: the network form id for a local form id. A form from the load order is its own
+    /// network form id; a form made at run time goes by the net id of the form entity that carries
+    /// it, and has none (false) until one does.
+    /// </summary>
+    public bool TryGetFormNetId(uint localFormId, out NetworkFormId networkFormId)
+    {
+        if (!DynamicFormId.IsDynamic(localFormId))
+        {
+            networkFormId = new FormId(localFormId);
+            return true;
+        }
+
+        // One game form has at most one form entity; a form entity without metadata is not
+        // networked yet.
+        var formEntities = _formEntitiesByFormId[localFormId];
+        if (formEntities.Count > 0 && formEntities[0].TryGetComponent(out MetadataComponent metadata))
+        {
+            networkFormId = new NetworkFormId { FormEntityNetId = metadata.NetId };
+            return true;
+        }
+
+        networkFormId = default;
+        return false;
     }
 }

@@ -22,6 +22,17 @@ internal class DynamicFormSessionReset(Store world, ILogger logger)
     [UnmanagedCallersOnly(CallConvs = [typeof(CallConvCdecl)])]
     private static void OnTesSessionReset() => DI.Instance.DynamicFormSessionReset.ResetFormIds();
 
+    /// <summary>
+    /// Nothing is kept: the game only needs the reset callback, which it keeps and calls on every
+    /// session reset (a new game or a load), when the form ids it made at run time stop meaning
+    /// anything.
+    /// </summary>
+    public unsafe void BindNative(NativeBinding binding)
+    {
+        binding.EnsureValid();
+        binding.RegisterTesSessionReset(binding.Target, &OnTesSessionReset);
+    }
+
     private void ResetFormIds()
     {
         var count = 0;
@@ -46,9 +57,21 @@ internal class DynamicFormSessionReset(Store world, ILogger logger)
     }
 
     [DeriveNativeBinding]
+    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct NativeBinding
     {
         public void* Target;
         public delegate* unmanaged[Cdecl]<void*, delegate* unmanaged[Cdecl]<void>, void> RegisterTesSessionReset;
+
+        // The half the binding generator would derive, written by hand.
+        public readonly bool IsValid => Target != null && RegisterTesSessionReset != null;
+
+        public readonly void EnsureValid() => EnsureValid(nameof(NativeBinding));
+
+        public readonly void EnsureValid(string path)
+        {
+            if (Target == null) throw new InvalidOperationException($"{path}.{nameof(Target)} is null");
+            if (RegisterTesSessionReset == null) throw new InvalidOperationException($"{path}.{nameof(RegisterTesSessionReset)} is null");
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using OblivionMpCSharpMod.Interop.Systems;
 using BraviLor.Api.Attributes;
 using BraviLor.Api.Idents;
@@ -7,9 +8,10 @@ namespace OblivionMpCSharpMod.ECS.Registry;
 /// <summary>
 /// Hands the registered archetype ids to native code by writing them into native-owned slots.
 /// </summary>
-internal class NativeOblivionMpArchetypeRegistration(ClientOblivionMpArchetypeRegistration oblivionMpArchetype)
+internal partial class NativeOblivionMpArchetypeRegistration(ClientOblivionMpArchetypeRegistration oblivionMpArchetype)
 {
     [DeriveNativeBinding]
+    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct NativeBinding
     {
         /// <summary>

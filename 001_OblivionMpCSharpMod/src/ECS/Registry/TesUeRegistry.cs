@@ -4,16 +4,31 @@ using BraviLor.Api.Attributes;
 
 namespace OblivionMpCSharpMod.ECS.Registry;
 
-internal partial class TesUeRegistry
+/// <summary>
+/// The game's lookups of its references (the game's objects by reference id): the base form a
+/// reference was made from, and the actor that owns it. Managed code asks through the game's
+/// binding; native code that only holds the managed handle asks through the static entry points.
+/// </summary>
+internal class TesUeRegistry
 {
-    
+    private NativeBinding _binding;
 
+    /// <summary>
+    /// Validated before storing, so an incomplete binding throws and leaves the previous one in
+    /// place.
+    /// </summary>
     public void BindNative(NativeBinding binding)
     {
         binding.EnsureValid();
         _binding = binding;
     }
-    
+
+    /// <summary>The base form of the reference; 0 when the game knows no such reference.</summary>
+    public unsafe uint FindBaseId(uint refId) => _binding.FindBaseId(_binding.Target, refId);
+
+    /// <summary>The actor (pawn) that owns the reference; zero when none is loaded.</summary>
+    public unsafe nint FindOwner(uint refId) => _binding.FindOwner(_binding.Target, refId);
+
     /// <summary>
     /// The handle keeps this registry from being collected while native code holds the pointer.
     /// Each call allocates a new handle.
@@ -25,17 +40,18 @@ internal partial class TesUeRegistry
             ManagedTarget = GCHandle.ToIntPtr(GCHandle.Alloc(this))
         };
     }
-    
+
     /// <summary>
     /// Entry point called from native code with the pointer from GetManagedBinding. Every exception
-    /// is caught and written out so none reaches the native caller, and 0 is returned on failure.
+    /// is caught and written out so none reaches the native caller, and 0 is returned on failure,
+    /// the same as not found.
     /// </summary>
     public static uint FindBaseId(nint registryPtr, uint refId)
     {
         try
         {
             GCHandle handle = GCHandle.FromIntPtr(registryPtr);
-            return ((TesUeRegistry)handle.Target).FindBaseId(refId);
+            return ((TesUeRegistry)handle.Target!).FindBaseId(refId);
         }
         catch (Exception e)
         {
@@ -53,7 +69,7 @@ internal partial class TesUeRegistry
         try
         {
             GCHandle handle = GCHandle.FromIntPtr(registryPtr);
-            return ((TesUeRegistry)handle.Target).FindOwner(refId);
+            return ((TesUeRegistry)handle.Target!).FindOwner(refId);
         }
         catch (Exception e)
         {
@@ -62,52 +78,36 @@ internal partial class TesUeRegistry
         return 0;
     }
 
-    [DeriveNativeBinding]
-    public struct NativeBinding
+    [StructLayout(LayoutKind.Sequential)]
+    public struct ManagedBinding
     {
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate uint FindBaseIdHandler(
-            nint target,
-            uint refId);
+        public nint ManagedTarget;
+    }
 
+    /// <summary>
+    /// The game's lookups; the target is handed back as the first argument of each.
+    /// </summary>
+    [DeriveNativeBinding]
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct NativeBinding
+    {
+        public void* Target;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate nint FindOwnerHandler(
-            nint target,
-            uint refId);
-        public nint Target { get; set; }
+        /// <summary>(target, refId) → base form id, 0 when unknown.</summary>
+        public delegate* unmanaged[Cdecl]<void*, uint, uint> FindBaseId;
 
-        public FindBaseIdHandler FindBaseId { get; set; }
+        /// <summary>(target, refId) → owning actor, zero when none.</summary>
+        public delegate* unmanaged[Cdecl]<void*, uint, nint> FindOwner;
 
-        public FindOwnerHandler FindOwner { get; set; }
+        public readonly bool IsValid => Target != null && FindBaseId != null && FindOwner != null;
 
-        public bool IsValid
+        public readonly void EnsureValid() => EnsureValid(nameof(NativeBinding));
+
+        public readonly void EnsureValid(string path)
         {
-            get
-            {
-                unsafe
-                {
-                    return Target != 0
-                           && FindBaseId != null
-                           && FindOwner != null;
-
-                }
-            }
-        }
-
-        public void EnsureValid()
-        {
-            EnsureValid(nameof(NativeBinding));
-        }
-
-        public void EnsureValid(string path)
-        {
-            unsafe
-            {
-                if (Target == 0) throw new InvalidOperationException(path + ".Target is null");
-                if (FindBaseId == null) throw new InvalidOperationException(path + ".FindBaseId is null");
-                if (FindOwner == null) throw new InvalidOperationException(path + ".FindOwner is null");
-            }
+            if (Target == null) throw new InvalidOperationException(path + ".Target is null");
+            if (FindBaseId == null) throw new InvalidOperationException(path + ".FindBaseId is null");
+            if (FindOwner == null) throw new InvalidOperationException(path + ".FindOwner is null");
         }
     }
 }

@@ -24,6 +24,18 @@ public static class ArchetypeRegistry
         }
     }
 
+    /// <summary>Every extension recorded so far: the archetype shape and the components a mixin adds to it.</summary>
+    internal static IReadOnlyList<(Type Archetype, ComponentSet Components)> Extensions
+    {
+        get
+        {
+            lock (_lock)
+            {
+                return [.. _extensions.SelectMany(e => e.Value.Values.Select(components => (e.Key, components)))];
+            }
+        }
+    }
+
     /// <summary>The components the mixin adds to the archetype, when it extends it.</summary>
     public static bool TryGetExtension(Type archetype, Type mixin, out ComponentSet components)
     {

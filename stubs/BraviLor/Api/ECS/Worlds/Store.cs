@@ -42,6 +42,13 @@ public class Store : EntityStore, IArchetypeRegistry
         return componentTypes != null;
     }
 
+    /// <summary>Every archetype registered so far.</summary>
+    internal IEnumerable<ArchetypeId> Archetypes => Enumerable.Range(1, _archetypes.Count).Select(id => new ArchetypeId(id));
+
+    /// <summary>Entities created from the archetype afterwards also carry <paramref name="componentTypes"/>.</summary>
+    internal void ExtendArchetype(ArchetypeId archetype, IEnumerable<Type> componentTypes)
+        => _archetypes[archetype.RawValue - 1] = [.. _archetypes[archetype.RawValue - 1].Union(componentTypes)];
+
     /// <summary>Records the thread the world is updated on (the game's thread that drives the mod).</summary>
     public void SetThread(Thread thread) => _thread = thread;
 

@@ -1,0 +1,2 @@
+// Files across the mod log through ILogger without importing its namespace.
+global using Microsoft.Extensions.Logging;
