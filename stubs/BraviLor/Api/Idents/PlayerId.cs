@@ -1,5 +1,6 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
 using System.Runtime.InteropServices;
+using LiteNetLib.Utils;
 
 namespace BraviLor.Api.Idents;
 
@@ -11,4 +12,6 @@ namespace BraviLor.Api.Idents;
 public readonly record struct PlayerId(uint RawValue)
 {
     public static PlayerId Invalid => default;
+
+    public void Serialize(NetDataWriter writer) => writer.Put(RawValue);
 }

@@ -1,5 +1,6 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
 using DryIoc;
+using Microsoft.Extensions.Logging;
 
 namespace BraviLor.SDK.Services;
 
@@ -56,6 +57,33 @@ public static class ServiceRegistry
         }
 
         return on;
+    }
+
+    /// <summary>
+    /// Updates each updating service that is on, in start order. A service that throws is logged
+    /// and the others are still updated.
+    /// </summary>
+    internal static void UpdateAll(in UpdateTime time, ILogger logger)
+    {
+        Entry[] entries;
+        lock (_lock)
+        {
+            entries = [.. _entries.OrderBy(e => e.Order)];
+        }
+
+        foreach (var entry in entries)
+        {
+            if (entry.Instance is not IUpdatingService { Switch.On: true } service)
+                continue;
+            try
+            {
+                service.Update(time);
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, "Service {Service} failed to update", entry.Type.Name);
+            }
+        }
     }
 
     private static void Add(Entry entry)

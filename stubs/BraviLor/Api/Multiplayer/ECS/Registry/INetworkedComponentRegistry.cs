@@ -10,6 +10,15 @@ public interface INetworkedComponentRegistry
     void Accept(INetworkedComponentRegistryCallback callback);
 
     NetworkedComponentId GetNetworkedComponentId<T>() where T : struct, INetworkedComponent;
+
+    /// <summary>Adds T once; registering it again keeps its first id. The value only lets callers infer T.</summary>
+    void RegisterComponent<T>(T defaultValue = default) where T : struct, INetworkedComponent;
+}
+
+/// <summary>Registers a set of networked components with the <see cref="INetworkedComponentRegistry"/> when it is created.</summary>
+public interface INetworkedComponentRegistration
+{
+    void Register(INetworkedComponentRegistry registry);
 }
 
 /// <summary>Visits the components of an <see cref="INetworkedComponentRegistry"/>.</summary>

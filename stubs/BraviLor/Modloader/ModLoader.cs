@@ -1,0 +1,74 @@
+// Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
+using BraviLor.Api.DI;
+using BraviLor.SDK.Mods;
+using DryIoc;
+using Microsoft.Extensions.Logging;
+
+namespace BraviLor.Modloader;
+
+/// <summary>
+/// Loads the located mods into the load context the host mod runs in, so a mod binds to the same
+/// host and framework assemblies, and starts their entries through the container.
+/// </summary>
+public class ModLoader(IReadOnlyList<LocatedMod> mods, ILogger logger)
+{
+    private readonly List<(LocatedMod Mod, Assembly Assembly)> _loaded = [];
+
+    private static AssemblyLoadContext Context
+        => AssemblyLoadContext.GetLoadContext(typeof(ModLoader).Assembly) ?? AssemblyLoadContext.Default;
+
+    /// <summary>The mods' own assemblies, in load order.</summary>
+    public IEnumerable<Assembly> Assemblies => _loaded.Select(loaded => loaded.Assembly);
+
+    /// <summary>
+    /// Loads each mod's assembly and runs its module initializers at once, so what it declares at
+    /// module load (entries, services, RPC handlers, archetype extensions) is known before the start goes on.
+    /// </summary>
+    public void LoadMods()
+    {
+        foreach (var mod in mods)
+        {
+            var assembly = Load(mod.AssemblyPath);
+            RuntimeHelpers.RunModuleConstructor(assembly.ManifestModule.ModuleHandle);
+            _loaded.Add((mod, assembly));
+            logger.LogInformation("Loaded mod {Name} ({Assembly})", mod.Name, assembly.GetName().Name);
+        }
+    }
+
+    /// <summary>
+    /// Registers each declared [ModEntry] class, makes it through the container, tells it its folder
+    /// and inits it, in declaration order.
+    /// </summary>
+    public void InitMods(DependencyContainerBase container)
+    {
+        foreach (var type in ModEntryRegistry.Declared)
+        {
+            container.Container.Register(type, type);
+            var entry = (IModEntry)container.Container.Resolve(type)!;
+            entry.SetModDirectory(_loaded.FirstOrDefault(loaded => loaded.Assembly == type.Assembly).Mod?.Directory ?? "");
+            entry.Init();
+            logger.LogInformation("Initialised mod entry {Entry}", type.FullName);
+        }
+    }
+
+    /// <summary>The other assemblies in each mod's folder, so what they declare is found by the scans that follow.</summary>
+    public void LoadModDependencyAssemblies()
+    {
+        foreach (var (mod, _) in _loaded)
+        {
+            foreach (var path in Directory.GetFiles(mod.Directory, "*.dll").Where(path => path != mod.AssemblyPath))
+                logger.LogDebug("Loaded dependency {Assembly} of mod {Name}", Load(path).GetName().Name, mod.Name);
+        }
+    }
+
+    /// <summary>An assembly of the same name already in the context is used rather than loaded twice.</summary>
+    private static Assembly Load(string path)
+    {
+        var name = AssemblyName.GetAssemblyName(path).Name;
+        return Context.Assemblies.FirstOrDefault(assembly => assembly.GetName().Name == name)
+               ?? Context.LoadFromAssemblyPath(path);
+    }
+}
