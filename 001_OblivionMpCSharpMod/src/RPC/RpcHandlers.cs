@@ -18,6 +18,7 @@ namespace OblivionMpCSharpMod.RPC;
 [RpcHandlersFor(typeof(CoreRpcContracts))]
 internal partial class RpcHandlers : RpcBase
 {
+    private readonly OblivionMpEntityActorState _entityActorState;
     private readonly ILogger _logger;
 
     public RpcHandlers(

@@ -22,7 +22,7 @@ internal static class AssemblyTypes
     /// <summary>
     /// The "&lt;unnamed assembly&gt;" fallback only feeds the log message.
     /// </summary>
-    public static IReadOnlyList<Type> Loadable(Assembly assembly, ILogger logger) =>
+    public static IReadOnlyList<Type> Loadable(this Assembly assembly, ILogger logger) =>
         Loadable(assembly.GetTypes, assembly.GetName().Name ?? "<unnamed assembly>", logger);
 
     /// <summary>
