@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using DryIoc;
-using ECS.Managers;
-using ECS.Registry.Oblivion;
 using Friflo.Engine.ECS;
 using Friflo.Engine.ECS.Systems;
 using Microsoft.Extensions.Logging;
@@ -16,6 +14,7 @@ using OblivionMpCSharpMod.Logging;
 using OblivionMpCSharpMod.State;
 using OblivionMpCSharpMod.UI;
 using OblivionMpCSharpMod.Mappings;
+using BraviLor.Api.Attributes;
 using BraviLor.Api.DI;
 using BraviLor.Api.Multiplayer.Client;
 using BraviLor.Api.Multiplayer.ECS.Jobs;
@@ -35,7 +34,6 @@ using BraviLor.Api.Mapping.Data;
 using BraviLor.Api.Mapping.Events;
 using BraviLor.Api.Mapping.Policies.Data;
 using BraviLor.Api.Mapping.Policies.Event;
-using BraviLor.Api.Locations.Statics;
 using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.Api.Multiplayer.ECS.Registry;
 using BraviLor.Api.ECS.Worlds;
@@ -52,11 +50,7 @@ using BraviLor.SDK.Client.Relay;
 using BraviLor.SDK.Client.Relay.Host;
 using BraviLor.SDK.Client.Relay.Mapping.Policies;
 using BraviLor.SDK.Client.Relay.State;
-using BraviLor.SDK.Client.State;
-using BraviLor.SDK.Client.Relay.Utilities;
-using BraviLor.SDK.Client.Time;
 using BraviLor.SDK.Entities;
-using BraviLor.SDK.Locations.Dynamic;
 
 namespace OblivionMpCSharpMod;
 

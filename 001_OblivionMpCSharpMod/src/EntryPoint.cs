@@ -1,4 +1,3 @@
-using BraviLor.Api.Multiplayer.Config;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
@@ -25,14 +24,11 @@ using OblivionMpCSharpMod.SnippetRuntime;
 using OblivionMpCSharpMod.Utils;
 using DryIoc;
 using Friflo.Engine.ECS;
-using Friflo.Engine.ECS.Relations;
 using BraviLor.Api;
 using BraviLor.Api.ECS.Worlds;
 using BraviLor.Api.Idents;
-using BraviLor.Native.Collections;
 using BraviLor.Native;
 using BraviLor.Api.DI;
-using BraviLor.Serialization;
 
 namespace OblivionMpCSharpMod;
 

@@ -1,52 +1,33 @@
 using Friflo.Engine.ECS;
 using Friflo.Engine.ECS.Systems;
-using OblivionMpCSharpMod.ECS.Hooks;
 using OblivionMpCSharpMod.ECS.Managers;
 using OblivionMpCSharpMod.ECS.Registry;
 using OblivionMpCSharpMod.ECS.Systems;
-using OblivionMpCSharpMod.RelayClient.Events;
 using BraviLor.Api.ECS.Worlds;
 using BraviLor.Api.Mapping.Data;
 using BraviLor.Api.Mapping.Events;
-using BraviLor.Api.Mapping.Event.Payloads;
 using BraviLor.Api.Multiplayer.ECS.Jobs;
-using BraviLor.Api.Multiplayer.ECS.Jobs.Implementations;
-using BraviLor.Api.Multiplayer.ECS.Jobs.Predefined.Implementations;
 using BraviLor.Api.Multiplayer.ECS.Managers;
 using BraviLor.Api.Multiplayer.ECS.Registry;
 using BraviLor.Api.Multiplayer.ECS.Systems;
-using BraviLor.Api.Multiplayer.Rpc;
 using BraviLor.Api.Multiplayer.Client;
-using BraviLor.Api.Native.Relay;
-using BraviLor.Api.Native.Rpc;
-using BraviLor.Modloader.Core;
 using BraviLor.SDK.Client;
 using BraviLor.SDK.Client.Relay;
 using BraviLor.SDK.Client.Relay.ConflictResolution;
-using BraviLor.SDK.Client.Relay.Draw;
-using BraviLor.SDK.Client.Relay.Events;
 using BraviLor.SDK.Client.Relay.State;
 using BraviLor.SDK.Client.Relay.State.Synchronizers;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.State;
-using OblivionMpCSharpMod.ECS.Components.Local;
-using BraviLor.Api.Multiplayer.ECS.Components.Networked.Prediction;
-using OblivionMpCSharpMod.ECS.Archetypes.Native;
-using OblivionMpCSharpMod.Events;
 using BraviLor.Api.Multiplayer.ECS.Components;
-using OblivionMpCSharpMod.Events.Relay.Character;
-using OblivionMpCSharpMod.ECS.Debug;
-using BraviLor.SDK.Client.Relay.Draw.Hooks;
 using System.Numerics;
-using OblivionMpCSharpMod.ECS.Components.Networked.State.Data;
-using OblivionMpCSharpMod.Events.Relay.Scripting;
-using static BraviLor.Api.Native.Relay.NativeDebugInformation;
 
 
 namespace OblivionMpCSharpMod;
 
 internal partial class OblivionMpSynchronizer : ClientNetworkedStateSynchronizer
 {
+    private readonly AreaManager _areaManager;
+
     /// <summary>
     /// The constructor registers every sync system in SyncSystemGroup. The systems run in the order
     /// they are added, so moving a line changes which system sees the frame's data first.

@@ -1,5 +1,6 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
 using BraviLor.Api.Async;
+using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.Client;
 using BraviLor.Api.Multiplayer.ECS.Systems;
 using BraviLor.Api.Multiplayer.Protocol;
@@ -39,6 +40,14 @@ public class HotSwappableRelayClient(ReceiveSystem receiveSystem) : IRelayClient
             client.AddServerRpcMessageHandler(code, handler);
         client.OnPingUpdated += RaisePingUpdated;
     }
+
+    public void Connect() => _client?.Connect();
+
+    public void Disconnect() => _client?.Disconnect();
+
+    public void JoinArea(AreaId area) => _client?.JoinArea(area);
+
+    public void LeaveArea() => _client?.LeaveArea();
 
     /// <summary>With no connection attached the message goes nowhere.</summary>
     public void SendMessage(RelayMessage message) => _client?.SendMessage(message);

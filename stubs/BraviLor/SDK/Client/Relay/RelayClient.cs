@@ -1,4 +1,5 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
+using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.Client;
 using BraviLor.Api.Multiplayer.Protocol;
 using BraviLor.Api.Multiplayer.Protocol.Enums;
@@ -49,6 +50,20 @@ public class RelayClient : IRelayClient, IRpcClient
     {
         add { }
         remove { }
+    }
+
+    /// <summary>Starts connecting; this stand-in has no transport, so it stays unconnected.</summary>
+    public void Connect() => _logger.LogInformation("Relay {Host}:{Port}: no transport, not connecting", _host, _port);
+
+    public void Disconnect()
+    {
+    }
+
+    /// <summary>Asks the server to put this client in the area; unanswered while unconnected.</summary>
+    public void JoinArea(AreaId area) => _logger.LogDebug("Not connected; join of {Area} not sent", area);
+
+    public void LeaveArea()
+    {
     }
 
     public void SendMessage(RelayMessage message)
