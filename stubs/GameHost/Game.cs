@@ -1,0 +1,143 @@
+// Part of the stand-in for the game (stubs/GameHost): a tiny in-memory game that answers the mod's
+// calls. Generic over the component types: values are copied and printed by reflection.
+using System.Globalization;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace GameHost;
+
+internal sealed class Game(TextWriter output)
+{
+    private readonly Dictionary<string, string> _shown = [];
+
+    /// <summary>Answers to calls that return something, by binding path; the rest answer default.</summary>
+    public Dictionary<string, Func<object?[], object?>> Answers { get; } = [];
+
+    /// <summary>The game's own values of the local player, by component type name, set by commands.</summary>
+    public Dictionary<string, object> PlayerValues { get; } = [];
+
+    public nint PlayerPawn { get; set; } = 0x1000;
+
+    /// <summary>Every call the mod makes into the game comes here.</summary>
+    public object? OnCall(string path, Type[] parameters, object?[] args)
+    {
+        if (IsComponentSync(parameters))
+        {
+            SyncComponents(path, parameters, args);
+            return null;
+        }
+
+        output.WriteLine($"[game] {path}({string.Join(", ", args.Select((a, i) => Format(parameters[i], a)))})");
+        return Answers.TryGetValue(path, out var answer) ? answer(args) : null;
+    }
+
+    /// <summary>A sync callback: the target, then pointers to components, then the entity.</summary>
+    private static bool IsComponentSync(Type[] parameters) =>
+        parameters.Length > 2 && parameters[^1].Name == "RawEntity" &&
+        parameters[1..^1].All(p => p.IsPointer && p.GetElementType()!.Name.Contains("Component"));
+
+    /// <summary>
+    /// The local player's components take the game's values; another entity's are shown when they
+    /// change, as the game would show them on its actor.
+    /// </summary>
+    private void SyncComponents(string path, Type[] parameters, object?[] args)
+    {
+        var entity = args[^1];
+        var types = parameters[1..^1].Select(p => p.GetElementType()!).ToArray();
+        var pointers = args[1..^1].Cast<nint>().ToArray();
+        var isPlayer = false;
+        for (var i = 0; i < types.Length; i++)
+        {
+            if (types[i].Name.StartsWith("MappingComponent") &&
+                Marshal.PtrToStructure(pointers[i], types[i]) is { } mapping &&
+                Equals(types[i].GetField("GameObject")?.GetValue(mapping), PlayerPawn))
+            {
+                isPlayer = true;
+            }
+        }
+
+        for (var i = 0; i < types.Length; i++)
+        {
+            var name = types[i].Name;
+            if (name.StartsWith("MappingComponent") || name == "MetadataComponent")
+            {
+                continue;
+            }
+
+            if (isPlayer)
+            {
+                if (PlayerValues.TryGetValue(name, out var value))
+                {
+                    Marshal.StructureToPtr(value, pointers[i], false);
+                }
+
+                continue;
+            }
+
+            var shown = FormatFields(Marshal.PtrToStructure(pointers[i], types[i])!);
+            var key = $"{entity}/{name}";
+            if (!_shown.TryGetValue(key, out var last) || last != shown)
+            {
+                _shown[key] = shown;
+                output.WriteLine($"[game] {path}: entity {entity} {name} {shown}");
+            }
+        }
+    }
+
+    /// <summary>Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50".</summary>
+    public void SetPlayerValue(Type component, string field, string text)
+    {
+        var value = PlayerValues.TryGetValue(component.Name, out var known) ? known : Activator.CreateInstance(component)!;
+        var info = component.GetField(field, BindingFlags.Public | BindingFlags.Instance)
+                   ?? throw new ArgumentException($"{component.Name} has no field {field}");
+        info.SetValue(value, Parse(info.FieldType, text));
+        PlayerValues[component.Name] = value;
+    }
+
+    public static object Parse(Type type, string text)
+    {
+        if (type == typeof(System.Numerics.Vector3))
+        {
+            var parts = text.Split(',').Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+            return new System.Numerics.Vector3(parts[0], parts[1], parts[2]);
+        }
+
+        if (type.IsEnum)
+        {
+            return Enum.Parse(type, text);
+        }
+
+        var parse = type.GetMethod("Parse", [typeof(string), typeof(IFormatProvider)]);
+        if (parse is not null)
+        {
+            return parse.Invoke(null, [text, CultureInfo.InvariantCulture])!;
+        }
+
+        // A struct wrapping one value, such as an id or an inline string, is built from that value.
+        var constructor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == 1)
+                          ?? throw new ArgumentException($"cannot set a {type.Name}");
+        return constructor.Invoke([Parse(constructor.GetParameters()[0].ParameterType, text)]);
+    }
+
+    private static string Format(Type type, object? value) =>
+        value is nint pointer && pointer != 0 && type.IsPointer && type.GetElementType() is { IsValueType: true } element &&
+        element != typeof(void) && element != typeof(byte) && element != typeof(char)
+            ? $"&{FormatFields(Marshal.PtrToStructure(pointer, element)!)}"
+            : value is nint address ? $"0x{address:X}" : Convert.ToString(value, CultureInfo.InvariantCulture) ?? "null";
+
+    /// <summary>A struct's public fields, e.g. "{ Hp=50, Magicka=10 }"; other values as themselves.</summary>
+    public static string FormatFields(object value)
+    {
+        var type = value.GetType();
+        var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+        if (type.IsPrimitive || type.IsEnum || fields.Length == 0 || type.GetMethod("ToString", Type.EmptyTypes)!.DeclaringType == type)
+        {
+            return Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
+        }
+
+        var text = new StringBuilder("{ ");
+        text.AppendJoin(", ", fields.Select(f => $"{f.Name}={FormatFields(f.GetValue(value)!)}"));
+        return text.Append(" }").ToString();
+    }
+}

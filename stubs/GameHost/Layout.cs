@@ -1,0 +1,38 @@
+// Part of the stand-in for the game (stubs/GameHost): the game folder the mod is installed in.
+using System.Text.Json.Nodes;
+
+namespace GameHost;
+
+internal static class Layout
+{
+    /// <summary>
+    /// Copies the installed mod (built beside the host under game/) into the game folder, and
+    /// points its Config.json at the options' port and client id.
+    /// </summary>
+    public static string Prepare(Options options)
+    {
+        var dir = Path.GetFullPath(options.Dir ?? Path.Combine(Path.GetTempPath(), $"oblivionmp-game-{Environment.ProcessId}"));
+        var source = Path.Combine(AppContext.BaseDirectory, "game");
+        foreach (var file in Directory.EnumerateFiles(source, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(dir, Path.GetRelativePath(source, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target, overwrite: true);
+        }
+
+        var configPath = Path.Combine(dir, "Config.json");
+        var config = JsonNode.Parse(File.ReadAllText(configPath))!.AsObject();
+        if (options.Port is { } port)
+        {
+            config["Port"] = port;
+        }
+
+        if (options.ClientId is { } clientId)
+        {
+            config["ClientId"] = clientId;
+        }
+
+        File.WriteAllText(configPath, config.ToJsonString());
+        return dir;
+    }
+}
