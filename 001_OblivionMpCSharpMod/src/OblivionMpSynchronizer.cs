@@ -123,7 +123,7 @@ internal partial class OblivionMpSynchronizer : ClientNetworkedStateSynchronizer
         SyncSystemGroup.Add(new PuppetMirrorSystem());
         SyncSystemGroup.Add(new MarkerOcclusionSystem());
         SyncSystemGroup.Add(new NicknameNativeSyncSystem());
-        SyncSystemGroup.Add(new DroppedItemExtraDataSyncSystem(eventBus, logger));
+        SyncSystemGroup.Add(new DroppedItemExtraDataSyncSystem(eventBus, dynamicFormRegistry, logger));
         SyncSystemGroup.Add(new ContainerItemsSyncSystem(eventBus, dynamicFormRegistry, logger));
         SyncSystemGroup.Add(new FloraSyncSystem(eventBus, logger));
         SyncSystemGroup.Add(new LockSyncSystem(eventBus, logger));

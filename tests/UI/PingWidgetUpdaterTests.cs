@@ -31,6 +31,12 @@ public unsafe class PingWidgetUpdaterTests
     {
         public event Action<int>? OnPingUpdated;
 
+        public BraviLor.Api.Async.Scheduler Scheduler { get; } = new(NullLogger.Instance);
+
+        public ReadOnlyMemory<CellId>? RequestedActiveCells => null;
+
+        public void RequestSetActiveCells(IEnumerable<CellId> cells) { }
+
         public void Measure(int pingMs) => OnPingUpdated?.Invoke(pingMs);
     }
 

@@ -156,7 +156,8 @@ internal class ClientOblivionMpArchetypeRegistration : IArchetypeRegistration, I
         DroppedItemArchetype = world.RegisterArchetype(GetServerDroppedItemArchetype()
             .Add<MappingComponent<nint>>()
             .Add<LocalRefIdComponent>()
-            .Add<LocalSyncedComponent>());
+            .Add<LocalSyncedComponent>()
+            .Add<LocalDroppedItemExtraDataComponent>());
 
         FurnitureArchetype = world.RegisterArchetype(GetServerFurnitureArchetype()
             .Add<MappingComponent<nint>>()

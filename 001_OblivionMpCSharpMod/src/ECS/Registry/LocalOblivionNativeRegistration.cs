@@ -26,5 +26,6 @@ internal class LocalOblivionNativeRegistration : INativeComponentRegistration
         registry.RegisterComponent(default(LocalEquipmentComponent));
         registry.RegisterComponent(default(LocalAiIntentComponent));
         registry.RegisterComponent(default(LocalContainerItemsComponent));
+        registry.RegisterComponent(default(LocalDroppedItemExtraDataComponent));
     }
 }

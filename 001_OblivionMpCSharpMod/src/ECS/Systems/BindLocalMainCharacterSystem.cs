@@ -17,6 +17,7 @@ namespace OblivionMpCSharpMod.ECS.Systems;
 internal partial class BindLocalMainCharacterSystem : BaseSystem
 {
     private readonly ClientState _clientState;
+    private readonly OblivionMpEntityActorState _entityActorState;
     private readonly OblivionMpPlayerState _playerState;
     private readonly OblivionMpEventBus _eventBus;
     private readonly ApiMaskHelper _apiMask;
@@ -79,5 +80,33 @@ internal partial class BindLocalMainCharacterSystem : BaseSystem
 
         // Runs on every update once the pawn is bound, not just once.
         ReportApplied(localMainCharacter);
+    }
+
+    /// <summary>
+    /// The game is told which entity the pawn stands for, and the entity records the pawn and its
+    /// ref id, the same pair SyncLocalMainCharacterEntitySystem keeps current afterwards.
+    /// </summary>
+    private void Bind(MainCharacterEntity localMainCharacter, nint localPawn)
+    {
+        var refId = _entityActorState.GetLocalPlayerRefId();
+        _entityActorState.SetEntityActor(localMainCharacter.Entity, localPawn, refId, false);
+        localMainCharacter.SetPawn(localPawn, refId);
+        _logger.LogInformation("Bound the local main character to pawn {Pawn:X} (ref id {RefId:X})", localPawn, refId);
+    }
+
+    /// <summary>
+    /// A loaded game replaces the character's state in the game wholesale. Once the pawn is bound,
+    /// every networked component of the character is marked, so the next send reports the state
+    /// the game applied, including values equal to those sent before the load.
+    /// </summary>
+    private void ReportApplied(MainCharacterEntity localMainCharacter)
+    {
+        if (!_pendingGameLoad) {
+            return;
+        }
+
+        _pendingGameLoad = false;
+        _apiMask.MarkFromApi(localMainCharacter.Entity, NetworkedComponentMask.All);
+        _logger.LogDebug("Reported the loaded game's state of the local main character");
     }
 }

@@ -30,6 +30,9 @@ internal partial class CellActorSyncSystem : QuerySystem<RefIdComponent, LocalSy
     private ulong tickCounter;
     private readonly OblivionMpEventBus _eventBus;
     private readonly ILogger _logger;
+    private readonly TesUeRegistry _tesUeRegistry;
+    private readonly OblivionMpEntityActorState _entityActorState;
+    private readonly CellDiscoveryManager _cellDiscovery;
     private readonly DynamicFormRegistry _dynamicFormRegistry;
     private readonly ClientOwnershipManager _clientOwnership;
     private readonly ClientOblivionMpArchetypeRegistration _archetypes;
@@ -332,6 +335,23 @@ internal partial class CellActorSyncSystem : QuerySystem<RefIdComponent, LocalSy
         }
     }
     
+    /// <summary>
+    /// Whether another entity already holds the actor, so two entities never drive one actor. Warned
+    /// about once per entity, until it links or leaves.
+    /// </summary>
+    private bool IsPawnTaken(nint pawn, Entity entity, in MetadataComponent metadataComp, uint refId) {
+        foreach (var holder in _entitiesByPawn[pawn]) {
+            if (holder == entity) continue;
+            if (_pawnTakenWarned.Add(metadataComp.NetId))
+                _logger.LogWarning("Actor 0x{Pawn:X} of refId={RefId:X} is held by entity {Holder}, not linking entity {NetId} to it.",
+                    pawn, refId, holder, metadataComp.NetId);
+            return true;
+        }
+
+        _pawnTakenWarned.Remove(metadataComp.NetId);
+        return false;
+    }
+
     private static uint GetLocalRefId(Entity entity) {
         return entity.HasComponent<LocalRefIdComponent>() ? entity.GetComponent<LocalRefIdComponent>().RefId : 0;
     }

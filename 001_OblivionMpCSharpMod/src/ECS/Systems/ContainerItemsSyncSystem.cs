@@ -6,14 +6,15 @@ using OblivionMpCSharpMod.ECS.Values;
 using OblivionMpCSharpMod.Interop.Systems;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;
+using BraviLor.Native;
 using BraviLor.Native.Container;
 using Microsoft.Extensions.Logging;
 
 namespace OblivionMpCSharpMod.ECS.Systems;
 
 /// <summary>
-/// Rebuilds each container's local item list from the synced items, with form ids translated to
-/// local ones, before the native pass.
+/// Rebuilds each container's local item list from the synced items, with form and poison ids
+/// translated to local ones, before the native pass.
 /// </summary>
 internal class ContainerItemsSyncSystem : NativeQuerySystem<MetadataComponent,
     LocalRefIdComponent,
@@ -26,6 +27,14 @@ internal class ContainerItemsSyncSystem : NativeQuerySystem<MetadataComponent,
     /// Reused for every entity and cleared before each one, to avoid an allocation per container.
     /// </summary>
     private NativeList<LocalInventoryEntry> _localItems;
+
+    public ContainerItemsSyncSystem(OblivionMpEventBus eventBus, DynamicFormRegistry dynamicFormRegistry, ILogger logger)
+        : base(logger) {
+        _eventBus = eventBus;
+        _dynamicFormRegistry = dynamicFormRegistry;
+        _logger = logger;
+        _localItems = new NativeList<LocalInventoryEntry>(GameMemory.Instance);
+    }
 
     protected override void OnUpdateGroup() {
         if (_eventBus.IsGameplayLevel)
@@ -70,6 +79,11 @@ internal class ContainerItemsSyncSystem : NativeQuerySystem<MetadataComponent,
         switch (lookup) {
             case DynamicFormLookupResult.Materialized:
                 localEntry.FormId = localFormId;
+                // A poison not here (yet) is left off; the item itself is kept.
+                localEntry.Poison = !entry.Poison.Equals(default) &&
+                    _dynamicFormRegistry.TryGetLocalFormId(entry.Poison, out var poison) == DynamicFormLookupResult.Materialized
+                        ? poison
+                        : 0;
                 return true;
             case DynamicFormLookupResult.Materializing:
                 _logger.LogDebug("Dynamic form {NetworkFormId} is still being materialized here, dropping a container item", entry.FormId);

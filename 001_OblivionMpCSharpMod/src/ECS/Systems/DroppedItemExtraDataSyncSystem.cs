@@ -10,7 +10,8 @@ using BraviLor.Relay.Common.Oblivion.ECS.Values;
 namespace OblivionMpCSharpMod.ECS.Systems;
 
 /// <summary>
-/// Keeps a dropped item's extra data in sync: the networked poison's form ID is swapped for the local form ID.
+/// Passes a dropped item's extra data and stack count to the game during gameplay levels, with the
+/// networked poison's form ID swapped for the local form ID.
 /// </summary>
 internal class DroppedItemExtraDataSyncSystem : NativeQuerySystem<
     MetadataComponent,
@@ -22,6 +23,14 @@ internal class DroppedItemExtraDataSyncSystem : NativeQuerySystem<
     private readonly OblivionMpEventBus _eventBus;
     private readonly DynamicFormRegistry _dynamicForms;
     private readonly ILogger _logger;
+
+    public DroppedItemExtraDataSyncSystem(OblivionMpEventBus eventBus, DynamicFormRegistry dynamicForms, ILogger logger)
+        : base(logger)
+    {
+        _eventBus = eventBus;
+        _dynamicForms = dynamicForms;
+        _logger = logger;
+    }
 
     protected override void OnUpdateGroup()
     {

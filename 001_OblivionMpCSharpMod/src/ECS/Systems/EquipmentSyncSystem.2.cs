@@ -18,7 +18,8 @@ namespace OblivionMpCSharpMod.ECS.Systems;
 
 /// <summary>
 /// Copies equipment between the networked component and the local game-side component in both
-/// directions during gameplay. Items whose forms cannot be resolved are dropped rather than sent or
+/// directions during gameplay, each item's form and poison and the weapon's poison swapped between
+/// network and local form ids. Items whose forms cannot be resolved are dropped rather than sent or
 /// applied.
 /// </summary>
 internal class EquipmentSyncSystem(
@@ -153,6 +154,11 @@ internal class EquipmentSyncSystem(
         }
 
         localEntry.FormId = localFormId;
+        // A missing or unresolvable poison becomes 0 while the item itself is kept.
+        localEntry.Poison = entry.Poison.Equals(default) ||
+            !TryResolveIncomingFormId(entry.Poison, out var poison, "the applied poison")
+                ? 0
+                : poison;
         return true;
     }
 
@@ -181,6 +187,11 @@ internal class EquipmentSyncSystem(
         }
 
         entry.FormId = clientNetworkFormId;
+        // An unresolvable poison is sent as default; the item still goes out.
+        entry.Poison = localEntry.Poison == 0 ||
+            !TryPrepareOutgoingFormId(localEntry.Poison, out var poison, "the applied poison")
+                ? default
+                : poison;
         return true;
     }
 

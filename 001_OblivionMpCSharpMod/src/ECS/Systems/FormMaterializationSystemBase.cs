@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.Interop.Systems;
@@ -19,6 +20,7 @@ internal abstract class FormMaterializationSystemBase<TFormComponent>
     /// <summary>
     /// Handed to native code by value, so it holds only an unmanaged function pointer.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     public struct ManagedBinding
     {
         public unsafe delegate* unmanaged[Cdecl]<RawEntity, uint, void> SetFormId;

@@ -1,5 +1,6 @@
 using System.IO;
 using Friflo.Engine.ECS;
+using Friflo.Engine.ECS.Systems;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.GameEvents;
@@ -33,6 +34,11 @@ internal class LoadOrderCheckSystem(
     /// </summary>
     private bool _checked;
 
+    /// <summary>
+    /// The plugin list read for the check: the game's own unless set otherwise, as a test does.
+    /// </summary>
+    internal string PluginsFile { get; init; } = PluginsPath();
+
     protected override void OnUpdate()
     {
         if (_checked || !eventBus.IsGameplayLevel)
@@ -62,7 +68,7 @@ internal class LoadOrderCheckSystem(
             server.Add(loadOrder.GetPlugins(i).ToManaged());
         }
 
-        var pluginsPath = PluginsPath();
+        var pluginsPath = PluginsFile;
         if (!File.Exists(pluginsPath))
         {
             logger.LogWarning("No {File} at {Path}, the plugin order cannot be checked against the server's",

@@ -101,6 +101,44 @@ internal abstract class LocalPlayerCharacterFormSyncSystemBase<TEntry> : BaseSys
     }
 
     /// <summary>
+    /// Each gameplay update, once the local main character stands for a pawn, the game lists the
+    /// local player's dynamic forms. A form whose local id no entity carries yet gets its networked
+    /// entity; a form already known, made here earlier or materialized from another player's, is
+    /// left as it is.
+    /// </summary>
+    protected override unsafe void OnUpdateGroup()
+    {
+        if (!_eventBus.IsGameplayLevel)
+        {
+            return;
+        }
+
+        if (_playerState.LocalMainCharacter is not { HasPawn: true })
+        {
+            return;
+        }
+
+        _entries.Clear();
+        _effects.Clear();
+        fixed (NativeList<TEntry>* entries = &_entries)
+        fixed (NativeList<MagicEffectEntry>* effects = &_effects)
+        {
+            _binding.ReadLocalPlayerForms(_binding.Target, entries, effects);
+        }
+
+        for (var i = 0; i < _entries.Count; i++)
+        {
+            var localFormId = GetLocalFormId(_entries[i]);
+            if (_formEntitiesByFormId[localFormId].Count > 0)
+            {
+                continue;
+            }
+
+            CreateFormEntity(localFormId, _entries[i]);
+        }
+    }
+
+    /// <summary>
     /// The entity is created with only the form id component; the archetype supplies the form
     /// component that ApplyFormData then fills in.
     /// </summary>

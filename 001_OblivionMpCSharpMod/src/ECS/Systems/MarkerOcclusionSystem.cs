@@ -43,4 +43,13 @@ internal class MarkerOcclusionSystem : BaseSystem, INativeBindable<MarkerOcclusi
         binding.EnsureValid();
         _binding = binding;
     }
+
+    /// <summary>
+    /// The game does the occlusion work itself; it is called once per update with the seconds since
+    /// the previous one.
+    /// </summary>
+    protected override unsafe void OnUpdateGroup()
+    {
+        _binding.Update(_binding.Target, Tick.DeltaTime);
+    }
 }

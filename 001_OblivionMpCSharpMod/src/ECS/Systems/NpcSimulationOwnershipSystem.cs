@@ -1,22 +1,19 @@
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Friflo.Engine.ECS;
 using Friflo.Engine.ECS.Query;
 using Friflo.Engine.ECS.Systems;
 using Microsoft.Extensions.Logging;
-using OblivionMpCSharpMod.Attributes;
 using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.ECS.Registry;
 using OblivionMpCSharpMod.ECS.Values;
 using BraviLor.Api.Attributes;
 using BraviLor.Api.ECS.Components;
-using BraviLor.Api.ECS.Components.Mapping;
 using BraviLor.Api.ECS.Worlds;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.Client;
 using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.Api.Multiplayer.ECS.Values;
-using BraviLor.Api.Multiplayer.Relay.ECS.Actions;
-using BraviLor.Api.SimpleMultiplayer.ECS.Values;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;
 using BraviLor.SDK.Client.Relay.State;
@@ -28,9 +25,11 @@ namespace OblivionMpCSharpMod.ECS.Systems;
 /// <summary>
 /// Tracks the characters spawned here and the npcs that took a load door: copies of npcs that
 /// followed another player or left on their own are disabled, and door followers that stand in the
-/// local player's cell with no entity are announced to the relay.
+/// local player's cell with no entity are announced to the relay. Each npc linked to an actor is
+/// simulated by the game of the client that owns it and driven by the network in the others.
 /// </summary>
-internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataComponent, MappingComponent<IntPtr>, LocalRefIdComponent, LocalSyncedComponent> {
+internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataComponent, MappingComponent<IntPtr>, LocalRefIdComponent, LocalSyncedComponent>,
+    INativeBindable<NpcSimulationOwnershipSystem.NativeBinding> {
     /// <summary>
     /// Stays default until BindNative is called, and OnUpdate does nothing while it is.
     /// </summary>
@@ -83,6 +82,11 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
     /// Every character currently spawned, owned or not.
     /// </summary>
     private readonly Query<MetadataComponent, MainCharacterComponent, LocalRefIdComponent> _characters;
+    /// <summary>
+    /// The area the door followers were first looked for in, after the door; null while none wait.
+    /// Leaving it means they can no longer stand where the player is.
+    /// </summary>
+    private AreaId? _doorFollowersArea;
     private CellId _localPlayerCell;
     private bool _localPlayerCellKnown;
     private int _localTransitionsThisTick;
@@ -248,6 +252,7 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
         if (_doorFollowers.Count == 0 || !_localPlayerCellKnown || _clientState.CurrentAreaId is not
                 { } areaId)
             return;
+        _doorFollowersArea = areaId;
         _followersSent.Clear();
         foreach ((var localRefId, var npcRefId) in _doorFollowers) {
             // An npc that already has a server refId is settled and is removed without an
@@ -269,6 +274,82 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
         // Removal happens after the loop because a dictionary cannot be modified while it is
         // enumerated.
         foreach (var sent in _followersSent) _doorFollowers.Remove(sent);
+    }
+
+    /// <summary>
+    /// Forgets the door followers once the player left the area they were looked for in: they went
+    /// through the door with the player and are not where the player is now.
+    /// </summary>
+    private void ForgetDoorFollowersOnAreaLeave() {
+        if (_doorFollowers.Count == 0) {
+            _doorFollowersArea = null;
+            return;
+        }
+        if (_doorFollowersArea is not { } area || _clientState.CurrentAreaId == area) return;
+        Logging.Logging.LogInformation(
+            $"Left {area} with {_doorFollowers.Count} door follower(s) not announced, forgetting them");
+        _doorFollowers.Clear();
+        _doorFollowersArea = null;
+    }
+
+    /// <summary>
+    /// Takes what the game saw at load doors since the last update and tells the server. Npcs are
+    /// named by their server refId where they have one, as the server knows them.
+    /// </summary>
+    private unsafe void SendDoorResults() {
+        DoorResult result;
+        while (_binding.TakeDoorResult(_binding.Target, &result) != 0) {
+            var npcRefId = _serverRefIdByLocalRefId.GetValueOrDefault(result.RefId, result.RefId);
+            switch (result.Kind) {
+                case DoorResultKind.FollowedLocalPlayer:
+                    Logging.Logging.LogInformation($"Npc refId={npcRefId:X8} took the load door after us");
+                    _relayClient.Scheduler.Schedule(static (_, rpc, refId) => rpc.SendNpcFollowedThroughDoor(refId), _rpc, npcRefId);
+                    // Announced again once it stands in our new cell, if no entity has it by then.
+                    _doorFollowers[result.RefId] = npcRefId;
+                    break;
+                case DoorResultKind.LeftOnOwn:
+                    var destination = CellOf(result.Destination);
+                    Logging.Logging.LogInformation($"Npc refId={npcRefId:X8} left through a load door to {destination}");
+                    _relayClient.Scheduler.Schedule(static (_, rpc, refId, cell) => rpc.SendNpcLeftThroughDoor(refId, cell), _rpc, npcRefId, destination);
+                    break;
+                case DoorResultKind.StayedBehind:
+                    _relayClient.Scheduler.Schedule(static (_, rpc, refId) => rpc.SendNpcStayedBehind(refId), _rpc, npcRefId);
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(result.Kind), result.Kind, "Unhandled door result kind.");
+            }
+        }
+    }
+
+    /// <summary>
+    /// One entity in scope: its door state is followed, its server refId remembered, and a linked
+    /// npc is simulated here when this client owns it and driven by the network otherwise.
+    /// </summary>
+    private unsafe void CheckSpawnedEntity(ref MetadataComponent meta, ref MappingComponent<IntPtr> mapping,
+        ref LocalRefIdComponent localRefId, ref LocalSyncedComponent synced, Entity entity) {
+        TrackFollowerOfAnotherPlayer(entity);
+
+        if (localRefId.RefId == 0u) return;
+        if (entity.TryGetComponent(out RefIdComponent refId) && refId.RefId != 0u)
+            _serverRefIdByLocalRefId[localRefId.RefId] = refId.RefId;
+
+        // Only an npc linked to its actor has AI for a game to run.
+        if (!synced.IsSynced || mapping.GameObject == IntPtr.Zero || !entity.HasComponent<AiStateComponent>()) return;
+
+        var simulateHere = _clientOwnership.OwnsEntity(meta);
+        // Read before the switch: the copy mirrored its simulator's fight, and the switch starts its
+        // AI anew.
+        var combatTarget = simulateHere ? _binding.GetCombatTarget(_binding.Target, mapping.GameObject) : 0u;
+        if (_binding.SetMode(_binding.Target, mapping.GameObject, simulateHere ? 1 : 0) == 0 || !simulateHere) return;
+
+        _localTransitionsThisTick++;
+        Logging.Logging.LogInformation(
+            $"Npc refId={localRefId.RefId:X8} is simulated here now ({_localTransitionsThisTick} this tick)");
+        // A fight against a player goes on here; one against an npc is left to the AI.
+        if (combatTarget != 0u && _characterByRefId.TryGetValue(combatTarget, out var character)) {
+            Logging.Logging.LogInformation($"Npc refId={localRefId.RefId:X8} keeps fighting character {character}");
+            _binding.StartCombat(_binding.Target, mapping.GameObject, combatTarget);
+        }
     }
 
     protected override void OnUpdate() {
@@ -298,8 +379,38 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
         SendArrivedDoorFollowers();
     }
 
+    /// <summary>What an npc did at a load door, as the game reports it.</summary>
+    public enum DoorResultKind {
+        /// <summary>It went through after the local player.</summary>
+        FollowedLocalPlayer = 1,
+        /// <summary>It went through on its own, to <see cref="DoorResult.Destination"/>.</summary>
+        LeftOnOwn = 2,
+        /// <summary>It was at the door with the local player and did not go.</summary>
+        StayedBehind = 3,
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct DoorResult {
+        /// <summary>The npc's local refId.</summary>
+        public uint RefId;
+        public DoorResultKind Kind;
+        /// <summary>Set for <see cref="DoorResultKind.LeftOnOwn"/>.</summary>
+        public DoorDestination Destination;
+    }
+
     [DeriveNativeBinding]
-    public partial struct NativeBinding {
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe partial struct NativeBinding {
+        public void* Target;
+        /// <summary>(target, actor, 1 to simulate here or 0 to follow the network): nonzero when the mode changed.</summary>
+        public delegate* unmanaged[Cdecl]<void*, nint, int, int> SetMode;
+        /// <summary>(target, actor): the refId the actor fights, 0 for none.</summary>
+        public delegate* unmanaged[Cdecl]<void*, nint, uint> GetCombatTarget;
+        /// <summary>(target, actor, refId to fight).</summary>
+        public delegate* unmanaged[Cdecl]<void*, nint, uint, void> StartCombat;
+        /// <summary>Takes the oldest door result in the game's outbox; nonzero when there was one.</summary>
+        public delegate* unmanaged[Cdecl]<void*, DoorResult*, int> TakeDoorResult;
+
         public unsafe bool IsValid =>
             (nint)Target != 0 &&
             (nint)SetMode != 0 &&

@@ -1,5 +1,4 @@
 using Friflo.Engine.ECS;
-using Friflo.Engine.ECS.Codecs;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.Interop;

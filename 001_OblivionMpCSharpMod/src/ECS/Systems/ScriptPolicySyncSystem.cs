@@ -59,4 +59,41 @@ internal class ScriptPolicySyncSystem : QuerySystem<LocalRefIdComponent, ScriptP
         binding.EnsureValid();
         _binding = binding;
     }
+
+    /// <summary>
+    /// The game gets the whole set every update and applies it at once, so an override the server
+    /// dropped stops applying on the next update. Entities with no game object here (ref id 0) have
+    /// nothing to apply to and are left out; overrides past the buffer's 64 are dropped and logged.
+    /// </summary>
+    protected override unsafe void OnUpdate()
+    {
+        var count = 0;
+        var dropped = 0;
+        Query.ForEachEntity((ref LocalRefIdComponent refId, ref ScriptPolicyComponent policy, Entity _) =>
+        {
+            if (refId.RefId == 0)
+            {
+                return;
+            }
+
+            if (count == _overrides.Length)
+            {
+                dropped++;
+                return;
+            }
+
+            _overrides[count++] = new ScriptPolicyOverride { RefId = refId.RefId, Policy = policy.Policy };
+        });
+
+        if (dropped > 0)
+        {
+            _logger.LogWarning("{Dropped} script policy override(s) past the first {Count} were not sent to the game",
+                dropped, _overrides.Length);
+        }
+
+        fixed (ScriptPolicyOverride* overrides = _overrides)
+        {
+            _binding.SetOverrides(_binding.Target, overrides, count);
+        }
+    }
 }

@@ -1,4 +1,4 @@
-using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Friflo.Engine.ECS.Query;
 using Friflo.Engine.ECS.Systems;
 using OblivionMpCSharpMod.ECS.Registry;
@@ -18,7 +18,7 @@ namespace OblivionMpCSharpMod.ECS.Systems;
 /// Publishes the local player's level on the locally owned main characters, and pushes the session's
 /// scaling policy into the game.
 /// </summary>
-internal partial class SessionScalingSystem : BaseSystem {
+internal partial class SessionScalingSystem : BaseSystem, INativeBindable<SessionScalingSystem.NativeBinding> {
     NativeBinding _binding;
     readonly ClientOwnershipManager _clientOwnership;
     /// <summary>
@@ -51,6 +51,27 @@ internal partial class SessionScalingSystem : BaseSystem {
     }
 
     /// <summary>
+    /// Only the locally owned characters are written: the other players' levels arrive from their
+    /// own clients.
+    /// </summary>
+    private unsafe void PublishLocalLevel() {
+        var level = _binding.GetLocalPlayerLevel(_binding.Target);
+        _characters.ForEachEntity((ref metadata, ref mainCharacter, ref levelComponent, entity) => {
+            if (_clientOwnership.OwnsEntity(metadata)) levelComponent.Level = level;
+        });
+    }
+
+    /// <summary>
+    /// Pushed every update, as the other sync systems do. Without a session entity (not connected,
+    /// or the session not yet received) the game is told scaling is off.
+    /// </summary>
+    private unsafe void PushScalingActive() {
+        var active = false;
+        _session.ForEachEntity((ref scaling, entity) => active = IsScalingActive(scaling.Policy));
+        _binding.SetScalingActive(_binding.Target, active ? 1 : 0);
+    }
+
+    /// <summary>
     /// A policy value outside Off and Scaled throws, so a new policy must be added here before the
     /// relay can send it.
     /// </summary>
@@ -61,7 +82,20 @@ internal partial class SessionScalingSystem : BaseSystem {
     };
 
     [DeriveNativeBinding]
-    public partial struct NativeBinding {
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe partial struct NativeBinding {
+        public void* Target;
+
+        /// <summary>
+        /// The local player's level in the game.
+        /// </summary>
+        public delegate* unmanaged[Cdecl]<void*, ushort> GetLocalPlayerLevel;
+
+        /// <summary>
+        /// (target, active): 1 scales the world to the players' levels, 0 leaves it as the game has it.
+        /// </summary>
+        public delegate* unmanaged[Cdecl]<void*, int, void> SetScalingActive;
+
         public unsafe bool IsValid =>
             (nint)Target != 0 &&
             (nint)GetLocalPlayerLevel != 0 &&

@@ -23,4 +23,11 @@ internal sealed class SpellFormMaterializationSystem : FormMaterializationSystem
     {
         SetFormIdFromNative(entity, formId);
     }
+
+    /// <summary>
+    /// An UnmanagedCallersOnly method cannot live in the generic base, so this class hands over its
+    /// own entry.
+    /// </summary>
+    protected override unsafe delegate* unmanaged[Cdecl]<RawEntity, uint, void> SetFormIdEntry =>
+        &SetFormIdFromNativeEntry;
 }

@@ -8,7 +8,6 @@ using Friflo.Engine.ECS;
 using Friflo.Engine.ECS.Systems;
 using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.Logging;
-using OblivionMpCSharpMod.ServerConnection;
 using OblivionMpCSharpMod.State;
 using BraviLor.Api.Attributes;
 using BraviLor.Api.ECS.Components;
@@ -28,10 +27,72 @@ namespace OblivionMpCSharpMod.ECS.Systems;
 /// <summary>
 /// Announces this client's summons and brings the matching copies other clients
 /// render back onto the actors this client has persisted.
+/// <para>
+/// A summon that follows a player can later move to that player's cell through a travel point: it
+/// then changes cell while staying the same entity, with the same request id and the same master.
+/// Each summon is therefore known by its net id together with the actor it was claimed on, so one
+/// that moved cell is claimed again on its new actor.
+/// </para>
 /// </summary>
 internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, SummonedByComponent,
-    MappingComponent<nint>, LocalRefIdComponent>
+    MappingComponent<nint>, LocalRefIdComponent>, INativeBindable<SummonRequestSystem.NativeBinding>
 {
+    private readonly ClientState _clientState;
+    private readonly ClientOwnershipManager _clientOwnership;
+    private readonly OblivionMpEventBus _eventBus;
+    private readonly OblivionMpEntityActorState _entityActorState;
+    private readonly RpcHandlers _rpc;
+    private readonly IRelayClient _relayClient;
+    private readonly ArchetypeQuery<LocalRefIdComponent, RefIdComponent> _actors;
+    private readonly ArchetypeQuery<MetadataComponent, MainCharacterComponent, ParentCellComponent> _characters;
+    private readonly ArchetypeQuery<MetadataComponent, MainCharacterComponent, LocalRefIdComponent> _puppets;
+
+    /// <summary>
+    /// Other players' summons this client simulates, by net id, with the local refId of the actor the
+    /// game took as the summon; a summon that moved cell shows up on another actor and is claimed again.
+    /// </summary>
+    private readonly Dictionary<NetworkId, uint> _claimedRefIdByNetId;
+
+    /// <summary>
+    /// Summons seen and summons owned in the current update, to let go of the copies that went away.
+    /// </summary>
+    private readonly HashSet<NetworkId> _ownedThisUpdate;
+    private readonly HashSet<NetworkId> _seenThisUpdate;
+
+    /// <summary>
+    /// Summons whose start hostility and target already take the player's anger,
+    /// until the copy goes away from this area.
+    /// </summary>
+    private readonly HashSet<NetworkId> _aggressionApplied;
+    private readonly List<NetworkId> _lost;
+
+    /// <summary>
+    /// This player's own summons in the current and the previous update, and those whose entity
+    /// went away while their actor is kept, by local refId.
+    /// </summary>
+    private readonly Dictionary<uint, OwnSummon> _ownSummonsSeen;
+    private readonly Dictionary<uint, OwnSummon> _ownSummonsLastUpdate;
+    private readonly Dictionary<uint, OwnSummonInTransit> _ownSummonsInTransit;
+    private readonly List<uint> _ownSummonsDone;
+
+    /// <summary>
+    /// Requests this client's game ended. An own summon of one is no longer followed; if its entity
+    /// is seen in a later update, the end is sent again, once per appearance of the entity
+    /// (<see cref="_endRepeated"/>). The ends of the current update went out already.
+    /// </summary>
+    private readonly HashSet<uint> _endedRequests;
+    private readonly HashSet<uint> _endedThisUpdate = [];
+    private readonly HashSet<NetworkId> _endRepeated;
+
+    /// <summary>
+    /// The area where the summons under <see cref="_ownSummonsLastUpdate"/> were
+    /// followed, to give up on a summon that does not come back in that area.
+    /// </summary>
+    private AreaId? _ownSummonsArea;
+
+    /// <summary>Stays default until BindNative is called, and OnUpdate does nothing while it is.</summary>
+    private NativeBinding _binding;
+
     public SummonRequestSystem(ClientState clientState, ClientOwnershipManager clientOwnership,
         OblivionMpEventBus eventBus, OblivionMpEntityActorState entityActorState, Store world,
         RpcHandlers rpc, IRelayClient relayClient)
@@ -105,6 +166,16 @@ internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, Summ
             {
                 BringPlayerSummon(entity, localRefId, meta.NetId, summonedBy);
             }
+            else if (_endedRequests.Contains(summonedBy.RequestId))
+            {
+                // The summon ended here but its entity is still around later: the end may not have
+                // reached the server, so it goes once more.
+                if (_endRepeated.Add(meta.NetId) && !_endedThisUpdate.Contains(summonedBy.RequestId))
+                {
+                    SendSummonEnded(summonedBy.RequestId);
+                }
+                return;
+            }
             else
             {
                 TrackOwnSummon(entity, localRefId, summonedBy.RequestId);
@@ -126,6 +197,135 @@ internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, Summ
         // place.
         binding.EnsureValid();
         _binding = binding;
+    }
+
+    /// <summary>
+    /// Takes the summons the game started since the last update and asks the server to hold them,
+    /// in the local player's cell. The local player's summon goes by the player, an npc's by the
+    /// refId the server knows the npc by.
+    /// </summary>
+    private unsafe void SendRequests()
+    {
+        SummonRequestEvent request;
+        while (_binding.TakeRequest(_binding.Target, &request) != 0)
+        {
+            // Without an area or a cell there is nowhere to put the summon; it stays local only.
+            if (_clientState.CurrentAreaId is not { } area || !TryGetLocalPlayerCell(out CellId localCell))
+            {
+                Logging.Logging.LogWarning($"Summon request {request.Request.RequestId} of refId={request.MasterRefId:X8} " +
+                    $"came with no area or cell for the local player, not sent");
+                continue;
+            }
+
+            bool byLocalPlayer = _clientState.LocalPlayerId is not null
+                && request.MasterRefId == _entityActorState.GetLocalPlayerRefId();
+            PlayerId masterPlayer = byLocalPlayer ? _clientState.LocalPlayerId!.Value : PlayerId.Invalid;
+            uint masterRefId = byLocalPlayer ? 0 : ServerRefIdOf(request.MasterRefId);
+            FullCellId cell = new FullCellId(area, localCell);
+            SummonRequestData data = request.Request;
+            Logging.Logging.LogInformation($"Summon request {data.RequestId}: refId={request.SummonRefId:X8} " +
+                $"by {(byLocalPlayer ? masterPlayer.ToString() : $"refId={masterRefId:X8}")} in {cell}");
+            _relayClient.Scheduler.Schedule(_ => _rpc.SendSummonRequested(cell, masterPlayer, masterRefId, data));
+        }
+    }
+
+    /// <summary>
+    /// Takes the summons whose end the game saw since the last update, lets go of the actors kept
+    /// for them, and tells the server.
+    /// </summary>
+    private unsafe void SendEnded()
+    {
+        _endedThisUpdate.Clear();
+        uint requestId;
+        while (_binding.TakeEnded(_binding.Target, &requestId) != 0)
+        {
+            _endedRequests.Add(requestId);
+            _endedThisUpdate.Add(requestId);
+            ForgetOwnSummon(requestId);
+            SendSummonEnded(requestId);
+        }
+    }
+
+    /// <summary>
+    /// Other players' summons claimed here that this client no longer simulates, or whose entity
+    /// went away: the game lets go of them, and a later owner claims them on its own actor.
+    /// </summary>
+    private unsafe void ForgetLost()
+    {
+        _lost.Clear();
+        foreach (NetworkId netId in _claimedRefIdByNetId.Keys)
+        {
+            if (!_ownedThisUpdate.Contains(netId))
+            {
+                _lost.Add(netId);
+            }
+        }
+        foreach (NetworkId netId in _lost)
+        {
+            _claimedRefIdByNetId.Remove(netId, out uint localRefId);
+            if (_binding.Forget(_binding.Target, ServerRefIdOf(localRefId), localRefId) != 0)
+            {
+                Logging.Logging.LogInformation($"Summon {netId} refId={localRefId:X8} is no longer simulated here, let go of it");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Another player's summon that this client simulates is claimed from the game once per actor:
+    /// the game takes the actor as that player's summon, by its master here. The claim waits until
+    /// the master stands here.
+    /// </summary>
+    private unsafe void BringPlayerSummon(Entity entity, uint localRefId, NetworkId netId, in SummonedByComponent summonedBy)
+    {
+        if (localRefId == 0
+            || (_claimedRefIdByNetId.TryGetValue(netId, out uint claimed) && claimed == localRefId)
+            || LocalRefIdOfMaster(summonedBy) == 0)
+        {
+            return;
+        }
+
+        uint serverRefId = entity.GetComponent<RefIdComponent>().RefId;
+        nint actor;
+        if (_binding.Claim(_binding.Target, serverRefId, localRefId, &actor) == 0)
+        {
+            return;
+        }
+
+        _claimedRefIdByNetId[netId] = localRefId;
+        // The game may show the summon on another actor by its master; the entity follows it.
+        if (actor != 0 && actor != entity.GetComponent<MappingComponent<nint>>().GameObject)
+        {
+            entity.Set(new MappingComponent<nint>(actor));
+        }
+        Logging.Logging.LogInformation($"Summon {netId} refId={localRefId:X8} of {summonedBy.MasterPlayer} " +
+            $"(request {summonedBy.RequestId}) brought to its master here");
+    }
+
+    /// <summary>
+    /// A player's summon takes its player's side once per copy: the game sets its start hostility
+    /// and target after its master here. An npc's summon already fights on the npc's side.
+    /// </summary>
+    private unsafe void ApplyPlayerSummonAggression(uint serverRefId, uint localRefId, in MetadataComponent meta,
+        in SummonedByComponent summonedBy)
+    {
+        if (summonedBy.MasterPlayer == PlayerId.Invalid || localRefId == 0 || _aggressionApplied.Contains(meta.NetId))
+        {
+            return;
+        }
+
+        // Without its master here there is no side to take yet; tried again next update.
+        uint masterRefId = LocalRefIdOfMaster(summonedBy);
+        if (masterRefId == 0)
+        {
+            return;
+        }
+
+        AggressionLocationMode mode = summonedBy.MasterPlayer == _clientState.LocalPlayerId
+            ? AggressionLocationMode.LocalPlayer
+            : AggressionLocationMode.Puppet;
+        // The summon's entity does not carry the effect that made it, so 0 leaves the effect to the game.
+        _binding.ApplyPlayerSummonAggression(_binding.Target, serverRefId, localRefId, 0, masterRefId, mode);
+        _aggressionApplied.Add(meta.NetId);
     }
 
     private void SendSummonEnded(uint requestId)
@@ -431,62 +631,63 @@ internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, Summ
         return serverRefId;
     }
 
-    [DeriveNativeBinding]
-    public struct NativeBinding
+    /// <summary>An own summon as last seen: the refId the server knows it by and its request.</summary>
+    private struct OwnSummon
     {
+        public uint ServerRefId;
+        public uint RequestId;
+    }
+
+    /// <summary>
+    /// An own summon whose entity went away while its actor is kept, with the area it was lost in and
+    /// whether it was already reported to the server from another area.
+    /// </summary>
+    private struct OwnSummonInTransit
+    {
+        public uint ServerRefId;
+        public uint RequestId;
+        public AreaId? LostInArea;
+        public bool Reported;
+    }
+
+    [DeriveNativeBinding]
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct NativeBinding
+    {
+        public void* Target;
+
         /// <summary>
-        /// TakeRequest and TakeEnded use default bool marshalling, a four-byte BOOL, while Claim
-        /// and Forget return a one-byte bool. The native side must match each one.
+        /// Takes the oldest summon request in the game's outbox. Returns whether there was one, as
+        /// a four-byte BOOL, like TakeEnded; Claim and Forget return a one-byte bool. The native
+        /// side must match each one.
         /// </summary>
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public unsafe delegate bool TakeRequestHandler(nint ptr, [Out] SummonRequestEvent* ev);
+        public delegate* unmanaged[Cdecl]<void*, SummonRequestEvent*, int> TakeRequest;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public unsafe delegate bool TakeEndedHandler(nint ptr, [Out] uint* requestId);
+        /// <summary>Takes the oldest summon end in the game's outbox. Returns whether there was one.</summary>
+        public delegate* unmanaged[Cdecl]<void*, uint*, int> TakeEnded;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.I1)]
-        public unsafe delegate bool ClaimHandler(nint ptr, uint refId, uint localRefId, nint* outActor);
+        /// <summary>
+        /// (target, server refId, local refId, actor out): takes the actor as another player's summon
+        /// by its master; false while the game cannot.
+        /// </summary>
+        public delegate* unmanaged[Cdecl]<void*, uint, uint, nint*, byte> Claim;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.I1)]
-        public delegate bool ForgetHandler(nint ptr, uint refId, uint localRefId);
+        /// <summary>(target, server refId, local refId): lets go of a claimed summon and its record.</summary>
+        public delegate* unmanaged[Cdecl]<void*, uint, uint, byte> Forget;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public unsafe delegate void ApplyPlayerSummonAggressionHandler(nint ptr, uint refId,
-            uint localRefId, uint effectId, uint targetRefId,
-            AggressionLocationMode locationMode);
-
-        public nint Target { get; set; }
-
-        public TakeRequestHandler TakeRequest { get; set; }
-
-        public TakeEndedHandler TakeEnded { get; set; }
-
-        public ClaimHandler Claim { get; set; }
-
-        public ForgetHandler Forget { get; set; }
-
-        public ApplyPlayerSummonAggressionHandler ApplyPlayerSummonAggression { get; set; }
+        /// <summary>(target, server refId, local refId, effect id, master refId, where the master is).</summary>
+        public delegate* unmanaged[Cdecl]<void*, uint, uint, uint, uint, AggressionLocationMode, void> ApplyPlayerSummonAggression;
 
         /// <summary>
         /// Checked silently every update. EnsureValid is the throwing form used at bind time.
         /// </summary>
-        public bool IsValid
-        {
-            get
-            {
-                unsafe
-                {
-                    return Target != 0
-                        && TakeRequest != null
-                        && TakeEnded != null
-                        && Claim != null
-                        && Forget != null
-                        && ApplyPlayerSummonAggression != null;
-                }
-            }
-        }
+        public bool IsValid =>
+            Target != null
+            && TakeRequest != null
+            && TakeEnded != null
+            && Claim != null
+            && Forget != null
+            && ApplyPlayerSummonAggression != null;
 
         public void EnsureValid()
         {
@@ -495,15 +696,12 @@ internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, Summ
 
         public void EnsureValid(string path)
         {
-            unsafe
-            {
-                if (Target == 0) throw new InvalidOperationException(path + ".Target is null");
-                if (TakeRequest == null) throw new InvalidOperationException(path + ".TakeRequest is null");
-                if (TakeEnded == null) throw new InvalidOperationException(path + ".TakeEnded is null");
-                if (Claim == null) throw new InvalidOperationException(path + ".Claim is null");
-                if (Forget == null) throw new InvalidOperationException(path + ".Forget is null");
-                if (ApplyPlayerSummonAggression == null) throw new InvalidOperationException(path + ".ApplyPlayerSummonAggression is null");
-            }
+            if (Target == null) throw new InvalidOperationException(path + ".Target is null");
+            if (TakeRequest == null) throw new InvalidOperationException(path + ".TakeRequest is null");
+            if (TakeEnded == null) throw new InvalidOperationException(path + ".TakeEnded is null");
+            if (Claim == null) throw new InvalidOperationException(path + ".Claim is null");
+            if (Forget == null) throw new InvalidOperationException(path + ".Forget is null");
+            if (ApplyPlayerSummonAggression == null) throw new InvalidOperationException(path + ".ApplyPlayerSummonAggression is null");
         }
     }
 }

@@ -15,6 +15,18 @@ public unsafe struct NetworkedComponentMask
 
     private fixed ulong _bits[Words];
 
+    /// <summary>Every id up to <see cref="Capacity"/>.</summary>
+    public static NetworkedComponentMask All
+    {
+        get
+        {
+            var mask = new NetworkedComponentMask();
+            for (var i = 0; i < Words; i++)
+                mask._bits[i] = ulong.MaxValue;
+            return mask;
+        }
+    }
+
     public readonly bool Contains(NetworkedComponentId id)
         => id.RawValue < Capacity && (_bits[id.RawValue / 64] & (1UL << (id.RawValue % 64))) != 0;
 }

@@ -30,12 +30,10 @@ public class ClientNetworkedEntityState(Store world, ClientState state) : IClien
     /// <summary>An entity that belongs to no area, so it lives on while the player moves between areas.</summary>
     public Entity CreateGlobalEntity(ArchetypeId archetype, Action<EntityBuilder> build)
     {
-        if (!world.TryGetArchetype(archetype, out var componentTypes))
+        if (!world.TryGetArchetype(archetype, out _))
             throw new ArgumentException($"Archetype {archetype.RawValue} is not registered.", nameof(archetype));
 
-        var entity = world.CreateEntity();
-        foreach (var type in componentTypes)
-            _addDefault.MakeGenericMethod(type).Invoke(null, [entity]);
+        var entity = CreateWithDefaults(world, archetype);
         var owner = state.LocalPlayerId ?? PlayerId.Invalid;
         entity.Set(new MetadataComponent
         {
@@ -44,6 +42,18 @@ public class ClientNetworkedEntityState(Store world, ClientState state) : IClien
             Archetype = archetype,
         });
         build(new EntityBuilder(entity));
+        return entity;
+    }
+
+    /// <summary>An entity with the default value of each component of the archetype; an unknown archetype gives a bare entity.</summary>
+    internal static Entity CreateWithDefaults(Store world, ArchetypeId archetype)
+    {
+        var entity = world.CreateEntity();
+        if (world.TryGetArchetype(archetype, out var componentTypes))
+        {
+            foreach (var type in componentTypes)
+                _addDefault.MakeGenericMethod(type).Invoke(null, [entity]);
+        }
         return entity;
     }
 

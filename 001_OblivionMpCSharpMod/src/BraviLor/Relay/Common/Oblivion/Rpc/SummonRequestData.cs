@@ -62,8 +62,10 @@ public struct SummonRequestEvent
 
 /// <summary>
 /// How the game places a summoned creature's anger and target relative to its player in this
-/// area, the game's own number for it.
+/// area: after the local player, or after another player's character standing here.
 /// </summary>
 public enum AggressionLocationMode
 {
+    LocalPlayer = 0,
+    Puppet = 1,
 }

@@ -22,7 +22,10 @@ public abstract class ClientNetworkedStateSynchronizer : IHostedService
 {
     private readonly ClientEcsUpdateLoop _ecsLoop;
 
-    /// <summary>The other arguments are the replication services a synchronizer works with.</summary>
+    /// <summary>
+    /// The other arguments are the replication services a synchronizer works with. Owner changes
+    /// are applied in the receive step, which reports each to <see cref="OnOwnershipChanged"/>.
+    /// </summary>
     protected ClientNetworkedStateSynchronizer(
         INetworkedEntityManager netManager,
         IClientNetworkTime netTime,
@@ -37,6 +40,7 @@ public abstract class ClientNetworkedStateSynchronizer : IHostedService
         ILogger logger)
     {
         _ecsLoop = ecsLoop;
+        receiveSystem.OwnershipChanged += OnOwnershipChanged;
     }
 
     protected SystemGroup SyncSystemGroup { get; } = new();
