@@ -7,9 +7,43 @@ using System.Text;
 
 namespace GameHost;
 
-internal sealed class Game(TextWriter output)
+internal sealed class Game
 {
+    private readonly TextWriter _output;
     private readonly Dictionary<string, string> _shown = [];
+
+    /// <summary>The last line printed per binding path, so a call repeated each frame prints once.</summary>
+    private readonly Dictionary<string, string> _lastCall = [];
+
+    /// <summary>The actors spawned for the mod's entities: entity id to pawn and ref id.</summary>
+    private readonly Dictionary<int, (nint Pawn, uint RefId)> _actors = [];
+
+    private nint _nextPawn = 0x2000;
+
+    public Game(TextWriter output)
+    {
+        _output = output;
+        Answers["EntityActorState.GetLocalPlayerPawn"] = _ => PlayerPawn;
+        Answers["EntityActorState.GetLocalPlayerRefId"] = _ => PlayerRefId;
+        Answers["EntityActorState.StartSpawnEntityActor"] = args =>
+        {
+            var pawn = _nextPawn += 0x10;
+            _actors[EntityId(args[1])] = (pawn, (uint)args[2]!);
+            return null;
+        };
+        Answers["EntityActorState.SetEntityActor"] = args =>
+        {
+            _actors[EntityId(args[1])] = ((nint)args[2]!, (uint)args[3]!);
+            return null;
+        };
+        Answers["EntityActorState.GetEntityStatus"] = args => _actors.ContainsKey(EntityId(args[1])) ? 2 : 0;
+        Answers["EntityActorState.GetEntityActor"] = args => _actors.GetValueOrDefault(EntityId(args[1])).Pawn;
+        Answers["EntityActorState.GetEntityRefId"] = args => _actors.GetValueOrDefault(EntityId(args[1])).RefId;
+        Answers["EntityActorState.TryDespawnActorForEntity"] = args => _actors.Remove(EntityId(args[1])) ? 1 : 0;
+        Answers["EntityActorState.ClearEntityActor"] = args => _actors.Remove(EntityId(args[1]));
+        Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
+        Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
+    }
 
     /// <summary>Answers to calls that return something, by binding path; the rest answer default.</summary>
     public Dictionary<string, Func<object?[], object?>> Answers { get; } = [];
@@ -18,6 +52,13 @@ internal sealed class Game(TextWriter output)
     public Dictionary<string, object> PlayerValues { get; } = [];
 
     public nint PlayerPawn { get; set; } = 0x1000;
+    public uint PlayerRefId { get; set; } = 0x14;
+    public ushort PlayerLevel { get; set; } = 1;
+
+    /// <summary>Functions the mod handed the game to call back, by the binding path that received them.</summary>
+    public Dictionary<string, List<object?[]>> Received { get; } = [];
+
+    private static int EntityId(object? rawEntity) => (int)rawEntity!.GetType().GetField("Id")!.GetValue(rawEntity)!;
 
     /// <summary>Every call the mod makes into the game comes here.</summary>
     public object? OnCall(string path, Type[] parameters, object?[] args)
@@ -28,7 +69,18 @@ internal sealed class Game(TextWriter output)
             return null;
         }
 
-        output.WriteLine($"[game] {path}({string.Join(", ", args.Select((a, i) => Format(parameters[i], a)))})");
+        var line = $"[game] {path}({string.Join(", ", args.Select((a, i) => Format(parameters[i], a)))})";
+        if (_lastCall.GetValueOrDefault(path) != line)
+        {
+            _lastCall[path] = line;
+            _output.WriteLine(line);
+        }
+
+        if (parameters.Any(p => p.IsFunctionPointer))
+        {
+            (Received.TryGetValue(path, out var calls) ? calls : Received[path] = []).Add(args);
+        }
+
         return Answers.TryGetValue(path, out var answer) ? answer(args) : null;
     }
 
@@ -80,7 +132,7 @@ internal sealed class Game(TextWriter output)
             if (!_shown.TryGetValue(key, out var last) || last != shown)
             {
                 _shown[key] = shown;
-                output.WriteLine($"[game] {path}: entity {entity} {name} {shown}");
+                _output.WriteLine($"[game] {path}: entity {entity} {name} {shown}");
             }
         }
     }
@@ -121,6 +173,7 @@ internal sealed class Game(TextWriter output)
     }
 
     private static string Format(Type type, object? value) =>
+        value is nint text && text != 0 && type == typeof(char*) ? $"\"{Marshal.PtrToStringUni(text)}\"" :
         value is nint pointer && pointer != 0 && type.IsPointer && type.GetElementType() is { IsValueType: true } element &&
         element != typeof(void) && element != typeof(byte) && element != typeof(char)
             ? $"&{FormatFields(Marshal.PtrToStructure(pointer, element)!)}"

@@ -8,6 +8,8 @@ var options = Options.Parse(args);
 var output = Console.Out;
 var gameDir = Layout.Prepare(options);
 output.WriteLine($"[host] game folder {gameDir}");
+// The game runs in its folder, where the launcher leaves its hand-off file.
+Directory.SetCurrentDirectory(gameDir);
 
 var mod = new ModHost(Path.Combine(gameDir, "OblivionMpCSharpMod.dll"));
 var game = new Game(output);

@@ -55,6 +55,19 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                 case "set" when words.Length == 3 && words[1].Split('.') is [var component, var field]:
                     game.SetPlayerValue(ComponentType(component), field, words[2]);
                     break;
+                case "level" when words.Length == 2:
+                    var area = new Text256(words[1]);
+                    ((delegate* unmanaged[Cdecl]<nint, Text256, void>)Function("Area", "BeginPlay"))(Target("Area"), area);
+                    break;
+                case "endlevel":
+                    ((delegate* unmanaged[Cdecl]<nint, void>)Function("Area", "EndPlay"))(Target("Area"));
+                    break;
+                case "key" when words.Length >= 2:
+                    Press(words[1], words.Length > 2 ? words[2] : "None");
+                    break;
+                case "cef":
+                    Check("CefState", mod.Call("CefState", 0, 0));
+                    break;
                 case "call" when words.Length == 2:
                     Check(words[1], mod.Call(words[1], 0, 0));
                     break;
@@ -89,6 +102,47 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
 
         Check("DeInit", mod.Call("DeInit", 0, 0));
         Check("DisposeNativeTracker", mod.Call("DisposeNativeTracker", 0, 0));
+    }
+
+    /// <summary>Presses a key the mod bound, e.g. "R" or "F5 Control,Shift"; the mod says whether it handled it.</summary>
+    private void Press(string key, string modifiers)
+    {
+        var wanted = modifiers.Replace('+', ',');
+        foreach (var args in game.Received.GetValueOrDefault("OblivionInputHandler.BindKeydown") ?? [])
+        {
+            if (args[1]!.ToString() == key && Enum.Parse(args[2]!.GetType(), wanted).Equals(args[2]))
+            {
+                var handled = ((delegate* unmanaged[Cdecl]<byte>)(nint)args[4]!)();
+                output.WriteLine($"[host] key {key} {modifiers} -> handled {handled}");
+                return;
+            }
+        }
+
+        output.WriteLine($"[host] key {key} {modifiers} is not bound");
+    }
+
+    /// <summary>A function of the mod's managed binding, e.g. ("Area", "BeginPlay").</summary>
+    private nint Function(string member, string function)
+    {
+        var block = Managed!.GetType().GetField(member)!.GetValue(Managed)!;
+        return (nint)block.GetType().GetField(function)!.GetValue(block)!;
+    }
+
+    private nint Target(string member) => Function(member, "ManagedTarget");
+
+    /// <summary>A 256-byte inline UTF-8 string, laid out as the mod's own.</summary>
+    private struct Text256
+    {
+        private fixed byte _bytes[256];
+
+        public Text256(string text)
+        {
+            var utf8 = System.Text.Encoding.UTF8.GetBytes(text);
+            for (var i = 0; i < Math.Min(utf8.Length, 255); i++)
+            {
+                _bytes[i] = utf8[i];
+            }
+        }
     }
 
     private Type ComponentType(string name) =>
