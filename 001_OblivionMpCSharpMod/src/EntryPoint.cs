@@ -642,6 +642,89 @@ public static class EntryPoint
         public byte Blittable;
     }
 
+    /// <summary>
+    /// The registered native component at an index: its full name (UTF-16), managed size and
+    /// whether it is blittable, as NativeComponentLogger reports them. An index past the end
+    /// returns 1.
+    /// </summary>
+    public static unsafe int GetNativeComponentEntry(nint args, int sizeBytes)
+    {
+        if (sizeBytes != Marshal.SizeOf<NativeComponentEntryArgs>())
+        {
+            Logging.Logging.LogError("GetNativeComponentEntry arguments invalid size: C++ {Actual} != {Expected} C#",
+                sizeBytes, Marshal.SizeOf<NativeComponentEntryArgs>());
+            return 1;
+        }
+
+        var mem = new Memory(args, sizeBytes);
+        ref var p = ref mem.ReadRef<NativeComponentEntryArgs>();
+        var types = DI.Instance.NativeComponentRegistry.GetComponentTypes();
+        if (p.Index < 0 || p.Index >= types.Count)
+        {
+            Logging.Logging.LogError("GetNativeComponentEntry: no native component at index {Index}", p.Index);
+            return 1;
+        }
+
+        var type = types[p.Index];
+        fixed (char* name = p.Name)
+        {
+            p.NameLength = WriteUtf16(name, 2048, type.FullName!);
+        }
+
+        p.Size = SizeOfHelper.SizeOfType(type);
+        p.Blittable = (byte)(BlittableHelper.IsBlittable(type, null) ? 1 : 0);
+        return 0;
+    }
+
+    /// <summary>
+    /// The registered native component a native name stands for, by full name or by type name. A
+    /// name no component has returns 1.
+    /// </summary>
+    public static unsafe int ResolveNativeComponentName(nint args, int sizeBytes)
+    {
+        if (sizeBytes != Marshal.SizeOf<ResolveNativeComponentNameArgs>())
+        {
+            Logging.Logging.LogError("ResolveNativeComponentName arguments invalid size: C++ {Actual} != {Expected} C#",
+                sizeBytes, Marshal.SizeOf<ResolveNativeComponentNameArgs>());
+            return 1;
+        }
+
+        var mem = new Memory(args, sizeBytes);
+        ref var p = ref mem.ReadRef<ResolveNativeComponentNameArgs>();
+        string input;
+        fixed (char* name = p.InputName)
+        {
+            input = new string(name, 0, Math.Clamp(p.InputNameLength, 0, 2048));
+        }
+
+        var type = DI.Instance.NativeComponentRegistry.GetComponentTypes()
+            .FirstOrDefault(t => t.FullName == input || t.Name == input);
+        if (type == null)
+        {
+            Logging.Logging.LogError("ResolveNativeComponentName: no native component named {Name}", input);
+            p.OutputNameLength = 0;
+            return 1;
+        }
+
+        fixed (char* name = p.OutputName)
+        {
+            p.OutputNameLength = WriteUtf16(name, 2048, type.FullName!);
+        }
+
+        return 0;
+    }
+
+    private static unsafe int WriteUtf16(char* dest, int cap, string s)
+    {
+        var n = Math.Min(s.Length, cap);
+        for (var i = 0; i < n; i++)
+        {
+            dest[i] = s[i];
+        }
+
+        return n;
+    }
+
     public static int GetNativeComponentCount(nint args, int sizeBytes)
     {
         // Checked against the marshalled int size, which equals four bytes here.
@@ -812,6 +895,139 @@ public static class EntryPoint
         }
 
         return n;
+    }
+
+    /// <summary>
+    /// The catalogue entry at an index: the snippet's name and parameter types. An index past the
+    /// end reports Found = 0.
+    /// </summary>
+    public static unsafe int SnippetEntry(nint args, int sizeBytes)
+    {
+        if (sizeBytes != Marshal.SizeOf<SnippetEntryArgs>())
+        {
+            Logging.Logging.LogError("SnippetEntry invalid size: C++ {Actual} != {Expected} C#",
+                sizeBytes, Marshal.SizeOf<SnippetEntryArgs>());
+            return 1;
+        }
+
+        var mem = new Memory(args, sizeBytes);
+        ref var p = ref mem.ReadRef<SnippetEntryArgs>();
+        var catalog = Snippets.Catalog;
+        if (p.Index < 0 || p.Index >= catalog.Count)
+        {
+            p.Found = 0;
+            return 0;
+        }
+
+        var entry = catalog[p.Index];
+        p.Found = 1;
+        fixed (byte* name = p.Name)
+        {
+            p.NameLen = WriteUtf8(name, 128, entry.Name);
+        }
+
+        // Only the first 16 parameter types fit the native buffer.
+        p.ParamCount = entry.Params.Count;
+        for (var i = 0; i < Math.Min(entry.Params.Count, 16); i++)
+        {
+            p.ParamTypes[i] = (byte)entry.Params[i].Type;
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// Starts a snippet that Step, Poll and Cancel then drive. A run still going is cancelled
+    /// first, so only one execution is current.
+    /// </summary>
+    public static unsafe int SnippetBegin(nint args, int sizeBytes)
+    {
+        if (sizeBytes != Marshal.SizeOf<SnippetBeginArgs>())
+        {
+            Logging.Logging.LogError("SnippetBegin invalid size: C++ {Actual} != {Expected} C#",
+                sizeBytes, Marshal.SizeOf<SnippetBeginArgs>());
+            return 1;
+        }
+
+        var mem = new Memory(args, sizeBytes);
+        ref var p = ref mem.ReadRef<SnippetBeginArgs>();
+        string name;
+        fixed (byte* bytes = p.Name)
+        {
+            name = System.Text.Encoding.UTF8.GetString(bytes, Math.Clamp(p.NameLen, 0, 128));
+        }
+
+        _currentCts?.Cancel();
+        _currentCts?.Dispose();
+        _currentCts = new CancellationTokenSource();
+        _currentExecution = Snippets.Begin(name, ReadSnippetArgs(p.ArgsPtr, p.ArgCount), _currentCts.Token);
+        return 0;
+    }
+
+    /// <summary>
+    /// Runs a synchronous snippet to its end and writes its result the way SnippetPoll does.
+    /// </summary>
+    public static unsafe int SnippetCall(nint args, int sizeBytes)
+    {
+        if (sizeBytes != Marshal.SizeOf<SnippetCallArgs>())
+        {
+            Logging.Logging.LogError("SnippetCall invalid size: C++ {Actual} != {Expected} C#",
+                sizeBytes, Marshal.SizeOf<SnippetCallArgs>());
+            return 1;
+        }
+
+        var mem = new Memory(args, sizeBytes);
+        ref var p = ref mem.ReadRef<SnippetCallArgs>();
+        string name;
+        fixed (byte* bytes = p.Name)
+        {
+            name = System.Text.Encoding.UTF8.GetString(bytes, Math.Clamp(p.NameLen, 0, 128));
+        }
+
+        var result = Snippets.Invoke(name, ReadSnippetArgs(p.ArgsPtr, p.ArgCount), CancellationToken.None);
+        if (!result.Ok)
+        {
+            p.Ok = 0;
+            fixed (byte* dest = p.Error)
+            {
+                p.ErrorLen = WriteUtf8(dest, 512, result.Error ?? "snippet failed");
+            }
+
+            return 0;
+        }
+
+        p.Ok = 1;
+        if (result.Return == null)
+        {
+            p.HasReturn = 0;
+        }
+        else if (result.Return.Type == SnippetType.WString)
+        {
+            p.HasReturn = 1;
+            p.Return.Type = (byte)SnippetType.WString;
+            fixed (byte* dest = p.ReturnStr)
+            {
+                p.ReturnStrLen = WriteUtf8(dest, 512, (string)result.Return.Value);
+            }
+        }
+        else
+        {
+            p.HasReturn = 1;
+            SnippetInterop.WriteNumericReturn(ref p.Return, result.Return);
+        }
+
+        return 0;
+    }
+
+    private static unsafe List<SnippetArgValue> ReadSnippetArgs(nint argsPtr, int count)
+    {
+        var values = new List<SnippetArgValue>(count);
+        for (var i = 0; i < count; i++)
+        {
+            values.Add(SnippetInterop.ToManaged(((SnippetValueNative*)argsPtr)[i]));
+        }
+
+        return values;
     }
 
     public static int SnippetStep(nint args, int sizeBytes)

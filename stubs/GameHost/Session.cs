@@ -11,8 +11,29 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
     /// <summary>The mod's functions the game calls, as the mod handed them over.</summary>
     public object? Managed { get; private set; }
 
+    /// <summary>Where the mod's log lines go; the game's log function is static, as a native export is.</summary>
+    private static TextWriter? _log;
+
+    [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
+    private static void LogMessage(int level, nint message) => _log?.Write($"[mod] {Marshal.PtrToStringUTF8(message)}");
+
+    [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
+    private static void SetPlayerNickname(uint player, nint nickname) =>
+        _current?._game.OnCall("NativeImports.SetPlayerNickname", [typeof(uint), typeof(string)], [player, Marshal.PtrToStringUTF8(nickname)]);
+
+    private static Session? _current;
+    private readonly Game _game = game;
+
     public void Start()
     {
+        // The game's exports the mod calls outside its bindings.
+        _log = output;
+        _current = this;
+        var imports = mod.Type("OblivionMpCSharpMod.Interop.NativeImports");
+        const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+        imports.GetField("LogMessagePtr", Static)!.SetValue(null, (nint)(delegate* unmanaged[Cdecl]<int, nint, void>)&LogMessage);
+        imports.GetField("SetPlayerNicknamePtr", Static)!.SetValue(null, (nint)(delegate* unmanaged[Cdecl]<uint, nint, void>)&SetPlayerNickname);
+
         nint tracker = 0;
         Check("InitNativeTracker", mod.Call("InitNativeTracker", ref tracker));
         Check("Init", mod.Call("Init", 0, 0));
@@ -65,6 +86,15 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                 case "key" when words.Length >= 2:
                     Press(words[1], words.Length > 2 ? words[2] : "None");
                     break;
+                case "snippet" when words.Length >= 2:
+                    CallSnippet(words[1], words[2..]);
+                    break;
+                case "snippets":
+                    ListSnippets();
+                    break;
+                case "component" when words.Length == 2 && int.TryParse(words[1], out var index):
+                    ShowComponent(index);
+                    break;
                 case "cef":
                     Check("CefState", mod.Call("CefState", 0, 0));
                     break;
@@ -103,6 +133,57 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         Check("DeInit", mod.Call("DeInit", 0, 0));
         Check("DisposeNativeTracker", mod.Call("DisposeNativeTracker", 0, 0));
     }
+
+    /// <summary>Calls a snippet synchronously, e.g. "cs_mul 6 7".</summary>
+    public SnippetCallArgs CallSnippet(string name, string[] args)
+    {
+        var keep = new List<nint>();
+        var values = args.Select(a => SnippetValue.Parse(a, keep)).ToArray();
+        var call = new SnippetCallArgs { ArgCount = values.Length };
+        fixed (SnippetValue* pointer = values)
+        {
+            call.ArgsPtr = (nint)pointer;
+            call.NameLen = Utf8(name, call.Name, 128);
+            Check("SnippetCall", mod.Call("SnippetCall", ref call));
+        }
+
+        keep.ForEach(Marshal.FreeCoTaskMem);
+        output.WriteLine(call.Ok != 0
+            ? $"[host] snippet {name} -> {(call.HasReturn != 0 ? call.Return.Show(Encoding(call.ReturnStr, call.ReturnStrLen)) : "(no value)")}"
+            : $"[host] snippet {name} failed: {Encoding(call.Error, call.ErrorLen)}");
+        return call;
+    }
+
+    private void ListSnippets()
+    {
+        var count = 0;
+        Check("SnippetCount", mod.Call("SnippetCount", ref count));
+        for (var i = 0; i < count; i++)
+        {
+            var entry = new SnippetEntryArgs { Index = i };
+            Check("SnippetEntry", mod.Call("SnippetEntry", ref entry), quiet: true);
+            output.WriteLine($"[host] snippet {i}: {Encoding(entry.Name, entry.NameLen)} ({entry.ParamCount} parameters)");
+        }
+    }
+
+    private void ShowComponent(int index)
+    {
+        var entry = new NativeComponentEntryArgs { Index = index };
+        var result = mod.Call("GetNativeComponentEntry", ref entry);
+        output.WriteLine(result == 0
+            ? $"[host] component {index}: {new string(entry.Name, 0, entry.NameLength)} size {entry.Size} blittable {entry.Blittable}"
+            : $"[host] component {index}: none ({result})");
+    }
+
+    private static int Utf8(string text, byte* buffer, int capacity)
+    {
+        var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+        var count = Math.Min(bytes.Length, capacity);
+        bytes.AsSpan(0, count).CopyTo(new Span<byte>(buffer, capacity));
+        return count;
+    }
+
+    private static string Encoding(byte* buffer, int length) => System.Text.Encoding.UTF8.GetString(buffer, length);
 
     /// <summary>Presses a key the mod bound, e.g. "R" or "F5 Control,Shift"; the mod says whether it handled it.</summary>
     private void Press(string key, string modifiers)
