@@ -33,6 +33,13 @@ internal static class Layout
         }
 
         File.WriteAllText(configPath, config.ToJsonString());
+        if (options.LauncherPlayerId is not null || options.LauncherTicket is not null)
+        {
+            // What the launcher leaves for the game to read once at start.
+            File.WriteAllLines(Path.Combine(dir, "oblivion_handshake.env"),
+                [$"PLAYER_ID={options.LauncherPlayerId}", $"TICKET={options.LauncherTicket}"]);
+        }
+
         return dir;
     }
 }
