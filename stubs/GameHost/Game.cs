@@ -70,9 +70,12 @@ internal sealed class Game
         }
 
         var line = $"[game] {path}({string.Join(", ", args.Select((a, i) => Format(parameters[i], a)))})";
-        if (_lastCall.GetValueOrDefault(path) != line)
+        // Repeats are told apart by the call's first plain argument, such as the player it is about.
+        var first = Array.FindIndex(parameters, p => !p.IsPointer && !p.IsFunctionPointer);
+        var key = first < 0 ? path : $"{path}/{args[first]}";
+        if (_lastCall.GetValueOrDefault(key) != line)
         {
-            _lastCall[path] = line;
+            _lastCall[key] = line;
             _output.WriteLine(line);
         }
 
@@ -102,7 +105,7 @@ internal sealed class Game
         for (var i = 0; i < types.Length; i++)
         {
             if (types[i].Name.StartsWith("MappingComponent") &&
-                Marshal.PtrToStructure(pointers[i], types[i]) is { } mapping &&
+                Read(pointers[i], types[i]) is { } mapping &&
                 Equals(types[i].GetField("GameObject")?.GetValue(mapping), PlayerPawn))
             {
                 isPlayer = true;
@@ -112,7 +115,7 @@ internal sealed class Game
         for (var i = 0; i < types.Length; i++)
         {
             var name = types[i].Name;
-            if (name.StartsWith("MappingComponent") || name == "MetadataComponent")
+            if (name.StartsWith("MappingComponent") || name.StartsWith("Local") || name == "MetadataComponent")
             {
                 continue;
             }
@@ -121,13 +124,13 @@ internal sealed class Game
             {
                 if (PlayerValues.TryGetValue(name, out var value))
                 {
-                    Marshal.StructureToPtr(value, pointers[i], false);
+                    Write(pointers[i], value);
                 }
 
                 continue;
             }
 
-            var shown = FormatFields(Marshal.PtrToStructure(pointers[i], types[i])!);
+            var shown = FormatFields(Read(pointers[i], types[i]));
             var key = $"{entity}/{name}";
             if (!_shown.TryGetValue(key, out var last) || last != shown)
             {
@@ -136,6 +139,18 @@ internal sealed class Game
             }
         }
     }
+
+    private static readonly System.Reflection.MethodInfo ReadMethod = typeof(Game).GetMethod(nameof(ReadValue), BindingFlags.NonPublic | BindingFlags.Static)!;
+    private static readonly System.Reflection.MethodInfo WriteMethod = typeof(Game).GetMethod(nameof(WriteValue), BindingFlags.NonPublic | BindingFlags.Static)!;
+
+    /// <summary>The value of type <paramref name="type"/> at a pointer the mod handed over; generic structs included.</summary>
+    public static object Read(nint pointer, Type type) => ReadMethod.MakeGenericMethod(type).Invoke(null, [pointer])!;
+
+    public static void Write(nint pointer, object value) => WriteMethod.MakeGenericMethod(value.GetType()).Invoke(null, [pointer, value]);
+
+    private static unsafe object ReadValue<T>(nint pointer) where T : unmanaged => *(T*)pointer;
+
+    private static unsafe void WriteValue<T>(nint pointer, object value) where T : unmanaged => *(T*)pointer = (T)value;
 
     /// <summary>Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50".</summary>
     public void SetPlayerValue(Type component, string field, string text)
@@ -176,7 +191,7 @@ internal sealed class Game
         value is nint text && text != 0 && type == typeof(char*) ? $"\"{Marshal.PtrToStringUni(text)}\"" :
         value is nint pointer && pointer != 0 && type.IsPointer && type.GetElementType() is { IsValueType: true } element &&
         element != typeof(void) && element != typeof(byte) && element != typeof(char)
-            ? $"&{FormatFields(Marshal.PtrToStructure(pointer, element)!)}"
+            ? $"&{FormatFields(Read(pointer, element))}"
             : value is nint address ? $"0x{address:X}" : Convert.ToString(value, CultureInfo.InvariantCulture) ?? "null";
 
     /// <summary>A struct's public fields, e.g. "{ Hp=50, Magicka=10 }"; other values as themselves.</summary>

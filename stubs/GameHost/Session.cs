@@ -11,28 +11,26 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
     /// <summary>The mod's functions the game calls, as the mod handed them over.</summary>
     public object? Managed { get; private set; }
 
-    /// <summary>Where the mod's log lines go; the game's log function is static, as a native export is.</summary>
-    private static TextWriter? _log;
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    private delegate void LogMessageFunction(int level, nint message);
 
-    [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
-    private static void LogMessage(int level, nint message) => _log?.Write($"[mod] {Marshal.PtrToStringUTF8(message)}");
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    private delegate void SetPlayerNicknameFunction(uint player, nint nickname);
 
-    [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
-    private static void SetPlayerNickname(uint player, nint nickname) =>
-        _current?._game.OnCall("NativeImports.SetPlayerNickname", [typeof(uint), typeof(string)], [player, Marshal.PtrToStringUTF8(nickname)]);
-
-    private static Session? _current;
-    private readonly Game _game = game;
+    /// <summary>The game's exports the mod calls outside its bindings, one pair per session.</summary>
+    private Delegate[] _imports = [];
 
     public void Start()
     {
         // The game's exports the mod calls outside its bindings.
-        _log = output;
-        _current = this;
+        var log = new LogMessageFunction((_, message) => output.Write($"[mod] {Marshal.PtrToStringUTF8(message)}"));
+        var nickname = new SetPlayerNicknameFunction((player, name) =>
+            game.OnCall("NativeImports.SetPlayerNickname", [typeof(uint), typeof(string)], [player, Marshal.PtrToStringUTF8(name)]));
+        _imports = [log, nickname];
         var imports = mod.Type("OblivionMpCSharpMod.Interop.NativeImports");
         const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-        imports.GetField("LogMessagePtr", Static)!.SetValue(null, (nint)(delegate* unmanaged[Cdecl]<int, nint, void>)&LogMessage);
-        imports.GetField("SetPlayerNicknamePtr", Static)!.SetValue(null, (nint)(delegate* unmanaged[Cdecl]<uint, nint, void>)&SetPlayerNickname);
+        imports.GetField("LogMessagePtr", Static)!.SetValue(null, Marshal.GetFunctionPointerForDelegate(log));
+        imports.GetField("SetPlayerNicknamePtr", Static)!.SetValue(null, Marshal.GetFunctionPointerForDelegate(nickname));
 
         nint tracker = 0;
         Check("InitNativeTracker", mod.Call("InitNativeTracker", ref tracker));
