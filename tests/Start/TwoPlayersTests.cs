@@ -49,6 +49,8 @@ public class TwoPlayersTests
             RunUntil(relay, a, b, () => a.Output.ToString().Contains("Bound the local main character to pawn 1000") &&
                                        b.Output.ToString().Contains("Bound the local main character to pawn 1000"));
             Assert.Contains("AreaManager.OnJoinedArea", b.Output.ToString());
+            // The pawn to network id table reaches the game once the main character is bound.
+            Assert.Matches(@"NetworkIdRegistry\.Update\(0x[0-9A-F]+, &\{ Pawn=4096, NetId=", a.Output.ToString());
 
             a.Session.Run("set VitalsComponent.Hp 55");
             a.Session.Run("set TransformComponent.Position 100,200,300");
