@@ -115,4 +115,13 @@ internal unsafe struct ReconnectHandoff
     public byte WasConnected;
     public byte HasArea;
     public fixed byte AreaId[256];
+
+    public string Area
+    {
+        get
+        {
+            fixed (byte* name = AreaId)
+                return Marshal.PtrToStringUTF8((nint)name)!;
+        }
+    }
 }

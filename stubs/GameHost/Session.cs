@@ -54,7 +54,28 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         Check("InitUnreal", mod.Call("InitUnreal", 0, 0));
     }
 
-    public void Frame(float deltaTime) => Check("Update", mod.Call("Update", ref deltaTime), quiet: true);
+    /// <summary>Where a level reload stands: cleaning up before the unload, then restoring after the load.</summary>
+    private string? _reload;
+    private ReconnectHandoff _handoff;
+
+    public void Frame(float deltaTime)
+    {
+        Check("Update", mod.Call("Update", ref deltaTime), quiet: true);
+        var complete = 0;
+        if (_reload is { } step && mod.Call($"Is{step}Complete", ref complete) == 0)
+        {
+            // The restore polls print each frame, so a run shows when the session is back.
+            if (step == "RestoreAfterLoad")
+                output.WriteLine($"[host] IsRestoreAfterLoadComplete -> {complete}");
+            if (complete == 0)
+                return;
+            _reload = step == "CleanUpBeforeUnload" ? "RestoreAfterLoad" : null;
+            if (_reload is null)
+                output.WriteLine("[host] level reloaded");
+            else
+                Check("BeginRestoreAfterLoad", mod.Call("BeginRestoreAfterLoad", ref _handoff));
+        }
+    }
 
     /// <summary>Runs one typed command; false when the host should stop.</summary>
     public bool Run(string line)
@@ -77,6 +98,20 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                 case "level" when words.Length == 2:
                     var area = new Text256(words[1]);
                     ((delegate* unmanaged[Cdecl]<nint, Text256, void>)Function("Area", "BeginPlay"))(Target("Area"), area);
+                    break;
+                case "reload":
+                    // The game keeps the hand-off while the level goes and comes back, as across a save load.
+                    Check("CaptureReconnectState", mod.Call("CaptureReconnectState", ref _handoff));
+                    output.WriteLine($"[host] hand-off: connected {_handoff.WasConnected}, area {_handoff.HasArea} {_handoff.Area}");
+                    Check("BeginCleanUpBeforeUnload", mod.Call("BeginCleanUpBeforeUnload", 0, 0));
+                    _reload = "CleanUpBeforeUnload";
+                    break;
+                case "discover" when words.Length == 4:
+                    // The game reports one actor of a cell (ref and base form, hex) at the origin, then the cell as discovered.
+                    var cell = ulong.Parse(words[1]);
+                    var actor = stackalloc uint[6] { Convert.ToUInt32(words[2], 16), Convert.ToUInt32(words[3], 16), 0, 0, 0, 0 };
+                    ((delegate* unmanaged[Cdecl]<nint, ulong, uint*, int, void>)Function("CellDiscovery", "CellActorsDiscovered"))(Target("CellDiscovery"), cell, actor, 1);
+                    ((delegate* unmanaged[Cdecl]<nint, ulong, void>)Function("CellDiscovery", "CellDiscovered"))(Target("CellDiscovery"), cell);
                     break;
                 case "endlevel":
                     ((delegate* unmanaged[Cdecl]<nint, void>)Function("Area", "EndPlay"))(Target("Area"));

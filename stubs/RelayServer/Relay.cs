@@ -24,6 +24,9 @@ public sealed class Relay
     private const string PlayerScope = "BraviLor.Api.Multiplayer.ECS.Components.PlayerScopeComponent";
     private const string AreaScope = "BraviLor.Api.Multiplayer.ECS.Components.AreaScopeComponent";
     private const string MainCharacter = "BraviLor.Relay.Common.Oblivion.ECS.Components.MainCharacterComponent";
+    private const string Nickname = "BraviLor.Relay.Common.Oblivion.ECS.Components.NicknameComponent";
+    private const string NpcArchetype = "OblivionMP.SDK.Common.Archetypes.Npc";
+    private const string Components = "BraviLor.Relay.Common.Oblivion.ECS.Components.";
     private const byte RejectedByServer = 4, AlreadyConnected = 5, Kicked = 7;
     private const byte Joined = 0, AlreadyInside = 1, Left = 0, Disconnected = 1;
 
@@ -59,6 +62,9 @@ public sealed class Relay
     private readonly Dictionary<ulong, WireEntity> _entities = [];
     private readonly Dictionary<string, Area> _areas = [];
     private readonly Dictionary<string, Layout> _layouts = [];
+
+    /// <summary>The cells' scope entities, by area and cell; the NPCs made for reported cell actors go in their cell's scope.</summary>
+    private readonly Dictionary<(string Area, ulong Cell), ulong> _cells = [];
     private uint _nextPlayer = 1;
     private ulong _nextNetId;
 
@@ -147,7 +153,10 @@ public sealed class Relay
     {
         _accepted.Remove(peer, out var ticket);
         var client = _clients[peer] = new Client(peer, _nextPlayer++, ticket!);
-        var player = Make("Player", client.Id, "", (PlayerScope, BitConverter.GetBytes(client.Id)));
+        // The real server names the player from its account; here the name is made from the id (64 bytes of UTF-8).
+        var name = new byte[64];
+        System.Text.Encoding.UTF8.GetBytes($"Player {client.Id}", name);
+        var player = Make("Player", client.Id, "", (PlayerScope, BitConverter.GetBytes(client.Id)), (Nickname, name));
         SendScope(player, Created(player), client);
         foreach (var entity in _entities.Values.Where(e => e.Area == ""))
             Send(client, Created(entity));
@@ -262,7 +271,8 @@ public sealed class Relay
 
         area.Members.Add(client);
         client.Area = area;
-        foreach (var entity in _entities.Values.Where(e => e.Area == name))
+        // In the order made, so a cell's entity arrives before the NPCs in its scope.
+        foreach (var entity in _entities.Values.Where(e => e.Area == name).OrderBy(e => e.NetId))
             Send(client, Created(entity));
         var joined = RelayWire.Packet(RelayOp.JoinedArea);
         joined.Put(name);
@@ -314,7 +324,7 @@ public sealed class Relay
         changed.Put(component);
         changed.PutBlob(value);
         SendScope(entity, changed, from);
-        _log($"{Short(component)} of {netId} set{(from is null ? " by the console" : $" by player {from.Id}")}");
+        _log($"{Short(component)} of {netId} set by {(from is null ? "the server" : $"player {from.Id}")}");
     }
 
     private void Delete(WireEntity entity, Client? from)
@@ -330,6 +340,8 @@ public sealed class Relay
     private void ServerRpc(Client client, ushort code, NetDataReader r)
     {
         var index = code - _rpcOffset;
+        var payload = r.GetRemainingBytes();
+        r = new NetDataReader(payload);
         var text = index switch
         {
             13 => $"DiscoveredCellActors {Cell(r)}: {string.Join("; ", DiscoveredCellActorsData.Deserialize(r).Actors.Select(a => $"ref {a.RefId:X8} base {a.BaseId:X8} at {a.Position} rot {a.Rotation}"))}",
@@ -346,8 +358,58 @@ public sealed class Relay
             _ => $"code {code}, {r.AvailableBytes} bytes",
         };
         _log($"player {client.Id} -> server: {text}");
+        if (index is 13 or 17)
+            Discovered(client, index, new NetDataReader(payload));
         if (index == 22 && client.Area is { } area)
             SetMaster(area, area.Members[(area.Members.FindIndex(m => m.Id == area.Master) + 1) % area.Members.Count].Id);
+    }
+
+    /// <summary>
+    /// A cell's reported actors become NPC entities in the cell's scope, unless the ref is already one
+    /// in the area; a ref that is an NPC in another area is answered with the server event 19 (an NPC
+    /// found in another area). A cell marked discovered says so in its scope entity.
+    /// </summary>
+    private void Discovered(Client client, int index, NetDataReader r)
+    {
+        var (area, cell) = (r.GetString(), r.GetULong());
+        if (!_cells.TryGetValue((area, cell), out var scope))
+        {
+            var made = Make("Cell", 0, area, (Components + "CellDiscoveryComponent", [0]));
+            SendScope(made, Created(made), null);
+            _cells[(area, cell)] = scope = made.NetId;
+        }
+        if (index == 17)
+        {
+            Change(scope, Components + "CellDiscoveryComponent", [1], null);
+            return;
+        }
+
+        foreach (var actor in DiscoveredCellActorsData.Deserialize(r).Actors)
+        {
+            var refId = BitConverter.GetBytes(actor.RefId);
+            var npc = _entities.Values.FirstOrDefault(e => e.Archetype == NpcArchetype && e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId)));
+            if (npc?.Area == area)
+                continue;
+            if (npc != null)
+            {
+                var found = RelayWire.Packet(RelayOp.ServerRpc);
+                found.Put((ushort)(_rpcOffset + 19));
+                found.Put(actor.RefId);
+                Send(client, found);
+                _log($"server -> player {client.Id}: NpcFoundInAnotherArea ref {actor.RefId:X8} (in area {npc.Area})");
+                continue;
+            }
+
+            var transform = new byte[24];
+            MemoryMarshal.Write(transform, actor.Position);
+            BitConverter.TryWriteBytes(transform.AsSpan(12), actor.Rotation);
+            var baseId = new byte[16];
+            BitConverter.GetBytes(actor.BaseId).CopyTo(baseId, 8);
+            npc = Make(NpcArchetype, 0, area, (Components + "RefIdComponent", refId), (Components + "BaseIdComponent", baseId), (Components + "TransformComponent", transform));
+            npc.Scope = scope;
+            SendScope(npc, Created(npc), null);
+            _log($"NPC {npc.NetId} made for ref {actor.RefId:X8} in cell {cell:X16} of area {area}");
+        }
     }
 
     /// <summary>Sets one field of a component from the clients' layout and sends the whole new value.</summary>

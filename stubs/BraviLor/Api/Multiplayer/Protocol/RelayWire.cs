@@ -7,7 +7,8 @@
 //   connect request data: string ticket (a GUID), bool noDisconnect.
 //   refusal or kick data: byte DisconnectedReason (RejectedByServer 4, AlreadyConnected 5, Kicked 7).
 //   E, an entity: ulong netId, uint owner (0 = the server), string archetype, string area ("" = global:
-//     every connected client has it), ushort n, n x (string component type full name, blob value).
+//     every connected client has it), ulong scope (the netId of the cell entity it is in, 0 = none),
+//     ushort n, n x (string component type full name, blob value).
 //     A value is the component's bytes as they lie in memory (components are unmanaged and sequential,
 //     so their bytes are their value); the client maps names to its types and leaves the components
 //     not named at their defaults. Archetypes go by name: a shape's full name, or Area, Player, Cell,
@@ -36,7 +37,11 @@
 // global, PlayerScopeComponent) on connect; an area's entity (Area, AreaScopeComponent, owned by the
 // area's master, which is also its MasterClient) on the first join; a player's main character
 // (OblivionMP.SDK.Common.Archetypes.MainCharacter, MainCharacterComponent) on each join, deleted on
-// leave. Its network ids are below 2^32; a client's are (playerId << 32) | count.
+// leave; a cell's entity (Cell, CellDiscoveryComponent) when a cell is first reported, and an NPC
+// (OblivionMP.SDK.Common.Archetypes.Npc, RefIdComponent, BaseIdComponent, TransformComponent, in the
+// cell's scope) for each reported cell actor whose ref is not one yet; a ref that is an NPC in another
+// area is answered with the server event 19 instead. Its network ids are below 2^32; a client's are
+// (playerId << 32) | count.
 using LiteNetLib.Utils;
 
 namespace BraviLor.Api.Multiplayer.Protocol;
@@ -64,6 +69,8 @@ internal enum RelayOp : byte
 /// <summary>An entity as it travels: see E above.</summary>
 internal sealed record WireEntity(ulong NetId, uint Owner, string Archetype, string Area)
 {
+    public ulong Scope { get; set; }
+
     public List<KeyValuePair<string, byte[]>> Components { get; init; } = [];
 }
 
@@ -95,6 +102,7 @@ internal static class RelayWire
         writer.Put(entity.Owner);
         writer.Put(entity.Archetype);
         writer.Put(entity.Area);
+        writer.Put(entity.Scope);
         writer.Put((ushort)entity.Components.Count);
         foreach (var (name, value) in entity.Components)
         {
@@ -105,7 +113,7 @@ internal static class RelayWire
 
     public static WireEntity GetEntity(this NetDataReader reader)
     {
-        var entity = new WireEntity(reader.GetULong(), reader.GetUInt(), reader.GetString(), reader.GetString());
+        var entity = new WireEntity(reader.GetULong(), reader.GetUInt(), reader.GetString(), reader.GetString()) { Scope = reader.GetULong() };
         for (int i = 0, n = reader.GetUShort(); i < n; i++)
             entity.Components.Add(new(reader.GetString(), reader.GetBlob()));
         return entity;

@@ -211,6 +211,8 @@ internal sealed class ClientReplication
             : ClientNetworkedEntityState.CreateWithDefaults(_world, archetype);
         var owner = new PlayerId(wire.Owner);
         entity.Set(new MetadataComponent { NetId = netId, Owner = owner, Archetype = archetype });
+        if (wire.Scope != 0)
+            entity.Set(new InScopeComponent { ScopeEntity = Find(wire.Scope) });
         var replica = _known[netId] = new Replica(entity, wire.Area != "", owner);
         foreach (var (name, value) in wire.Components)
         {
