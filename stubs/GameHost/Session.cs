@@ -17,8 +17,11 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     private delegate void SetPlayerNicknameFunction(uint player, nint nickname);
 
-    /// <summary>The game's exports the mod calls outside its bindings, one pair per session.</summary>
-    private Delegate[] _imports = [];
+    /// <summary>
+    /// The game's exports the mod calls outside its bindings, one pair per session, kept for the
+    /// process's life: the mod holds their pointers as long as its load context lives.
+    /// </summary>
+    private static readonly List<Delegate> Imports = [];
 
     public void Start()
     {
@@ -26,7 +29,7 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         var log = new LogMessageFunction((_, message) => output.Write($"[mod] {Marshal.PtrToStringUTF8(message)}"));
         var nickname = new SetPlayerNicknameFunction((player, name) =>
             game.OnCall("NativeImports.SetPlayerNickname", [typeof(uint), typeof(string)], [player, Marshal.PtrToStringUTF8(name)]));
-        _imports = [log, nickname];
+        Imports.AddRange([log, nickname]);
         var imports = mod.Type("OblivionMpCSharpMod.Interop.NativeImports");
         const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
         imports.GetField("LogMessagePtr", Static)!.SetValue(null, Marshal.GetFunctionPointerForDelegate(log));

@@ -2,6 +2,7 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Loader;
+using System.Text.Json;
 using BraviLor.Api.DI;
 using BraviLor.SDK.Mods;
 using DryIoc;
@@ -44,6 +45,7 @@ public class ModLoader(IReadOnlyList<LocatedMod> mods, ILogger logger)
     /// </summary>
     public void InitMods(DependencyContainerBase container)
     {
+        ReadConfigs(container);
         foreach (var type in ModEntryRegistry.Declared)
         {
             container.Container.Register(type, type);
@@ -51,6 +53,24 @@ public class ModLoader(IReadOnlyList<LocatedMod> mods, ILogger logger)
             entry.SetModDirectory(_loaded.FirstOrDefault(loaded => loaded.Assembly == type.Assembly).Mod?.Directory ?? "");
             entry.Init();
             logger.LogInformation("Initialised mod entry {Entry}", type.FullName);
+        }
+    }
+
+    /// <summary>
+    /// Reads each declared [ModConfig] class from its file in its mod's folder (defaults when the
+    /// file is missing) and registers the instance, so the mod's services get it injected.
+    /// </summary>
+    private void ReadConfigs(DependencyContainerBase container)
+    {
+        foreach (var (type, fileName) in ModConfigRegistry.Declared)
+        {
+            var directory = _loaded.FirstOrDefault(loaded => loaded.Assembly == type.Assembly).Mod?.Directory ?? "";
+            var path = Path.Combine(directory, fileName);
+            var config = File.Exists(path)
+                ? JsonSerializer.Deserialize(File.ReadAllText(path), type) ?? Activator.CreateInstance(type)!
+                : Activator.CreateInstance(type)!;
+            container.Container.RegisterInstance(type, config);
+            logger.LogInformation("Read mod config {Config} from {Path}", type.FullName, File.Exists(path) ? path : "defaults");
         }
     }
 

@@ -1,7 +1,6 @@
 using BraviLor.Api.Mapping.Tags;
 using BraviLor.SDK.Archetypes.Core;
 using BraviLor.SDK.Client.Entities;
-using OblivionMP.SDK.Archetypes.Mixins;
 using OblivionMP.SDK.Common.Archetypes;
 
 namespace OblivionMP.SDK;

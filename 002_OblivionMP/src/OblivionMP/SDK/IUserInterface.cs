@@ -1,5 +1,3 @@
-using OblivionMpCSharpMod.Http.Options;
-
 namespace OblivionMP.SDK;
 
 /// <summary>

@@ -2,11 +2,13 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using DryIoc;
 using Microsoft.Extensions.Logging;
+using OblivionMP.SDK.Api;
 using OblivionMP.SDK.Internal;
 using OblivionMpCSharpMod.Input;
 using BraviLor.Cef;
 using BraviLor.SDK.Attributes;
 using BraviLor.SDK.Mods;
+using IContainer = DryIoc.IContainer;
 
 namespace OblivionMP.SDK;
 
@@ -30,9 +32,12 @@ internal sealed class Mod : IModEntry {
         // container.
         _container.Register<IInput, Input>();
         _container.Register<IPlayers, Players>();
-        _container.Register<IItems, Items>();
         _container.Register<IUserInterface, UserInterface>();
         _container.Register<IMarkers, Markers>();
+
+        // The older contracts map to the same implementation classes, for mods written against them.
+        _container.Register<IInputApi, Input>();
+        _container.Register<IOblivionGameMessageApi, UserInterface>();
 
         _container.Resolve<IInput>()
             .RegisterKeyBind(ModifierKeys.Control | ModifierKeys.Shift, Key.F5, ReloadPages);

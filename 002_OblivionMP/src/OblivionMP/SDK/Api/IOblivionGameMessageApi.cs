@@ -1,6 +1,6 @@
 using OblivionMpCSharpMod;
 
-namespace OblivionMp.Sdk.Api;
+namespace OblivionMP.SDK.Api;
 
 /// <summary>
 /// Older message contract with the same members as IUserInterface, minus IsCharacterCreatorOpen.

@@ -1,10 +1,11 @@
 using System;
 using OblivionMpCSharpMod.Input;
 using BraviLor.Api.Multiplayer.ECS.Systems;
+using OblivionMP.SDK.Api;
 
 namespace OblivionMP.SDK.Internal;
 
-internal sealed class Input : IInput
+internal sealed class Input : IInput, IInputApi
 {
     public Input(OblivionInputHandler oblivionInputHandler, ReceiveSystem receiveSystem)
     {
@@ -16,6 +17,13 @@ internal sealed class Input : IInput
         => Bind(key, ModifierKeys.None, source, action);
 
     public IDisposable RegisterKeyBind(ModifierKeys modifiers, Key key, Action action, KeySource source = KeySource.Keyboard)
+        => Bind(key, modifiers, source, action);
+
+    /// <summary>The older contract's binds are not handed back, so they last for the session.</summary>
+    void IInputApi.RegisterKeyBind(Key key, Action action, KeySource source)
+        => Bind(key, ModifierKeys.None, source, action);
+
+    void IInputApi.RegisterKeyBind(ModifierKeys modifiers, Key key, Action action, KeySource source)
         => Bind(key, modifiers, source, action);
 
     /// <summary>

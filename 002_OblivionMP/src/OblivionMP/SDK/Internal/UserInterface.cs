@@ -1,9 +1,10 @@
 using OblivionMpCSharpMod;
 using OblivionMpCSharpMod.UI;
+using OblivionMP.SDK.Api;
 
 namespace OblivionMP.SDK.Internal;
 
-internal sealed class UserInterface : IUserInterface
+internal sealed class UserInterface : IUserInterface, IOblivionGameMessageApi
 {
     public UserInterface(
         NativeHudControl hudControl,

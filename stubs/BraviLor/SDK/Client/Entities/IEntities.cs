@@ -1,12 +1,43 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
+using BraviLor.Api.ECS.Worlds;
+using BraviLor.Api.Idents;
+using BraviLor.SDK.Archetypes;
+using BraviLor.SDK.Archetypes.Core;
+using BraviLor.SDK.Client.Relay.State;
+using BraviLor.SDK.Entities;
+using Friflo.Engine.ECS;
+
 namespace BraviLor.SDK.Client.Entities;
 
 /// <summary>The SDK's view of the world's entities for mods; the host makes it before any mod code runs.</summary>
 public interface IEntities
 {
+    /// <summary>Every entity of the shape, read when enumerated.</summary>
+    EntityQuery<T> Query<T>() where T : struct, IArchetypeQueryable;
+
+    /// <summary>The entity of the shape whose key is <paramref name="key"/>; false when there is none.</summary>
+    bool TryLookup<TShape, TKey>(TKey key, out TShape shape) where TShape : struct, IArchetypeQueryable, IIndexed<TKey>;
 }
 
-/// <summary>The view the framework registers for <see cref="IEntities"/>.</summary>
-internal sealed class Entities : IEntities
+/// <summary>
+/// The view the framework registers for <see cref="IEntities"/>. A client holds only the area it
+/// is in, so an area is looked up through the client's state; other shapes through the component
+/// their key is in.
+/// </summary>
+internal sealed class Entities(Store world, ClientState state) : IEntities
 {
+    public EntityQuery<T> Query<T>() where T : struct, IArchetypeQueryable => new(world);
+
+    public bool TryLookup<TShape, TKey>(TKey key, out TShape shape) where TShape : struct, IArchetypeQueryable, IIndexed<TKey>
+    {
+        var found = typeof(TShape) == typeof(Area)
+            ? key is AreaId area && state.CurrentAreaId == area ? state.CurrentAreaEntity : null
+            : IndexRegistry.Find<TShape, TKey>(world, key);
+        shape = found is { IsNull: false } entity ? Shape<TShape>(entity) : default;
+        return found is { IsNull: false };
+    }
+
+    /// <summary>Shapes are made over a handle by their one public constructor, as the framework's generated code does.</summary>
+    internal static T Shape<T>(Entity entity) where T : struct, IArchetypeQueryable
+        => (T)Activator.CreateInstance(typeof(T), new EntityHandle(entity))!;
 }

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using BraviLor.SDK.Archetypes;
 using BraviLor.SDK.Chunks;
 using BraviLor.SDK.Entities;
-using BraviLor.SDK.Systems;
 using OblivionMpCSharpMod.ECS.Components;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;

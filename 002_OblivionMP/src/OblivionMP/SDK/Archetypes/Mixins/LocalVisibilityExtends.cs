@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using BraviLor.SDK.Archetypes;
 using OblivionMP.SDK.Common.Archetypes;
-using OblivionMP.SDK.Common.Prototypes;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using OblivionMP.SDK.Common.Archetypes;
-using BraviLor.SDK.Entities.Variants;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;
 
@@ -14,26 +13,32 @@ namespace OblivionMP.SDK.Archetypes.Mixins;
 [EditorBrowsable(EditorBrowsableState.Never)]
 public static class LocalVisibilityOnMainCharacter
 {
-    /// <summary>Reads the <see cref="LocalVisibility"/> <c>hidden</c> property.</summary>
-    public static float get_Hidden(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape)
+    /// <summary>The <see cref="LocalVisibility"/> <c>hidden</c> property on the shape, read and written through its handle.</summary>
+    extension(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape)
     {
-        // Goes through the handle, not a chunk. This read expects the MainCharacter to already
-        // have the component, since only Extend on line 308 attaches it.
-        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-        return LocalVisibilityAccessors.GetHidden(in a);
-    }
-    /// <summary>Writes the <see cref="LocalVisibility"/> <c>hidden</c> property.</summary>
-    public static void set_Hidden(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape, float value)
-    {
-        // Same store as SetHidden below; the two differ only in call syntax.
-        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-        LocalVisibilityAccessors.SetHidden(in a, value);
-    }
-    /// <summary>Self-receiver setter — sugar for the same store as the assignment accessor.</summary>
-    public static void SetHidden(this in OblivionMP.SDK.Common.Archetypes.MainCharacter shape, float value)
-    {
-        // Extension form of set_Hidden; the write goes through the entity handle.
-        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-        LocalVisibilityAccessors.SetHidden(in a, value);
+        public float Hidden
+        {
+            get
+            {
+                // Goes through the handle, not a chunk. This read expects the MainCharacter to already
+                // have the component, since only Extend on line 308 attaches it.
+                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return LocalVisibilityAccessors.GetHidden(in a);
+            }
+            set
+            {
+                // Same store as SetHidden below; the two differ only in call syntax.
+                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                LocalVisibilityAccessors.SetHidden(in a, value);
+            }
+        }
+
+        /// <summary>Self-receiver setter — sugar for the same store as the assignment accessor.</summary>
+        public void SetHidden(float value)
+        {
+            // Extension form of set_Hidden; the write goes through the entity handle.
+            var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+            LocalVisibilityAccessors.SetHidden(in a, value);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using OblivionMP.SDK.Common.Archetypes;
-using BraviLor.SDK.Entities.Variants;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;
 
@@ -14,12 +13,18 @@ namespace OblivionMP.SDK.Archetypes.Mixins;
 [EditorBrowsable(EditorBrowsableState.Never)]
 public static class MappedActorOnMainCharacter
 {
-    /// <summary>Reads the <see cref="MappedActor"/> <c>pawn</c> property.</summary>
-    public static nint get_Pawn(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape)
+    /// <summary>The <see cref="MappedActor"/> <c>pawn</c> property on the shape, read in place.</summary>
+    extension(in OblivionMP.SDK.Common.Archetypes.MainCharacter shape)
     {
-        // The pawn read here is what MainCharacterExtensions compares with the local player pawn
-        // to refuse remote characters.
-        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-        return MappedActorAccessors.GetPawn(in a);
+        public nint Pawn
+        {
+            get
+            {
+                // The pawn read here is what MainCharacterExtensions compares with the local player pawn
+                // to refuse remote characters.
+                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return MappedActorAccessors.GetPawn(in a);
+            }
+        }
     }
 }

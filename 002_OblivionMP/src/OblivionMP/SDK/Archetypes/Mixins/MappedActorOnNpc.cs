@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using OblivionMP.SDK.Common.Archetypes;
-using BraviLor.SDK.Entities.Variants;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;
 
@@ -14,11 +13,17 @@ namespace OblivionMP.SDK.Archetypes.Mixins;
 [EditorBrowsable(EditorBrowsableState.Never)]
 public static class MappedActorOnNpc
 {
-    /// <summary>Reads the <see cref="MappedActor"/> <c>pawn</c> property.</summary>
-    public static nint get_Pawn(in OblivionMP.SDK.Common.Archetypes.Npc shape)
+    /// <summary>The <see cref="MappedActor"/> <c>pawn</c> property on the shape, read in place.</summary>
+    extension(in OblivionMP.SDK.Common.Archetypes.Npc shape)
     {
-        // Read-only accessor; there is no setter for pawn on this or any other shape.
-        var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-        return MappedActorAccessors.GetPawn(in a);
+        public nint Pawn
+        {
+            get
+            {
+                // Read-only accessor; there is no setter for pawn on this or any other shape.
+                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return MappedActorAccessors.GetPawn(in a);
+            }
+        }
     }
 }

@@ -54,7 +54,7 @@ internal sealed partial class ItemTransferEventBridge(
         // PickedUp and Create skip the lookup and go out with a default form id, every other cause
         // without a networked form is dropped.
         if (request.Cause is not (ItemTransferCause.PickedUp or ItemTransferCause.Create) &&
-            !dynamicFormRegistry.TryGetFormNetId(request.BaseId, ref formNetId))
+            !dynamicFormRegistry.TryGetFormNetId(request.BaseId, out formNetId))
         {
             logger.LogError("{Cause} of form {BaseId:X8}: the form has no networked form entity, the transfer is refused",
                 request.Cause, request.BaseId);
