@@ -116,6 +116,15 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                     ((delegate* unmanaged[Cdecl]<nint, ulong, uint*, int, void>)Function("CellDiscovery", "CellActorsDiscovered"))(Target("CellDiscovery"), cell, actor, 1);
                     ((delegate* unmanaged[Cdecl]<nint, ulong, void>)Function("CellDiscovery", "CellDiscovered"))(Target("CellDiscovery"), cell);
                     break;
+                case "weather" when words.Length == 4:
+                    // The game's weather of an area changes (area, weather form hex, transition ratio), as a script or a save load does.
+                    var weather = stackalloc byte[264];
+                    *(Text256*)weather = new Text256(words[1]);
+                    *(uint*)(weather + 256) = Convert.ToUInt32(words[2], 16);
+                    *(float*)(weather + 260) = float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture);
+                    ((delegate* unmanaged[Cdecl]<nint, int, void*, int, void>)Function("NativeMappedEventManager", "RaiseFromGame"))(
+                        Target("NativeMappedEventManager"), ComponentIndex("OblivionMpCSharpMod.GameEvents.WeatherChangeEvent"), weather, 0);
+                    break;
                 case "endlevel":
                     ((delegate* unmanaged[Cdecl]<nint, void>)Function("Area", "EndPlay"))(Target("Area"));
                     break;
@@ -209,6 +218,20 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         output.WriteLine(result == 0
             ? $"[host] component {index}: {new string(entry.Name, 0, entry.NameLength)} size {entry.Size} blittable {entry.Blittable}"
             : $"[host] component {index}: none ({result})");
+    }
+
+    private int ComponentIndex(string fullName)
+    {
+        var count = 0;
+        Check("GetNativeComponentCount", mod.Call("GetNativeComponentCount", ref count), quiet: true);
+        for (var i = 0; i < count; i++)
+        {
+            var entry = new NativeComponentEntryArgs { Index = i };
+            if (mod.Call("GetNativeComponentEntry", ref entry) == 0 && new string(entry.Name, 0, entry.NameLength) == fullName)
+                return i;
+        }
+
+        throw new InvalidOperationException($"{fullName} is not a native component of the mod");
     }
 
     private static int Utf8(string text, byte* buffer, int capacity)

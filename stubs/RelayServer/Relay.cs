@@ -225,6 +225,16 @@ public sealed class Relay
             case RelayOp.ServerRpc:
                 ServerRpc(client, reader.GetUShort(), reader);
                 break;
+            case RelayOp.NetworkedEvent:
+                var type = reader.GetString();
+                var delivered = RelayWire.Packet(RelayOp.NetworkedEvent);
+                delivered.Put(client.Id);
+                delivered.Put(type);
+                delivered.Put(reader.GetRemainingBytesSpan());
+                var others = client.Area?.Members.Where(m => m != client).ToList() ?? [];
+                others.ForEach(other => Send(other, delivered));
+                _log($"player {client.Id} raised {Short(type)}: accepted, delivered to {others.Count} player(s)");
+                break;
             case RelayOp.ClientRpc:
                 var code = reader.GetUShort();
                 var relayed = RelayWire.Packet(RelayOp.ClientRpc);

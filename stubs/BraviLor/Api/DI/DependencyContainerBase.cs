@@ -9,6 +9,7 @@ using BraviLor.Modloader;
 using BraviLor.SDK.Archetypes;
 using BraviLor.SDK.Attributes;
 using BraviLor.SDK.Client.Entities;
+using BraviLor.SDK.Events;
 using DryIoc;
 using Microsoft.Extensions.Logging;
 
@@ -39,6 +40,7 @@ public abstract class DependencyContainerBase : IResolver, IDisposable
         Container.Register<IEntities, Entities>();
         Container.Register<RpcEntities>();
         Container.Register<PredictionDeltaHooks>();
+        Container.RegisterMany<NetworkedEvents>();
     }
 
     /// <summary>

@@ -23,6 +23,8 @@
 //   ComponentChanged ulong netId, string component, blob value (of an entity the client owns)
 //   ServerRpc        ushort code, payload (decoded and printed by the server)
 //   ClientRpc        ushort code, payload (relayed to the other clients of the sender's area)
+//   NetworkedEvent   string event type full name, its fields (an entity as its ulong netId, any other
+//                    value as a blob of its bytes); accepted and delivered to the other clients of the area
 // server -> client
 //   Welcome          uint playerId, ulong netId of the player's entity (after the global entities)
 //   JoinedArea       string area, ulong netId of the area's entity (after the area's entities)
@@ -33,6 +35,7 @@
 //   EntityCreated E | EntityDeleted ulong netId | OwnerChanged ulong netId, uint owner | ComponentChanged
 //   ServerRpc        ushort code, payload (a server event)
 //   ClientRpc        ushort code, uint sender, payload
+//   NetworkedEvent   uint raiser, then as sent
 // The server makes: the world entity (World, global, owner 0) at start; each player's entity (Player,
 // global, PlayerScopeComponent) on connect; an area's entity (Area, AreaScopeComponent, owned by the
 // area's master, which is also its MasterClient) on the first join; a player's main character
@@ -64,6 +67,7 @@ internal enum RelayOp : byte
     PlayerOutside,
     ActiveCells,
     OwnerChanged,
+    NetworkedEvent,
 }
 
 /// <summary>An entity as it travels: see E above.</summary>

@@ -56,15 +56,22 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
                 _client.RemoveServerRpcMessageHandler(code, handler);
             _client.OnPingUpdated -= RaisePingUpdated;
             _client.Replication = null;
+            _client.EventReceiver = null;
         }
 
         _client = client;
         client.Replication = _replication;
+        client.EventReceiver = reader => EventReceived?.Invoke(reader);
         _replication.Client = client;
         foreach (var (code, handler) in _serverHandlers)
             client.AddServerRpcMessageHandler(code, handler);
         client.OnPingUpdated += RaisePingUpdated;
     }
+
+    /// <summary>The networked events the relay delivers, on the world's thread in the frame.</summary>
+    internal event Action<NetDataReader>? EventReceived;
+
+    internal void SendEvent(NetDataWriter packet) => _client?.Send(packet);
 
     public void Connect() => _client?.Connect();
 

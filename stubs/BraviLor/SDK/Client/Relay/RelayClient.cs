@@ -80,6 +80,9 @@ public class RelayClient : IRelayClient, IRpcClient
 
     internal ClientReplication? Replication { get; set; }
 
+    /// <summary>Takes the networked events the relay delivers, read past the op.</summary>
+    internal Action<NetDataReader>? EventReceiver { get; set; }
+
     internal bool IsConnected => _server is { ConnectionState: ConnectionState.Connected };
 
     /// <summary>Starts connecting with the ticket; the session starts with the relay's welcome.</summary>
@@ -166,6 +169,9 @@ public class RelayClient : IRelayClient, IRpcClient
                     handler(new ServerEventHeader(code), reader);
                 else
                     _logger.LogDebug("Relay: no handler for server event {Code}", code);
+                break;
+            case RelayOp.NetworkedEvent:
+                EventReceiver?.Invoke(reader);
                 break;
             case RelayOp.ClientRpc:
                 _logger.LogDebug("Relay: client message {Code} from player {Player}; no client handlers here", reader.GetUShort(), reader.GetUInt());
