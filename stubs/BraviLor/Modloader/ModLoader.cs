@@ -27,6 +27,8 @@ public class ModLoader(IReadOnlyList<LocatedMod> mods, ILogger logger)
     /// <summary>
     /// Loads each mod's assembly and runs its module initializers at once, so what it declares at
     /// module load (entries, services, RPC handlers, archetype extensions) is known before the start goes on.
+    /// A mod's generated ShapeRegistrations.RegisterAll is called as well, for registrations that are
+    /// not module initializers of their own.
     /// </summary>
     public void LoadMods()
     {
@@ -34,6 +36,7 @@ public class ModLoader(IReadOnlyList<LocatedMod> mods, ILogger logger)
         {
             var assembly = Load(mod.AssemblyPath);
             RuntimeHelpers.RunModuleConstructor(assembly.ManifestModule.ModuleHandle);
+            assembly.GetType("BraviLor.SDK.Generated.ShapeRegistrations")?.GetMethod("RegisterAll")?.Invoke(null, null);
             _loaded.Add((mod, assembly));
             logger.LogInformation("Loaded mod {Name} ({Assembly})", mod.Name, assembly.GetName().Name);
         }

@@ -44,21 +44,31 @@ public abstract class DependencyContainerBase : IResolver, IDisposable
     }
 
     /// <summary>
-    /// Registers what the loaded mods declared at module load: the client RPC handlers and the
-    /// [Service] classes. A type the host registered itself is kept as it is, so it stays one object.
+    /// Registers what the loaded mods declared at module load: the client RPC handlers, the
+    /// [Service] classes and the networked-event handler classes, then has each mod's generated
+    /// NetworkedEventHandlerDeclarations.DeclareAll name its handlers to the event registry. A type
+    /// the host registered itself is kept as it is, so it stays one object.
     /// </summary>
     public void RegisterModDeclarations()
     {
         var registered = Core.GetServiceTypes().ToHashSet();
-        var services = Container.Resolve<ModLoader>().Assemblies
+        var assemblies = Container.Resolve<ModLoader>().Assemblies.ToList();
+        var services = assemblies
             .SelectMany(assembly => assembly.GetTypes())
-            .Where(type => type.IsDefined(typeof(ServiceAttribute)));
+            .Where(type => type.IsDefined(typeof(ServiceAttribute)) || IsEventHandlers(type));
         foreach (var type in RpcHandlerRegistry.Declared(RpcSide.Client).Concat(services))
         {
             if (registered.Add(type))
                 Container.Register(type, type);
         }
+
+        var registry = Container.Resolve<INetworkedEventRegistry>();
+        foreach (var assembly in assemblies)
+            assembly.GetType("BraviLor.SDK.Generated.NetworkedEventHandlerDeclarations")?.GetMethod("DeclareAll")?.Invoke(null, [registry]);
     }
+
+    private static bool IsEventHandlers(Type type) => type is { IsClass: true, IsAbstract: false } &&
+        type.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(INetworkedEventHandlers<>));
 
     /// <summary>
     /// Binds each typed shape to the archetype registered for it. The world is made first: making it

@@ -50,10 +50,10 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Replay:
+                case Stage.BeforeApply:
                     if (!context.IsRaisingClient) _infrastructure.ReplayTriggerEntered(in networkEvent);
                     break;
-                case Stage.Finished:
+                case Stage.AfterApply:
                     if (context.CancellationReason is ScriptEventReject triggerEnteredRejectReason)
                         _infrastructure.OnTriggerEnteredRejected(in networkEvent, triggerEnteredRejectReason, context);
             
@@ -80,10 +80,10 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Replay:
+                case Stage.BeforeApply:
                     if (!context.IsRaisingClient) _infrastructure.ReplayTriggerLeft(in networkEvent);
                     break;
-                case Stage.Finished:
+                case Stage.AfterApply:
                     if (context.CancellationReason is ScriptEventReject triggerLeftRejectReason)
                         _infrastructure.OnTriggerLeftRejected(in networkEvent, triggerLeftRejectReason, context);
             
@@ -110,7 +110,7 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Finished:
+                case Stage.Cooldown:
                     if (context.CancellationReason is ScriptVariablesChangeReject scriptVariablesChangeRejectReason)
                         _infrastructure.OnScriptVariablesChangeRejected(in networkEvent,
                             scriptVariablesChangeRejectReason, context);
@@ -138,7 +138,7 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Finished:
+                case Stage.Cooldown:
                     if (context.CancellationReason is SequenceChangeReject sequenceChangeRejectReason)
                         _infrastructure.OnSequenceChangeRejected(in networkEvent, sequenceChangeRejectReason, context);
             
@@ -165,7 +165,7 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Replay:
+                case Stage.Network:
                     if (!context.IsRaisingClient) _infrastructure.ReplayShieldBash(in networkEvent);
                     break;
             }
@@ -190,7 +190,7 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Replay:
+                case Stage.Network:
                     if (!context.IsRaisingClient) _infrastructure.ReplaySpellCast(in networkEvent);
                     break;
             }
@@ -215,7 +215,7 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Replay:
+                case Stage.Network:
                     if (!context.IsRaisingClient) _infrastructure.ReplaySpellReleaseCast(in networkEvent);
                     break;
             }
@@ -240,7 +240,7 @@ namespace OblivionMP.SDK.Generated
         {
             switch (stage)
             {
-                case Stage.Replay:
+                case Stage.Network:
                     if (!context.IsRaisingClient) _infrastructure.ReplayUndock(in networkEvent);
                     break;
             }

@@ -16,7 +16,7 @@ internal sealed class DockEventHandlers(CharacterEventsBridge characterEventsBri
     /// <summary>
     /// Any stage other than Post is ignored, so a cancelled dock is never replayed or reported.
     /// </summary>
-    public void Run(Stage stage, ref DockEvent networkEvent, EventContext context) { if(stage is Stage.Post && !context.IsRaisingClient) { characterEventsBridge.ReplayDock(in networkEvent); } }
+    public void Run(Stage stage, ref DockEvent networkEvent, EventContext context) { if(stage is Stage.Network && !context.IsRaisingClient) { characterEventsBridge.ReplayDock(in networkEvent); } }
 }
 
 /// <summary>
@@ -26,7 +26,7 @@ internal sealed class DockEventHandlers(CharacterEventsBridge characterEventsBri
 internal sealed class DoorTransitionEventHandlers(DoorEventsBridge doorEventsBridge) : INetworkedEventHandlers<DoorTransitionEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref DoorTransitionEvent networkEvent, EventContext context) { switch(stage) { case Stage.AfterCancel when context.CancellationReason is DoorTransitionReject __rejection: doorEventsBridge.OnDoorTransitionRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref DoorTransitionEvent networkEvent, EventContext context) { switch(stage) { case Stage.Rejected when context.CancellationReason is DoorTransitionReject __rejection: doorEventsBridge.OnDoorTransitionRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -36,7 +36,7 @@ internal sealed class DoorTransitionEventHandlers(DoorEventsBridge doorEventsBri
 internal sealed class HorseMountRequestedEventHandlers(HorseEventsBridge horseEventsBridge) : INetworkedEventHandlers<HorseMountRequestedEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref HorseMountRequestedEvent networkEvent, EventContext context) { switch(stage) { case Stage.AfterCancel when context.CancellationReason is HorseMountReject __rejection: horseEventsBridge.OnMountRefused(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref HorseMountRequestedEvent networkEvent, EventContext context) { switch(stage) { case Stage.Final when context.CancellationReason is HorseMountReject __rejection: horseEventsBridge.OnMountRefused(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -46,7 +46,7 @@ internal sealed class HorseMountRequestedEventHandlers(HorseEventsBridge horseEv
 internal sealed class LinkedPathPointsChangeEventHandlers(RefStateEventsBridge refStateEventsBridge) : INetworkedEventHandlers<LinkedPathPointsChangeEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref LinkedPathPointsChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.AfterCancel when context.CancellationReason is LinkedPathPointsChangeReject __rejection: refStateEventsBridge.OnLinkedPathPointsChangeRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref LinkedPathPointsChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.Cooldown when context.CancellationReason is LinkedPathPointsChangeReject __rejection: refStateEventsBridge.OnLinkedPathPointsChangeRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -56,7 +56,7 @@ internal sealed class LinkedPathPointsChangeEventHandlers(RefStateEventsBridge r
 internal sealed class LockChangeEventHandlers(LockEventsBridge lockEventsBridge) : INetworkedEventHandlers<LockChangeEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref LockChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.AfterCancel when context.CancellationReason is LockChangeReject __rejection: lockEventsBridge.OnLockChangeRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref LockChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.Cooldown when context.CancellationReason is LockChangeReject __rejection: lockEventsBridge.OnLockChangeRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -66,7 +66,7 @@ internal sealed class LockChangeEventHandlers(LockEventsBridge lockEventsBridge)
 internal sealed class LockpickClaimEventHandlers(LockEventsBridge lockEventsBridge) : INetworkedEventHandlers<LockpickClaimEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref LockpickClaimEvent networkEvent, EventContext context) { switch(stage) { case Stage.Post: lockEventsBridge.OnLockpickClaim(in networkEvent); break; case Stage.AfterCancel when context.CancellationReason is LockpickReject __rejection: lockEventsBridge.OnLockpickClaimRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref LockpickClaimEvent networkEvent, EventContext context) { switch(stage) { case Stage.Main: lockEventsBridge.OnLockpickClaim(in networkEvent); break; case Stage.Cooldown when context.CancellationReason is LockpickReject __rejection: lockEventsBridge.OnLockpickClaimRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -76,7 +76,7 @@ internal sealed class LockpickClaimEventHandlers(LockEventsBridge lockEventsBrid
 internal sealed class PlacementChangeEventHandlers(RefStateEventsBridge refStateEventsBridge) : INetworkedEventHandlers<PlacementChangeEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref PlacementChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.AfterCancel when context.CancellationReason is PlacementChangeReject __rejection: refStateEventsBridge.OnPlacementChangeRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref PlacementChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.Cooldown when context.CancellationReason is PlacementChangeReject __rejection: refStateEventsBridge.OnPlacementChangeRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -86,7 +86,7 @@ internal sealed class PlacementChangeEventHandlers(RefStateEventsBridge refState
 internal sealed class PlayerConsumeEventHandlers(CharacterEventsBridge characterEventsBridge) : INetworkedEventHandlers<PlayerConsumeEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref PlayerConsumeEvent networkEvent, EventContext context) { if(stage is Stage.Post && !context.IsRaisingClient) { characterEventsBridge.ReplayPlayerConsume(in networkEvent); } }
+    public void Run(Stage stage, ref PlayerConsumeEvent networkEvent, EventContext context) { if(stage is Stage.Network && !context.IsRaisingClient) { characterEventsBridge.ReplayPlayerConsume(in networkEvent); } }
 }
 
 /// <summary>
@@ -96,7 +96,7 @@ internal sealed class PlayerConsumeEventHandlers(CharacterEventsBridge character
 internal sealed class PresenceChangeEventHandlers(RefStateEventsBridge refStateEventsBridge) : INetworkedEventHandlers<PresenceChangeEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref PresenceChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.AfterCancel when context.CancellationReason is PresenceChangeReject __rejection: refStateEventsBridge.OnPresenceChangeRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref PresenceChangeEvent networkEvent, EventContext context) { switch(stage) { case Stage.Cooldown when context.CancellationReason is PresenceChangeReject __rejection: refStateEventsBridge.OnPresenceChangeRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -106,7 +106,7 @@ internal sealed class PresenceChangeEventHandlers(RefStateEventsBridge refStateE
 internal sealed class ScriptActivationEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptActivationEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref ScriptActivationEvent networkEvent, EventContext context) { switch(stage) { case Stage.Post when !context.IsRaisingClient: scriptEventsBridge.ReplayActivation(in networkEvent); break; case Stage.AfterCancel when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnActivationRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref ScriptActivationEvent networkEvent, EventContext context) { switch(stage) { case Stage.BeforeApply when !context.IsRaisingClient: scriptEventsBridge.ReplayActivation(in networkEvent); break; case Stage.AfterApply when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnActivationRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -116,7 +116,7 @@ internal sealed class ScriptActivationEventHandlers(ScriptEventsBridge scriptEve
 internal sealed class ScriptButtonChosenEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptButtonChosenEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref ScriptButtonChosenEvent networkEvent, EventContext context) { switch(stage) { case Stage.Post when !context.IsRaisingClient: scriptEventsBridge.ReplayButtonChosen(in networkEvent); break; case Stage.AfterCancel when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnButtonChosenRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref ScriptButtonChosenEvent networkEvent, EventContext context) { switch(stage) { case Stage.BeforeApply when !context.IsRaisingClient: scriptEventsBridge.ReplayButtonChosen(in networkEvent); break; case Stage.AfterApply when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnButtonChosenRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -126,7 +126,7 @@ internal sealed class ScriptButtonChosenEventHandlers(ScriptEventsBridge scriptE
 internal sealed class ScriptDialogueResultEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptDialogueResultEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref ScriptDialogueResultEvent networkEvent, EventContext context) { switch(stage) { case Stage.Post when !context.IsRaisingClient: scriptEventsBridge.ReplayDialogueResult(in networkEvent); break; case Stage.AfterCancel when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnDialogueResultRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref ScriptDialogueResultEvent networkEvent, EventContext context) { switch(stage) { case Stage.BeforeApply when !context.IsRaisingClient: scriptEventsBridge.ReplayDialogueResult(in networkEvent); break; case Stage.AfterApply when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnDialogueResultRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -136,7 +136,7 @@ internal sealed class ScriptDialogueResultEventHandlers(ScriptEventsBridge scrip
 internal sealed class ScriptHitEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptHitEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref ScriptHitEvent networkEvent, EventContext context) { switch(stage) { case Stage.Post when !context.IsRaisingClient: scriptEventsBridge.ReplayHit(in networkEvent); break; case Stage.AfterCancel when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnHitRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref ScriptHitEvent networkEvent, EventContext context) { switch(stage) { case Stage.BeforeApply when !context.IsRaisingClient: scriptEventsBridge.ReplayHit(in networkEvent); break; case Stage.AfterApply when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnHitRejected(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>
@@ -146,5 +146,5 @@ internal sealed class ScriptHitEventHandlers(ScriptEventsBridge scriptEventsBrid
 internal sealed class ScriptHitWithEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptHitWithEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref ScriptHitWithEvent networkEvent, EventContext context) { switch(stage) { case Stage.Post when !context.IsRaisingClient: scriptEventsBridge.ReplayHitWith(in networkEvent); break; case Stage.AfterCancel when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnHitWithRejected(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref ScriptHitWithEvent networkEvent, EventContext context) { switch(stage) { case Stage.BeforeApply when !context.IsRaisingClient: scriptEventsBridge.ReplayHitWith(in networkEvent); break; case Stage.AfterApply when context.CancellationReason is ScriptEventReject __rejection: scriptEventsBridge.OnHitWithRejected(in networkEvent, __rejection, context); break; } }
 }

@@ -11,6 +11,17 @@ namespace BraviLor.SDK.Client.Entities;
 /// <summary>Every entity of shape T; it holds no entities, a query made from it reads the world when enumerated.</summary>
 public readonly struct EntityQuery<T>(Store world) where T : struct, IArchetypeQueryable
 {
+    /// <summary>Every entity whose components match the shape's.</summary>
+    public IEnumerator<T> GetEnumerator()
+    {
+        var components = default(T).Components;
+        foreach (var entity in world.Query().Entities)
+        {
+            if (components.IsMatchedBy(entity))
+                yield return Entities.Shape<T>(entity);
+        }
+    }
+
     /// <summary>Only the entities in the area's scope.</summary>
     public ScopedQuery<T> InScope(Area area) => new(world, EntityHandle.Of(in area).Entity);
 }

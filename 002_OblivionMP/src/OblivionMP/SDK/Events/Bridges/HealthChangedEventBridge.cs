@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.GameEvents;
 using OblivionMP.SDK.Archetypes.Mixins;
@@ -18,14 +20,37 @@ internal sealed partial class HealthChangedEventBridge(
     IMappedEventManager eventManager,
     INetworkedEvents events,
     IEntities entities,
-    ILogger logger)
+    ILogger logger) : IStartedService
 {
+    private readonly ServiceSwitch _switch = new();
+
+    public bool Enabled => _switch.On;
+
+    ServiceSwitch IService.Switch => _switch;
+
+    void IService.Switched(bool enabled)
+    { }
+
+    private bool _started;
+
+    void IStartedService.Start()
+    {
+        // Start may be called more than once; without this guard the game events below would be
+        // registered twice and every one raised twice.
+        if (_started)
+            return;
+
+        _started = true;
+
+        Start();
+    }
+
     private void Start()
     {
         // Hooks the game's health event once at startup, the static lambda takes this bridge as
         // state instead of capturing it.
         eventManager.RegisterEcsEventHandler<HealthChangedEvent, HealthChangedEventBridge>(
-            static (ev, self) => self.Raise(ev));
+            static (ev, self) => self.Raise(ev), this);
     }
 
     private void Raise(HealthChangedEvent ev)
@@ -35,7 +60,7 @@ internal sealed partial class HealthChangedEventBridge(
         MappedActor victimActor = default;
         // Both steps must succeed: an unmapped pawn and a mapped actor without vitals drop the hit
         // alike, since the networked event needs a victim.
-        if (!entities.TryLookup(ev.Victim, ref victimActor) || !victimActor.TryAs<Vitals>(out var victim))
+        if (!entities.TryLookup(ev.Victim, out victimActor) || !victimActor.TryAs<Vitals>(out var victim))
         {
             logger.LogWarning("Health change {Amount:+0.#} dropped: victim {Victim} has no vitals here", ev.Amount, ev.Victim);
             return;
@@ -48,7 +73,7 @@ internal sealed partial class HealthChangedEventBridge(
         if (ev.Source != IntPtr.Zero)
         {
             MappedActor sourceActor = default;
-            if (!entities.TryLookup(ev.Source, ref sourceActor) || !sourceActor.TryAs<Character>(out var @as))
+            if (!entities.TryLookup(ev.Source, out sourceActor) || !sourceActor.TryAs<Character>(out var @as))
             {
                 logger.LogWarning("Health change {Amount:+0.#} to {Victim} dropped: source {Source} has no character here", ev.Amount, ev.Victim, ev.Source);
                 return;
@@ -74,5 +99,23 @@ internal sealed partial class HealthChangedEventBridge(
                 victim.PredictHp(hp);
             }
         });
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal static class Registration
+    {
+        private static bool _registered;
+
+        [ModuleInitializer]
+        public static void Register()
+        {
+            // Guards against a second Hold of the same service if the initializer runs again.
+            if (_registered)
+                return;
+
+            _registered = true;
+
+            ServiceRegistry.Hold<HealthChangedEventBridge>();
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.GameEvents;
 using OblivionMP.SDK.Archetypes.Mixins;
@@ -18,14 +20,37 @@ internal sealed partial class HorseEventsBridge(
     IMappedEventManager eventManager,
     INetworkedEvents events,
     IEntities entities,
-    ILogger logger)
+    ILogger logger) : IStartedService
 {
+    private readonly ServiceSwitch _switch = new();
+
+    public bool Enabled => _switch.On;
+
+    ServiceSwitch IService.Switch => _switch;
+
+    void IService.Switched(bool enabled)
+    { }
+
+    private bool _started;
+
+    void IStartedService.Start()
+    {
+        // Start may be called more than once; without this guard the game events below would be
+        // registered twice and every one raised twice.
+        if (_started)
+            return;
+
+        _started = true;
+
+        Start();
+    }
+
     private void Start()
     {
         eventManager.RegisterEcsEventHandler<HorseMountRequestedEvent, HorseEventsBridge>(
-            static (ev, self) => self.RaiseMountRequested(ev));
+            static (ev, self) => self.RaiseMountRequested(ev), this);
         eventManager.RegisterEcsEventHandler<HorseDismountedEvent, HorseEventsBridge>(
-            static (ev, self) => self.RaiseDismounted(ev));
+            static (ev, self) => self.RaiseDismounted(ev), this);
     }
 
     private void RaiseMountRequested(HorseMountRequestedEvent ev)
@@ -55,7 +80,7 @@ internal sealed partial class HorseEventsBridge(
         MappedActor actor = default;
         // Only a rider still mapped to a live pawn can be handed back to the game, a non-actor
         // rider or a zero pawn skips it.
-        if (ev.Rider.TryAs<MappedActor>(ref actor) && actor.Pawn != IntPtr.Zero)
+        if (ev.Rider.TryAs<MappedActor>(out actor) && actor.Pawn != IntPtr.Zero)
         {
             var refused = new HorseMountRefusedEvent(actor.Pawn);
             eventManager.InvokeInGameIfApplicable(ref refused, default(EmptyContext));
@@ -76,7 +101,7 @@ internal sealed partial class HorseEventsBridge(
         MappedActor actor = default;
         // The lookup and the type check both have to pass, an entity of another kind counts as not
         // found.
-        if (entities.TryLookup(pawn, ref actor) && actor.TryAs(out rider))
+        if (entities.TryLookup(pawn, out actor) && actor.TryAs(out rider))
         {
             return true;
         }
@@ -90,7 +115,7 @@ internal sealed partial class HorseEventsBridge(
     private bool TryFindHorse(IntPtr pawn, string what, out Npc horse)
     {
         MappedActor actor = default;
-        if (entities.TryLookup(pawn, ref actor) && actor.TryAs(out horse))
+        if (entities.TryLookup(pawn, out actor) && actor.TryAs(out horse))
         {
             return true;
         }
@@ -98,5 +123,23 @@ internal sealed partial class HorseEventsBridge(
         logger.LogError("{What} {Pawn} has no npc entity here, the event is dropped", what, pawn);
         horse = default;
         return false;
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal static class Registration
+    {
+        private static bool _registered;
+
+        [ModuleInitializer]
+        public static void Register()
+        {
+            // Guards against a second Hold of the same service if the initializer runs again.
+            if (_registered)
+                return;
+
+            _registered = true;
+
+            ServiceRegistry.Hold<HorseEventsBridge>();
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using OblivionMpCSharpMod.ECS.Registry;
 using OblivionMpCSharpMod.GameEvents;
@@ -29,12 +31,35 @@ internal sealed partial class ItemTransferEventBridge(
     IRelayClient relayClient,
     DynamicFormRegistry dynamicFormRegistry,
     ClientState clientState,
-    ILogger logger)
+    ILogger logger) : IStartedService
 {
+    private readonly ServiceSwitch _switch = new();
+
+    public bool Enabled => _switch.On;
+
+    ServiceSwitch IService.Switch => _switch;
+
+    void IService.Switched(bool enabled)
+    { }
+
+    private bool _started;
+
+    void IStartedService.Start()
+    {
+        // Start may be called more than once; without this guard the game events below would be
+        // registered twice and every one raised twice.
+        if (_started)
+            return;
+
+        _started = true;
+
+        Start();
+    }
+
     private void Start()
     {
         eventManager.RegisterEcsEventHandler<ItemTransferRequestedEvent, ItemTransferEventBridge>(
-            static (@event, self) => self.SendRequestItemTransfer(@event));
+            static (@event, self) => self.SendRequestItemTransfer(@event), this);
     }
 
     private void SendRequestItemTransfer(ItemTransferRequestedEvent request)
@@ -159,5 +184,23 @@ internal sealed partial class ItemTransferEventBridge(
         player = resolved;
         // PlayerId.Invalid marks no match, so the holder falls back to the server refId.
         return resolved != PlayerId.Invalid;
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal static class Registration
+    {
+        private static bool _registered;
+
+        [ModuleInitializer]
+        public static void Register()
+        {
+            // Guards against a second Hold of the same service if the initializer runs again.
+            if (_registered)
+                return;
+
+            _registered = true;
+
+            ServiceRegistry.Hold<ItemTransferEventBridge>();
+        }
     }
 }

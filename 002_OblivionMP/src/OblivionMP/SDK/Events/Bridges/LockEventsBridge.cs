@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using OblivionMP.SDK.Common.Archetypes;
 using OblivionMP.SDK.Common.Events;
@@ -35,6 +37,29 @@ internal sealed class LockEventsBridge(
     NativeHudControl hud,
     ILogger logger) : IStartedService
 {
+    private readonly ServiceSwitch _switch = new();
+
+    public bool Enabled => _switch.On;
+
+    ServiceSwitch IService.Switch => _switch;
+
+    void IService.Switched(bool enabled)
+    { }
+
+    private bool _started;
+
+    void IStartedService.Start()
+    {
+        // Start may be called more than once; without this guard the game events below would be
+        // registered twice and every one raised twice.
+        if (_started)
+            return;
+
+        _started = true;
+
+        Start();
+    }
+
     private void Start()
     {
         // The static lambdas take the bridge as state, so no closure over this is captured per
@@ -197,5 +222,23 @@ internal sealed class LockEventsBridge(
 
         character = default;
         return false;
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal static class Registration
+    {
+        private static bool _registered;
+
+        [ModuleInitializer]
+        public static void Register()
+        {
+            // Guards against a second Hold of the same service if the initializer runs again.
+            if (_registered)
+                return;
+
+            _registered = true;
+
+            ServiceRegistry.Hold<LockEventsBridge>();
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using OblivionMP.SDK.Common.Events;
 using OblivionMpCSharpMod.GameEvents;
@@ -34,6 +36,29 @@ internal sealed class RefStateEventsBridge(
     ClientState clientState,
     ILogger logger) : IStartedService
 {
+    private readonly ServiceSwitch _switch = new();
+
+    public bool Enabled => _switch.On;
+
+    ServiceSwitch IService.Switch => _switch;
+
+    void IService.Switched(bool enabled)
+    { }
+
+    private bool _started;
+
+    void IStartedService.Start()
+    {
+        // Start may be called more than once; without this guard the game events below would be
+        // registered twice and every one raised twice.
+        if (_started)
+            return;
+
+        _started = true;
+
+        Start();
+    }
+
     private void Start()
     {
         eventManager.RegisterEcsEventHandler<PresenceChangeRequestedEvent, RefStateEventsBridge>(
@@ -209,4 +234,21 @@ internal sealed class RefStateEventsBridge(
         logger.LogInformation(
             "{Mod} refused the placement of {RefId:X8} at {Position} by this client: {Reason}, the server's state comes back",
             ctx.CancelledBy, ev.RefId, ev.Position, reason);
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal static class Registration
+    {
+        private static bool _registered;
+
+        [ModuleInitializer]
+        public static void Register()
+        {
+            // Guards against a second Hold of the same service if the initializer runs again.
+            if (_registered)
+                return;
+
+            _registered = true;
+
+            ServiceRegistry.Hold<RefStateEventsBridge>();
+        }
+    }
 }
