@@ -58,6 +58,9 @@ internal sealed class Game
     /// <summary>Functions the mod handed the game to call back, by the binding path that received them.</summary>
     public Dictionary<string, List<object?[]>> Received { get; } = [];
 
+    /// <summary>The entity the mod bound to an actor of the game; 0 for none.</summary>
+    public int EntityOf(nint pawn) => _actors.FirstOrDefault(a => a.Value.Pawn == pawn).Key;
+
     private static int EntityId(object? rawEntity) => (int)rawEntity!.GetType().GetField("Id")!.GetValue(rawEntity)!;
 
     /// <summary>Every call the mod makes into the game comes here.</summary>
@@ -110,27 +113,44 @@ internal sealed class Game
             {
                 isPlayer = true;
             }
+
+            // An entity the mod knows by the player's ref id is the player too, also where no mapping is passed.
+            if (types[i].Name == "LocalRefIdComponent" && Equals(types[i].GetField("RefId")?.GetValue(Read(pointers[i], types[i])), PlayerRefId))
+            {
+                isPlayer = true;
+            }
         }
 
         for (var i = 0; i < types.Length; i++)
         {
             var name = types[i].Name;
-            if (name.StartsWith("MappingComponent") || name.StartsWith("Local") || name == "MetadataComponent")
+            object value;
+            if (name.StartsWith("LocalInterpolationComponent") && !isPlayer)
             {
-                continue;
+                // Where the mod passes an interpolation, the game shows its current value, not the last one received.
+                value = types[i].GetField("Current")!.GetValue(Read(pointers[i], types[i]))!;
+                name = $"{value.GetType().Name} shown";
             }
-
-            if (isPlayer)
+            else if (isPlayer)
             {
-                if (PlayerValues.TryGetValue(name, out var value))
+                // The game's side of the player, its local components included.
+                if (PlayerValues.TryGetValue(name, out var own))
                 {
-                    Write(pointers[i], value);
+                    Write(pointers[i], own);
                 }
 
                 continue;
             }
+            else if (name.StartsWith("MappingComponent") || name.StartsWith("Local") || name == "MetadataComponent")
+            {
+                continue;
+            }
+            else
+            {
+                value = Read(pointers[i], types[i]);
+            }
 
-            var shown = FormatFields(Read(pointers[i], types[i]));
+            var shown = FormatFields(value);
             var key = $"{entity}/{name}";
             if (!_shown.TryGetValue(key, out var last) || last != shown)
             {

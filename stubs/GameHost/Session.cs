@@ -17,6 +17,9 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     private delegate void SetPlayerNicknameFunction(uint player, nint nickname);
 
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    private delegate void InvokeInGameFunction(int eventIndex, nint @event);
+
     /// <summary>
     /// The game's exports the mod calls outside its bindings, one pair per session, kept for the
     /// process's life: the mod holds their pointers as long as its load context lives.
@@ -53,6 +56,12 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         var count = 0;
         Check("GetNativeComponentCount", mod.Call("GetNativeComponentCount", ref count));
         output.WriteLine($"[host] the mod has {count} native components");
+
+        // The game takes the events the mod raises in it, and shows them.
+        var sink = new InvokeInGameFunction((index, @event) => output.WriteLine($"[game] event {ShowEvent(index, @event)}"));
+        Imports.Add(sink);
+        ((delegate* unmanaged[Cdecl]<nint, nint, void>)Function("NativeMappedEventManager", "SetInvokeInGame"))(
+            Target("NativeMappedEventManager"), Marshal.GetFunctionPointerForDelegate(sink));
 
         Check("InitUnreal", mod.Call("InitUnreal", 0, 0));
     }
@@ -124,6 +133,24 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                     *(float*)(weather + 260) = float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture);
                     ((delegate* unmanaged[Cdecl]<nint, int, void*, int, void>)Function("NativeMappedEventManager", "RaiseFromGame"))(
                         Target("NativeMappedEventManager"), ComponentIndex("OblivionMpCSharpMod.GameEvents.WeatherChangeEvent"), weather, 0);
+                    break;
+                case "event" when words.Length >= 2:
+                    // Any game event of the mod's, by type name, with fields set as Field=value, and as context the
+                    // entity bound to the actor @pawn if given, e.g. "event CharacterDiedEvent Actor=4096 @4096".
+                    var type = mod.Assembly.GetTypes().First(t => t.Name == words[1] && t.Namespace == "OblivionMpCSharpMod.GameEvents");
+                    var value = Activator.CreateInstance(type)!;
+                    var context = words[2..].Where(w => w.StartsWith('@')).Select(w => game.EntityOf(nint.Parse(w[1..]))).FirstOrDefault();
+                    foreach (var pair in words[2..].Where(w => !w.StartsWith('@')).Select(w => w.Split('=', 2)))
+                    {
+                        var field = type.GetField(pair[0])!;
+                        field.SetValue(value, Game.Parse(field.FieldType, pair[1]));
+                    }
+
+                    var memory = NativeMemory.AllocZeroed((nuint)Marshal.SizeOf(type));
+                    Game.Write((nint)memory, value);
+                    ((delegate* unmanaged[Cdecl]<nint, int, void*, int, void>)Function("NativeMappedEventManager", "RaiseFromGame"))(
+                        Target("NativeMappedEventManager"), ComponentIndex(type.FullName!), memory, context);
+                    NativeMemory.Free(memory);
                     break;
                 case "endlevel":
                     ((delegate* unmanaged[Cdecl]<nint, void>)Function("Area", "EndPlay"))(Target("Area"));
@@ -232,6 +259,15 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         }
 
         throw new InvalidOperationException($"{fullName} is not a native component of the mod");
+    }
+
+    /// <summary>An event the mod raised in the game: its type and fields.</summary>
+    private string ShowEvent(int index, nint @event)
+    {
+        var entry = new NativeComponentEntryArgs { Index = index };
+        mod.Call("GetNativeComponentEntry", ref entry);
+        var type = mod.Assembly.GetType(new string(entry.Name, 0, entry.NameLength))!;
+        return $"{type.Name} {Game.FormatFields(Game.Read(@event, type))}";
     }
 
     private static int Utf8(string text, byte* buffer, int capacity)
