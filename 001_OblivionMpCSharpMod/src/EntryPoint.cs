@@ -985,35 +985,9 @@ public static class EntryPoint
         }
 
         var result = Snippets.Invoke(name, ReadSnippetArgs(p.ArgsPtr, p.ArgCount), CancellationToken.None);
-        if (!result.Ok)
+        fixed (byte* returnStr = p.ReturnStr, error = p.Error)
         {
-            p.Ok = 0;
-            fixed (byte* dest = p.Error)
-            {
-                p.ErrorLen = WriteUtf8(dest, 512, result.Error ?? "snippet failed");
-            }
-
-            return 0;
-        }
-
-        p.Ok = 1;
-        if (result.Return == null)
-        {
-            p.HasReturn = 0;
-        }
-        else if (result.Return.Type == SnippetType.WString)
-        {
-            p.HasReturn = 1;
-            p.Return.Type = (byte)SnippetType.WString;
-            fixed (byte* dest = p.ReturnStr)
-            {
-                p.ReturnStrLen = WriteUtf8(dest, 512, (string)result.Return.Value);
-            }
-        }
-        else
-        {
-            p.HasReturn = 1;
-            SnippetInterop.WriteNumericReturn(ref p.Return, result.Return);
+            WriteResult(result, ref p.Ok, ref p.HasReturn, ref p.Return, ref p.ReturnStrLen, returnStr, ref p.ErrorLen, error);
         }
 
         return 0;
@@ -1064,42 +1038,47 @@ public static class EntryPoint
         _currentCts = null;
 
         p.Done = 1;
-        if (!result.Ok)
+        fixed (byte* returnStr = p.ReturnStr, error = p.Error)
         {
-            p.Ok = 0;
-            fixed (byte* dest = p.Error)
-            {
-                // The error text is capped at the 512-byte buffer; a null error is reported as
-                // "snippet failed".
-                p.ErrorLen = WriteUtf8(dest, 512, result.Error ?? "snippet failed");
-            }
-
-            return 0;
-        }
-
-        p.Ok = 1;
-        if (result.Return == null)
-        {
-            p.HasReturn = 0;
-        }
-        else if (result.Return.Type == SnippetType.WString)
-        {
-            p.HasReturn = 1;
-            p.Return.Type = (byte)SnippetType.WString;
-            fixed (byte* dest = p.ReturnStr)
-            {
-                // String returns go into ReturnStr, capped at 512 bytes; other types go through
-                // WriteNumericReturn.
-                p.ReturnStrLen = WriteUtf8(dest, 512, (string)result.Return.Value);
-            }
-        }
-        else
-        {
-            p.HasReturn = 1;
-            SnippetInterop.WriteNumericReturn(ref p.Return, result.Return);
+            WriteResult(result, ref p.Ok, ref p.HasReturn, ref p.Return, ref p.ReturnStrLen, returnStr, ref p.ErrorLen, error);
         }
 
         return 0;
+    }
+
+    /// <summary>
+    /// Writes a finished snippet's result into the fields SnippetPoll and SnippetCall share.
+    /// </summary>
+    private static unsafe void WriteResult(SnippetCallResult result, ref int ok, ref int hasReturn,
+        ref SnippetValueNative ret, ref int returnStrLen, byte* returnStr, ref int errorLen, byte* error)
+    {
+        if (!result.Ok)
+        {
+            ok = 0;
+            // The error text is capped at the 512-byte buffer; a null error is reported as
+            // "snippet failed".
+            errorLen = WriteUtf8(error, 512, result.Error ?? "snippet failed");
+            return;
+        }
+
+        ok = 1;
+        if (result.Return == null)
+        {
+            hasReturn = 0;
+        }
+        else if (result.Return.Type == SnippetType.WString)
+        {
+            hasReturn = 1;
+            ret.Type = (byte)SnippetType.WString;
+            // String returns go into ReturnStr, capped at 512 bytes; other types go through
+            // WriteNumericReturn.
+            returnStrLen = WriteUtf8(returnStr, 512, (string)result.Return.Value);
+        }
+        else
+        {
+            hasReturn = 1;
+            SnippetInterop.WriteNumericReturn(ref ret, result.Return);
+        }
     }
 
     public static int SnippetCancel(nint args, int sizeBytes)
