@@ -9,9 +9,4 @@ internal enum CharacterMenu
     CharacterCreator,
     ClassMenu,
     BirthSignMenu,
-
-    // The names some callers use for the same menus.
-    Appearance = CharacterCreator,
-    Class = ClassMenu,
-    BirthSign = BirthSignMenu,
 }

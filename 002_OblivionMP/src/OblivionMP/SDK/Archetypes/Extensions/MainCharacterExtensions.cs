@@ -50,7 +50,7 @@ public static class MainCharacterExtensions
     /// <param name="main">The <see cref="MainCharacter"/> view of the local player.</param>
     public static void OpenCharacterCreator(this MainCharacter main)
     {
-        OpenLocalMenu(main, CharacterMenu.Appearance, nameof(OpenCharacterCreator));
+        OpenLocalMenu(main, CharacterMenu.CharacterCreator, nameof(OpenCharacterCreator));
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ public static class MainCharacterExtensions
     /// <param name="main">The <see cref="MainCharacter"/> view of the local player.</param>
     public static void OpenClassMenu(this MainCharacter main)
     {
-        OpenLocalMenu(main, CharacterMenu.Class, nameof(OpenClassMenu));
+        OpenLocalMenu(main, CharacterMenu.ClassMenu, nameof(OpenClassMenu));
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ public static class MainCharacterExtensions
     /// <param name="main">The <see cref="MainCharacter"/> view of the local player.</param>
     public static void OpenBirthSignMenu(this MainCharacter main)
     {
-        OpenLocalMenu(main, CharacterMenu.BirthSign, nameof(OpenBirthSignMenu));
+        OpenLocalMenu(main, CharacterMenu.BirthSignMenu, nameof(OpenBirthSignMenu));
     }
 
     /// <summary>

@@ -191,7 +191,7 @@ internal sealed class CharacterEventsBridge(
         if (!TryFindPawn(ev.Character, "consuming character", out nint character, out Entity entity))
             return;
 
-        // Found is the only result that lets the consume reach the game here.
+        // Materialized is the only result that lets the consume reach the game here.
         if (!TryResolveIncomingFormId(ev.Item, out uint formId, "consume"))
             return;
 
@@ -362,22 +362,22 @@ internal sealed class CharacterEventsBridge(
         string what
     )
     {
-        // Pending means the form is still being created here; the event is dropped rather than
+        // Materializing means the form is still being created here; the event is dropped rather than
         // queued, so it is lost even once the form appears.
         DynamicFormLookupResult lookup = _dynamicFormRegistry.TryGetLocalFormId(networkFormId, out formId);
 
         switch (lookup)
         {
-            case DynamicFormLookupResult.Found:
+            case DynamicFormLookupResult.Materialized:
                 return true;
-            case DynamicFormLookupResult.Pending:
+            case DynamicFormLookupResult.Materializing:
                 _logger.LogWarning(
                     "Dynamic form {NetworkFormId} is still being materialized here, dropping {What}",
                     networkFormId,
                     what
                 );
                 return false;
-            case DynamicFormLookupResult.Missing:
+            case DynamicFormLookupResult.FormEntityNotFound:
                 _logger.LogError(
                     "No form entity {NetworkFormId} here, dropping {What}",
                     networkFormId,
