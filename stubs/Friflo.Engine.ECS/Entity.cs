@@ -20,6 +20,8 @@ public readonly struct Entity : IEquatable<Entity>
 
     public RawEntity RawEntity => new(_id);
 
+    public EntityStore Store => _store!;
+
     public bool IsNull => _store is null || !_store.IsAlive(_id);
 
     public bool HasComponent<T>() where T : struct, IComponent

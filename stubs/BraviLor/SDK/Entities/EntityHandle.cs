@@ -24,6 +24,9 @@ public readonly struct EntityHandle : IEquatable<EntityHandle>
     public static EntityHandle Of<TShape>(ref readonly TShape shape) where TShape : struct, IEntityShape
         => shape.Handle;
 
+    /// <summary>The entity with id <paramref name="entity"/> in this handle's world.</summary>
+    public EntityHandle At(RawEntity entity) => new(_entity.Store.GetEntityByRawEntity(entity));
+
     public bool HasComponent<T>() where T : struct, IComponent => _entity.HasComponent<T>();
 
     /// <summary>Throws when the entity is gone or lacks the component; writes land on the entity.</summary>

@@ -3,6 +3,7 @@ using BraviLor.Api.ECS.Worlds;
 using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.SDK.Archetypes;
 using BraviLor.SDK.Archetypes.Core;
+using BraviLor.SDK.Chunks;
 using BraviLor.SDK.Entities;
 using Friflo.Engine.ECS;
 
@@ -22,6 +23,19 @@ public readonly struct EntityQuery<T>(Store world) where T : struct, IArchetypeQ
         }
     }
 
+    /// <summary>Every entity of the shape that carries the view's components, walked as chunk views of type TView.</summary>
+    public ChunkQuery<TView>.Enumerator Chunks<TView>() where TView : IArchetypeChunkView<TView>, allows ref struct
+    {
+        var components = default(T).Components;
+        var matching = new List<Entity>();
+        foreach (var entity in world.Query().Entities)
+        {
+            if (components.IsMatchedBy(entity) && TView.Components.IsMatchedBy(entity))
+                matching.Add(entity);
+        }
+        return new([.. matching]);
+    }
+
     /// <summary>Only the entities in the area's scope.</summary>
     public ScopedQuery<T> InScope(Area area) => new(world, EntityHandle.Of(in area).Entity);
 }
@@ -39,6 +53,21 @@ public readonly struct ScopedQuery<T>(Store? world, Entity scope) where T : stru
             if (components.IsMatchedBy(entity)
                 && entity.TryGetComponent<InScopeComponent>(out var inScope) && inScope.ScopeEntity == scope)
                 yield return Entities.Shape<T>(entity);
+        }
+    }
+}
+
+/// <summary>Every entity carrying both shapes, as the pair of views; read when enumerated.</summary>
+public readonly struct EntityQuery<T1, T2>(Store world) where T1 : struct, IArchetypeQueryable where T2 : struct, IArchetypeQueryable
+{
+    public IEnumerator<(T1, T2)> GetEnumerator()
+    {
+        var first = default(T1).Components;
+        var second = default(T2).Components;
+        foreach (var entity in world.Query().Entities)
+        {
+            if (first.IsMatchedBy(entity) && second.IsMatchedBy(entity))
+                yield return (Entities.Shape<T1>(entity), Entities.Shape<T2>(entity));
         }
     }
 }

@@ -15,6 +15,9 @@ public interface IEntities
     /// <summary>Every entity of the shape, read when enumerated.</summary>
     EntityQuery<T> Query<T>() where T : struct, IArchetypeQueryable;
 
+    /// <summary>Every entity carrying both shapes, read when enumerated.</summary>
+    EntityQuery<T1, T2> Query<T1, T2>() where T1 : struct, IArchetypeQueryable where T2 : struct, IArchetypeQueryable;
+
     /// <summary>The entity of the shape whose key is <paramref name="key"/>; false when there is none.</summary>
     bool TryLookup<TShape, TKey>(TKey key, out TShape shape) where TShape : struct, IArchetypeQueryable, IIndexed<TKey>;
 }
@@ -27,6 +30,8 @@ public interface IEntities
 internal sealed class Entities(Store world, ClientState state) : IEntities
 {
     public EntityQuery<T> Query<T>() where T : struct, IArchetypeQueryable => new(world);
+
+    public EntityQuery<T1, T2> Query<T1, T2>() where T1 : struct, IArchetypeQueryable where T2 : struct, IArchetypeQueryable => new(world);
 
     public bool TryLookup<TShape, TKey>(TKey key, out TShape shape) where TShape : struct, IArchetypeQueryable, IIndexed<TKey>
     {

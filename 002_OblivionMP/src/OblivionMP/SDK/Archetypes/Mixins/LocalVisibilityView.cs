@@ -4,7 +4,6 @@ using Friflo.Engine.ECS;
 using BraviLor.SDK.Archetypes;
 using BraviLor.SDK.Chunks;
 using BraviLor.SDK.Entities;
-using BraviLor.SDK.Systems;
 using OblivionMpCSharpMod.ECS.Components;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;

@@ -5,7 +5,6 @@ using BraviLor.Api.ECS.Components;
 using BraviLor.SDK.Archetypes;
 using BraviLor.SDK.Chunks;
 using BraviLor.SDK.Entities;
-using BraviLor.SDK.Systems;
 
 namespace OblivionMP.SDK.Archetypes.Mixins;
 
