@@ -27,8 +27,9 @@ internal sealed class Game
         Answers["EntityActorState.GetLocalPlayerRefId"] = _ => PlayerRefId;
         Answers["EntityActorState.StartSpawnEntityActor"] = args =>
         {
+            // The actor is a new reference of the game's, with a ref id of its own among those the game makes (0xFF...).
             var pawn = _nextPawn += 0x10;
-            _actors[EntityId(args[1])] = (pawn, (uint)args[2]!);
+            _actors[EntityId(args[1])] = (pawn, 0xFF000000u | (uint)pawn);
             return null;
         };
         Answers["EntityActorState.SetEntityActor"] = args =>

@@ -99,6 +99,22 @@ internal sealed class TwoPlayers : IDisposable
         RunUntil(() => B.Log.Contains("Bound the local main character"));
     }
 
+    /// <summary>
+    /// Both players in exterior cell 3,4, so each game spawns the other's character; waits until each
+    /// game's actor of it is mapped. The first actor a game spawns is pawn 0x2010 (8208).
+    /// </summary>
+    public void MeetInCell()
+    {
+        foreach (var player in new[] { A, B })
+        {
+            player.Session.Run("set ParentCellComponent.Kind Exterior");
+            player.Session.Run("set ParentCellComponent.X 3");
+            player.Session.Run("set ParentCellComponent.Y 4");
+        }
+
+        RunUntil(() => A.Log.Contains("{ Pawn=8208, NetId=") && B.Log.Contains("{ Pawn=8208, NetId="));
+    }
+
     /// <summary>Runs frames of the relay and both games until <paramref name="done"/> holds, at most about 10 s.</summary>
     public void RunUntil(Func<bool> done)
     {

@@ -83,6 +83,8 @@ internal sealed class SyncWorld
 
         public BraviLor.Api.Async.Scheduler Scheduler => receive.Scheduler;
 
+        public PlayerId? PlayerId => null;
+
         /// <summary>Pending until the test answers by setting the client state's active cells and clearing it.</summary>
         public ReadOnlyMemory<CellId>? RequestedActiveCells { get; set; }
 

@@ -33,6 +33,8 @@ public unsafe class PingWidgetUpdaterTests
 
         public BraviLor.Api.Async.Scheduler Scheduler { get; } = new(NullLogger.Instance);
 
+        public PlayerId? PlayerId => null;
+
         public ReadOnlyMemory<CellId>? RequestedActiveCells => null;
 
         public void RequestSetActiveCells(IEnumerable<CellId> cells) { }

@@ -8,27 +8,15 @@ using Friflo.Engine.ECS;
 
 using OblivionMP.SDK.Common;
 using OblivionMP.SDK.Common.Events;
-using OblivionMP.SDK.Common.Models;
 using OblivionMP.SDK.Events;
 using OblivionMP.SDK.Events.Bridges;
-using OblivionMP.SDK.Logging;
-using OblivionMP.SDK.Modding;
-using OblivionMP.SDK.Net;
-using OblivionMP.SDK.Proxies;
-using OblivionMP.SDK.Scripting;
 using OblivionMP.SDK.Values;
 
 using OblivionMpCSharpMod;
 
 using BraviLor.Relay.Common.Oblivion;
 using BraviLor.SDK.Attributes;
-using BraviLor.SDK.Client.Runtime;
 using BraviLor.SDK.Events;
-using BraviLor.SDK.Logging;
-using BraviLor.SDK.Network.Schema;
-using BraviLor.SDK.Player;
-using BraviLor.SDK.Runtime;
-using BraviLor.SDK.Version;
 
 namespace OblivionMP.SDK.Generated
 {

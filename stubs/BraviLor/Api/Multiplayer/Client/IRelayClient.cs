@@ -10,6 +10,9 @@ public interface IRelayClient
     /// <summary>The round trip to the relay, in milliseconds, each time it is measured anew.</summary>
     event Action<int>? OnPingUpdated;
 
+    /// <summary>The local player's id while connected; null before the relay's welcome and after a disconnect.</summary>
+    PlayerId? PlayerId { get; }
+
     /// <summary>Work for the relay, run on the world's thread in the frame.</summary>
     Scheduler Scheduler { get; }
 

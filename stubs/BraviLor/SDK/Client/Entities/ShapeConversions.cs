@@ -15,5 +15,8 @@ public static class ShapeConversions
             result = matches ? Entities.Shape<T>(entity) : default;
             return matches;
         }
+
+        /// <summary>The same entity through a shape it is known to have, such as a main character's character.</summary>
+        public T As<T>() where T : struct, IArchetypeQueryable => Entities.Shape<T>(shape.Handle.Entity);
     }
 }

@@ -81,6 +81,8 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
 
     public void LeaveArea() => _client?.LeaveArea();
 
+    public PlayerId? PlayerId => _client?.PlayerId;
+
     public ReadOnlyMemory<CellId>? RequestedActiveCells => _client?.RequestedActiveCells;
 
     /// <summary>With no connection attached the request goes nowhere.</summary>

@@ -78,6 +78,9 @@ public class RelayClient : IRelayClient, IRpcClient
 
     public ReadOnlyMemory<CellId>? RequestedActiveCells { get; private set; }
 
+    /// <summary>The replication keeps the session the welcome started.</summary>
+    public PlayerId? PlayerId => Replication?.LocalPlayerId;
+
     internal ClientReplication? Replication { get; set; }
 
     /// <summary>Takes the networked events the relay delivers, read past the op.</summary>

@@ -81,6 +81,8 @@ internal sealed class ClientReplication
     /// <summary>Where changes are sent; null while no connection is attached.</summary>
     public RelayClient? Client { get; set; }
 
+    internal PlayerId? LocalPlayerId => _state.LocalPlayerId;
+
     public void Receive(RelayOp op, NetDataReader reader)
     {
         switch (op)
