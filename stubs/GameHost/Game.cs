@@ -20,6 +20,9 @@ internal sealed class Game
 
     private nint _nextPawn = 0x2000;
 
+    /// <summary>A reference the game creates while it runs gets a runtime id, in the last load order index 0xFF.</summary>
+    private uint _nextRuntimeRefId = 0xFF000800;
+
     public Game(TextWriter output)
     {
         _output = output;
@@ -28,7 +31,7 @@ internal sealed class Game
         Answers["EntityActorState.StartSpawnEntityActor"] = args =>
         {
             var pawn = _nextPawn += 0x10;
-            _actors[EntityId(args[1])] = (pawn, (uint)args[2]!);
+            _actors[EntityId(args[1])] = (pawn, _nextRuntimeRefId++);
             return null;
         };
         Answers["EntityActorState.SetEntityActor"] = args =>
@@ -119,6 +122,15 @@ internal sealed class Game
             {
                 isPlayer = true;
             }
+        }
+
+        // Another player's character gets a puppet actor of its own in this game the first time it is passed unmapped.
+        var mappingIndex = Array.FindIndex(types, t => t.Name.StartsWith("MappingComponent"));
+        if (!isPlayer && mappingIndex >= 0 && types.Any(t => t.Name == "PlayerActivityComponent") &&
+            Equals(types[mappingIndex].GetField("GameObject")!.GetValue(Read(pointers[mappingIndex], types[mappingIndex])), nint.Zero))
+        {
+            Write(pointers[mappingIndex], Activator.CreateInstance(types[mappingIndex], _nextPawn += 0x10)!);
+            _output.WriteLine($"[game] puppet 0x{_nextPawn:X} spawned for entity {entity}");
         }
 
         for (var i = 0; i < types.Length; i++)

@@ -87,6 +87,8 @@ internal sealed class SyncWorld
         public ReadOnlyMemory<CellId>? RequestedActiveCells { get; set; }
 
         public void RequestSetActiveCells(IEnumerable<CellId> cells) => RequestedActiveCells = cells.ToArray();
+
+        public BraviLor.Api.Idents.PlayerId? PlayerId => null;
     }
 
     private sealed class ServerRecorder(List<(ushort Verb, NetDataReader Payload)> sent) : IRpcClient

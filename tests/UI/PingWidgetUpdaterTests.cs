@@ -35,6 +35,8 @@ public unsafe class PingWidgetUpdaterTests
 
         public ReadOnlyMemory<CellId>? RequestedActiveCells => null;
 
+        public BraviLor.Api.Idents.PlayerId? PlayerId => null;
+
         public void RequestSetActiveCells(IEnumerable<CellId> cells) { }
 
         public void Measure(int pingMs) => OnPingUpdated?.Invoke(pingMs);

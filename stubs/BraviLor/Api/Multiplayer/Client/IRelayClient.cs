@@ -7,6 +7,9 @@ namespace BraviLor.Api.Multiplayer.Client;
 /// <summary>The client's connection to the relay server.</summary>
 public interface IRelayClient
 {
+    /// <summary>The player the relay made this client when it connected; null while not connected.</summary>
+    PlayerId? PlayerId { get; }
+
     /// <summary>The round trip to the relay, in milliseconds, each time it is measured anew.</summary>
     event Action<int>? OnPingUpdated;
 

@@ -8,6 +8,9 @@ public static class ShapeConversions
 {
     extension(IArchetypeQueryable shape)
     {
+        /// <summary>The same entity through shape T, which the caller knows it carries.</summary>
+        public T As<T>() where T : struct, IArchetypeQueryable => Entities.Shape<T>(shape.Handle.Entity);
+
         public bool TryAs<T>(out T result) where T : struct, IArchetypeQueryable
         {
             var entity = shape.Handle.Entity;

@@ -45,6 +45,8 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
 
     public Scheduler Scheduler => _receiveSystem.Scheduler;
 
+    public PlayerId? PlayerId => _client?.PlayerId;
+
     public event Action<int>? OnPingUpdated;
 
     /// <summary>Puts <paramref name="client"/> behind this one in place of the previous connection.</summary>

@@ -78,6 +78,8 @@ public class RelayClient : IRelayClient, IRpcClient
 
     public ReadOnlyMemory<CellId>? RequestedActiveCells { get; private set; }
 
+    public PlayerId? PlayerId => Replication?.PlayerId;
+
     internal ClientReplication? Replication { get; set; }
 
     /// <summary>Takes the networked events the relay delivers, read past the op.</summary>

@@ -63,6 +63,9 @@ internal sealed class ClientReplication
     private readonly HashSet<NetworkId> _seen = [];
     private NetDataWriter? _schema;
 
+    /// <summary>The player the relay's welcome named; null while not connected.</summary>
+    internal PlayerId? PlayerId => _state.LocalPlayerId;
+
     public ClientReplication(Store world, ClientState state, INetworkedComponentRegistry components,
         INetworkedEntityManager entities, EntityDeleteManager deletes, ReceiveSystem receive, ILogger logger)
     {
