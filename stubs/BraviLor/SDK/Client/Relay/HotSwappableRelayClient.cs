@@ -45,6 +45,8 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
 
     public Scheduler Scheduler => _receiveSystem.Scheduler;
 
+    public PlayerId? PlayerId => _client?.PlayerId;
+
     public event Action<int>? OnPingUpdated;
 
     /// <summary>Puts <paramref name="client"/> behind this one in place of the previous connection.</summary>
@@ -80,8 +82,6 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
     public void JoinArea(AreaId area) => _client?.JoinArea(area);
 
     public void LeaveArea() => _client?.LeaveArea();
-
-    public PlayerId? PlayerId => _client?.PlayerId;
 
     public ReadOnlyMemory<CellId>? RequestedActiveCells => _client?.RequestedActiveCells;
 

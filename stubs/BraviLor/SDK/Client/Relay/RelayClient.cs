@@ -78,8 +78,7 @@ public class RelayClient : IRelayClient, IRpcClient
 
     public ReadOnlyMemory<CellId>? RequestedActiveCells { get; private set; }
 
-    /// <summary>The replication keeps the session the welcome started.</summary>
-    public PlayerId? PlayerId => Replication?.LocalPlayerId;
+    public PlayerId? PlayerId => Replication?.PlayerId;
 
     internal ClientReplication? Replication { get; set; }
 

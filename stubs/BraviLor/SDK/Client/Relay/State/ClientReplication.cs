@@ -63,6 +63,9 @@ internal sealed class ClientReplication
     private readonly HashSet<NetworkId> _seen = [];
     private NetDataWriter? _schema;
 
+    /// <summary>The player the relay's welcome named; null while not connected.</summary>
+    internal PlayerId? PlayerId => _state.LocalPlayerId;
+
     public ClientReplication(Store world, ClientState state, INetworkedComponentRegistry components,
         INetworkedEntityManager entities, EntityDeleteManager deletes, ReceiveSystem receive, ILogger logger)
     {
@@ -80,8 +83,6 @@ internal sealed class ClientReplication
 
     /// <summary>Where changes are sent; null while no connection is attached.</summary>
     public RelayClient? Client { get; set; }
-
-    internal PlayerId? LocalPlayerId => _state.LocalPlayerId;
 
     public void Receive(RelayOp op, NetDataReader reader)
     {
