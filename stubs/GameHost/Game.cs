@@ -44,6 +44,8 @@ internal sealed class Game
         Answers["EntityActorState.GetEntityRefId"] = args => _actors.GetValueOrDefault(EntityId(args[1])).RefId;
         Answers["EntityActorState.TryDespawnActorForEntity"] = args => _actors.Remove(EntityId(args[1])) ? 1 : 0;
         Answers["EntityActorState.ClearEntityActor"] = args => _actors.Remove(EntityId(args[1]));
+        // The game finds a ref's actor among those it has.
+        Answers["TesUeRegistry.FindOwner"] = args => _actors.Values.FirstOrDefault(a => a.RefId == (uint)args[1]!).Pawn;
         Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
         Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
     }

@@ -101,7 +101,8 @@ internal sealed class TwoPlayers : IDisposable
 
     /// <summary>
     /// Both players in exterior cell 3,4, so each game spawns the other's character; waits until each
-    /// game's actor of it is mapped. The first actor a game spawns is pawn 0x2010 (8208).
+    /// game has its actor of it and that actor's ref id: the first a game spawns, pawn 0x2020 (8224,
+    /// after the puppet 0x2010) and ref FF000800.
     /// </summary>
     public void MeetInCell()
     {
@@ -112,7 +113,7 @@ internal sealed class TwoPlayers : IDisposable
             player.Session.Run("set ParentCellComponent.Y 4");
         }
 
-        RunUntil(() => A.Log.Contains("{ Pawn=8208, NetId=") && B.Log.Contains("{ Pawn=8208, NetId="));
+        RunUntil(() => A.Log.Contains("EntityActorState.GetEntityRefId") && B.Log.Contains("EntityActorState.GetEntityRefId"));
     }
 
     /// <summary>Runs frames of the relay and both games until <paramref name="done"/> holds, at most about 10 s.</summary>
