@@ -20,6 +20,9 @@ internal sealed class Game
 
     private nint _nextPawn = 0x2000;
 
+    /// <summary>The player id of this game's player, as the mod's metadata of the player's entity gives it.</summary>
+    private object? _localPlayer;
+
     public Game(TextWriter output)
     {
         _output = output;
@@ -105,8 +108,15 @@ internal sealed class Game
         var types = parameters[1..^1].Select(p => p.GetElementType()!).ToArray();
         var pointers = args[1..^1].Cast<nint>().ToArray();
         var isPlayer = false;
+        object? owner = null;
+        var mapped = false;
         for (var i = 0; i < types.Length; i++)
         {
+            // Who the entity belongs to: its metadata's owner, or an area scope's master.
+            if (types[i].Name is "MetadataComponent" or "AreaScopeComponent")
+                owner = (types[i].GetField("Owner") ?? types[i].GetField("MasterClient"))!.GetValue(Read(pointers[i], types[i]));
+            mapped |= types[i].Name.StartsWith("MappingComponent") || types[i].Name == "LocalRefIdComponent";
+
             if (types[i].Name.StartsWith("MappingComponent") &&
                 Read(pointers[i], types[i]) is { } mapping &&
                 Equals(types[i].GetField("GameObject")?.GetValue(mapping), PlayerPawn))
@@ -120,6 +130,13 @@ internal sealed class Game
                 isPlayer = true;
             }
         }
+
+        // The player's own entity tells which player this game is; an unmapped entity of that player's,
+        // such as its player entity or the area it is master of, holds the game's world values.
+        if (isPlayer)
+            _localPlayer = owner ?? _localPlayer;
+        else if (!mapped && owner is not null && Equals(owner, _localPlayer))
+            isPlayer = true;
 
         for (var i = 0; i < types.Length; i++)
         {
@@ -176,9 +193,12 @@ internal sealed class Game
     public void SetPlayerValue(Type component, string field, string text)
     {
         var value = PlayerValues.TryGetValue(component.Name, out var known) ? known : Activator.CreateInstance(component)!;
-        var info = component.GetField(field, BindingFlags.Public | BindingFlags.Instance)
-                   ?? throw new ArgumentException($"{component.Name} has no field {field}");
-        info.SetValue(value, Parse(info.FieldType, text));
+        if (component.GetField(field, BindingFlags.Public | BindingFlags.Instance) is { } info)
+            info.SetValue(value, Parse(info.FieldType, text));
+        else if (component.GetProperty(field, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
+            property.SetValue(value, Parse(property.PropertyType, text));
+        else
+            throw new ArgumentException($"{component.Name} has no field {field}");
         PlayerValues[component.Name] = value;
     }
 
@@ -188,6 +208,11 @@ internal sealed class Game
         {
             var parts = text.Split(',').Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
             return new System.Numerics.Vector3(parts[0], parts[1], parts[2]);
+        }
+
+        if (type == typeof(bool))
+        {
+            return bool.Parse(text);
         }
 
         if (type.IsEnum)
@@ -218,14 +243,18 @@ internal sealed class Game
     public static string FormatFields(object value)
     {
         var type = value.GetType();
-        var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+        // A struct that keeps its fields private shows its public properties instead.
+        var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => (f.Name, Value: f.GetValue(value))).ToArray();
+        if (fields.Length == 0 && !type.IsPrimitive)
+            fields = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0)
+                .Select(p => (p.Name, Value: p.GetValue(value))).ToArray();
         if (type.IsPrimitive || type.IsEnum || fields.Length == 0 || type.GetMethod("ToString", Type.EmptyTypes)!.DeclaringType == type)
         {
             return Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
         }
 
         var text = new StringBuilder("{ ");
-        text.AppendJoin(", ", fields.Select(f => $"{f.Name}={FormatFields(f.GetValue(value)!)}"));
+        text.AppendJoin(", ", fields.Select(f => $"{f.Name}={FormatFields(f.Value!)}"));
         return text.Append(" }").ToString();
     }
 }

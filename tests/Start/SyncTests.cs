@@ -1,9 +1,38 @@
+using System.Text.RegularExpressions;
+
 namespace OblivionMpCSharpMod.Tests.Start;
 
-/// <summary>What one player's game does reaching the other's: the transform through interpolation, and equipment.</summary>
+/// <summary>What one player's game does reaching the other's: each synced component, the transform through interpolation, and equipment.</summary>
 [Collection("Game host")]
 public class SyncTests
 {
+    [Fact]
+    public void A_value_set_in_one_game_reaches_the_other_game_for_each_synced_component()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        // The server decides which world values the area (A is its master) and A's player entity carry.
+        var area = Regex.Match(players.RelayLog, @"area entity (\d+)").Groups[1].Value;
+        var player = Regex.Match(players.RelayLog, @"player 1 connected; player entity (\d+)").Groups[1].Value;
+        foreach (var (entity, component) in new[] { (area, "TimeComponent.GameHour"), (area, "WeatherComponent.TransitionRatio"),
+                     (player, "DialogueComponent.TalkingToRefId"), (player, "DifficultyComponent.Difficulty"), (player, "ScriptPolicyDefaultComponent.Policy") })
+            players.Relay.Command($"set {entity} {component} 0");
+
+        (string Set, string Shown)[] values =
+        [
+            ("VitalsComponent.Hp 55", "VitalsComponent { Hp=55"), ("AppearanceComponent.Sex 1", "AppearanceComponent { Sex=1"),
+            ("CharacterIdentityComponent.Class 77", "Class=0000004D"), ("AnimationStateComponent.CharacterStateFlags TorchEquipped", "CharacterStateFlags=TorchEquipped"),
+            ("AnimationMovementComponent.ActorRotation 1.5", "ActorRotation=1.5"),
+            ("PlayerActivityComponent.InCombat true", "PlayerActivityComponent { InCombat=True"), ("QuiverComponent.ArrowCount 12", "ArrowCount=12"),
+            ("ParentCellComponent.X 3", "ParentCellComponent { Kind=None, X=3"), ("TimeComponent.GameHour 13.5", "TimeComponent { GameHour=13.5"),
+            ("WeatherComponent.TransitionRatio 0.5", "TransitionRatio=0.5"), ("DialogueComponent.TalkingToRefId 42", "TalkingToRefId=42"),
+            ("DifficultyComponent.Difficulty 0.25", "Difficulty=0.25"), ("ScriptPolicyDefaultComponent.Policy 2", "ScriptPolicyDefaultComponent { Policy=2"),
+        ];
+        foreach (var (set, _) in values)
+            players.A.Session.Run($"set {set}");
+        players.RunUntil(() => values.All(v => players.B.Log.Contains(v.Shown)));
+    }
+
     [Fact]
     public void The_other_players_shown_position_moves_smoothly_toward_the_new_one()
     {
