@@ -20,6 +20,12 @@ internal sealed class Game
 
     private nint _nextPawn = 0x2000;
 
+    /// <summary>The actors the game has placed from its plugins: ref id to pawn.</summary>
+    private readonly Dictionary<uint, nint> _references = [];
+
+    /// <summary>The game places an actor of its plugins, as loading its cell does.</summary>
+    public void Place(uint refId) => _references.TryAdd(refId, _nextPawn += 0x10);
+
     /// <summary>The player id of this game's player, as the mod's metadata of the player's entity gives it.</summary>
     private object? _localPlayer;
 
@@ -44,6 +50,10 @@ internal sealed class Game
         Answers["EntityActorState.GetEntityRefId"] = args => _actors.GetValueOrDefault(EntityId(args[1])).RefId;
         Answers["EntityActorState.TryDespawnActorForEntity"] = args => _actors.Remove(EntityId(args[1])) ? 1 : 0;
         Answers["EntityActorState.ClearEntityActor"] = args => _actors.Remove(EntityId(args[1]));
+        Answers["TesUeRegistry.FindOwner"] = args => _references.GetValueOrDefault((uint)args[1]!);
+        // The game tells whether an actor's mode (1 simulated here, 0 following the network) changed.
+        var modes = new Dictionary<nint, int>();
+        Answers["NpcSimulation.SetMode"] = args => modes.GetValueOrDefault((nint)args[1]!, -1) != (modes[(nint)args[1]!] = (int)args[2]!) ? 1 : 0;
         Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
         Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
     }
@@ -51,7 +61,7 @@ internal sealed class Game
     /// <summary>Answers to calls that return something, by binding path; the rest answer default.</summary>
     public Dictionary<string, Func<object?[], object?>> Answers { get; } = [];
 
-    /// <summary>The game's own values of the local player, by component type name, set by commands.</summary>
+    /// <summary>The game's own values of the local player, by component type name, and of its references, by name@ref; set by commands.</summary>
     public Dictionary<string, object> PlayerValues { get; } = [];
 
     public nint PlayerPawn { get; set; } = 0x1000;
@@ -110,6 +120,7 @@ internal sealed class Game
         var isPlayer = false;
         object? owner = null;
         var mapped = false;
+        uint? reference = null;
         for (var i = 0; i < types.Length; i++)
         {
             // Who the entity belongs to: its metadata's owner, or an area scope's master.
@@ -119,15 +130,17 @@ internal sealed class Game
 
             if (types[i].Name.StartsWith("MappingComponent") &&
                 Read(pointers[i], types[i]) is { } mapping &&
-                Equals(types[i].GetField("GameObject")?.GetValue(mapping), PlayerPawn))
+                types[i].GetField("GameObject")?.GetValue(mapping) is nint pawn)
             {
-                isPlayer = true;
+                isPlayer |= pawn == PlayerPawn;
+                reference ??= _references.FirstOrDefault(r => r.Value == pawn && pawn != 0).Key;
             }
 
             // An entity the mod knows by the player's ref id is the player too, also where no mapping is passed.
-            if (types[i].Name == "LocalRefIdComponent" && Equals(types[i].GetField("RefId")?.GetValue(Read(pointers[i], types[i])), PlayerRefId))
+            if (types[i].Name == "LocalRefIdComponent" && types[i].GetField("RefId")?.GetValue(Read(pointers[i], types[i])) is uint refId)
             {
-                isPlayer = true;
+                isPlayer |= refId == PlayerRefId;
+                reference = refId;
             }
         }
 
@@ -156,6 +169,12 @@ internal sealed class Game
                     Write(pointers[i], own);
                 }
 
+                continue;
+            }
+            else if (PlayerValues.TryGetValue($"{name}@{reference:X}", out var placed))
+            {
+                // The game's side of one of its own references, where a value was set for it.
+                Write(pointers[i], placed);
                 continue;
             }
             else if (name.StartsWith("MappingComponent") || name.StartsWith("Local") || name == "MetadataComponent")
@@ -189,17 +208,21 @@ internal sealed class Game
 
     private static unsafe void WriteValue<T>(nint pointer, object value) where T : unmanaged => *(T*)pointer = (T)value;
 
-    /// <summary>Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50".</summary>
-    public void SetPlayerValue(Type component, string field, string text)
+    /// <summary>
+    /// Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50", or of
+    /// one of the game's references, by its ref id in hex.
+    /// </summary>
+    public void SetPlayerValue(Type component, string field, string text, string? reference = null)
     {
-        var value = PlayerValues.TryGetValue(component.Name, out var known) ? known : Activator.CreateInstance(component)!;
+        var key = reference is null ? component.Name : $"{component.Name}@{Convert.ToUInt32(reference, 16):X}";
+        var value = PlayerValues.TryGetValue(key, out var known) ? known : Activator.CreateInstance(component)!;
         if (component.GetField(field, BindingFlags.Public | BindingFlags.Instance) is { } info)
             info.SetValue(value, Parse(info.FieldType, text));
         else if (component.GetProperty(field, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
             property.SetValue(value, Parse(property.PropertyType, text));
         else
             throw new ArgumentException($"{component.Name} has no field {field}");
-        PlayerValues[component.Name] = value;
+        PlayerValues[key] = value;
     }
 
     public static object Parse(Type type, string text)

@@ -104,8 +104,8 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
             {
                 case "quit":
                     return false;
-                case "set" when words.Length == 3 && words[1].Split('.') is [var component, var field]:
-                    game.SetPlayerValue(ComponentType(component), field, words[2]);
+                case "set" when words.Length is 3 or 4 && words[1].Split('.') is [var component, var field]:
+                    game.SetPlayerValue(ComponentType(component), field, words[2], words.ElementAtOrDefault(3)?.TrimStart('@'));
                     break;
                 case "level" when words.Length == 2:
                     var area = new Text256(words[1]);
@@ -121,6 +121,7 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                 case "discover" when words.Length == 4:
                     // The game reports one actor of a cell (ref and base form, hex) at the origin, then the cell as discovered.
                     var cell = ulong.Parse(words[1]);
+                    game.Place(Convert.ToUInt32(words[2], 16));
                     var actor = stackalloc uint[6] { Convert.ToUInt32(words[2], 16), Convert.ToUInt32(words[3], 16), 0, 0, 0, 0 };
                     ((delegate* unmanaged[Cdecl]<nint, ulong, uint*, int, void>)Function("CellDiscovery", "CellActorsDiscovered"))(Target("CellDiscovery"), cell, actor, 1);
                     ((delegate* unmanaged[Cdecl]<nint, ulong, void>)Function("CellDiscovery", "CellDiscovered"))(Target("CellDiscovery"), cell);

@@ -310,17 +310,20 @@ public sealed class Relay
             SetMaster(area, area.Members.FirstOrDefault()?.Id ?? 0);
     }
 
-    /// <summary>The master owns the area's entity and is its scope's MasterClient.</summary>
+    /// <summary>The master owns the area's entity and its NPCs, which its game simulates, and is its scope's MasterClient.</summary>
     private void SetMaster(Area area, uint player)
     {
         area.Master = player;
-        var entity = _entities[area.Entity] = _entities[area.Entity] with { Owner = player };
-        Put(entity, AreaScope, BitConverter.GetBytes(player));
-        var owner = RelayWire.Packet(RelayOp.OwnerChanged);
-        owner.Put(area.Entity);
-        owner.Put(player);
-        foreach (var member in area.Members)
-            Send(member, owner);
+        Put(_entities[area.Entity], AreaScope, BitConverter.GetBytes(player));
+        foreach (var entity in _entities.Values.Where(e => e.NetId == area.Entity || (e.Area == area.Name && e.Archetype == NpcArchetype)).ToList())
+        {
+            _entities[entity.NetId] = entity with { Owner = player };
+            var owner = RelayWire.Packet(RelayOp.OwnerChanged);
+            owner.Put(entity.NetId);
+            owner.Put(player);
+            foreach (var member in area.Members)
+                Send(member, owner);
+        }
         _log($"area {area.Name}: master is player {player}");
     }
 
@@ -415,7 +418,7 @@ public sealed class Relay
             BitConverter.TryWriteBytes(transform.AsSpan(12), actor.Rotation);
             var baseId = new byte[16];
             BitConverter.GetBytes(actor.BaseId).CopyTo(baseId, 8);
-            npc = Make(NpcArchetype, 0, area, (Components + "RefIdComponent", refId), (Components + "BaseIdComponent", baseId), (Components + "TransformComponent", transform));
+            npc = Make(NpcArchetype, _areas.GetValueOrDefault(area)?.Master ?? 0, area, (Components + "RefIdComponent", refId), (Components + "BaseIdComponent", baseId), (Components + "TransformComponent", transform));
             npc.Scope = scope;
             SendScope(npc, Created(npc), null);
             _log($"NPC {npc.NetId} made for ref {actor.RefId:X8} in cell {cell:X16} of area {area}");

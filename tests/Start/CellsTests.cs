@@ -1,6 +1,9 @@
 namespace OblivionMpCSharpMod.Tests.Start;
 
-/// <summary>Cells between two players: the local cell asks the relay for the active cells around it.</summary>
+/// <summary>
+/// Cells between two players: the local cell asks the relay for the active cells around it; the
+/// NPCs of a cell are simulated by the master's game and driven by the network in the other.
+/// </summary>
 [Collection("Game host")]
 public class CellsTests
 {
@@ -21,4 +24,39 @@ public class CellsTests
         Assert.Contains("0100000002000003", cells);
         Assert.Contains("0100000004000005", cells);
     }
+
+    [Fact]
+    public void The_masters_game_simulates_the_cells_npc_the_other_follows_the_network_and_a_rotation_swaps_them()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.A.Session.Run("discover 1 5000 6000");
+        players.B.Session.Run("discover 1 5000 6000");
+        players.RunUntil(() => players.A.Log.Contains("Npc refId=00005000 is simulated here now") && SimulatesNpc(players.B, 0));
+
+        players.A.Session.Run("key NUM_SIX");
+        players.RunUntil(() => players.B.Log.Contains("Npc refId=00005000 is simulated here now") && SimulatesNpc(players.A, 0));
+    }
+
+    [Fact]
+    public void A_value_set_on_a_reference_in_its_simulators_game_reaches_the_other_game()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.A.Session.Run("discover 1 5000 6000");
+        players.B.Session.Run("discover 1 5000 6000");
+        players.RunUntil(() => SimulatesNpc(players.B, 0));
+        players.A.Session.Run("set ScriptVariablesComponent.RollIndex 3 @5000");
+        players.A.Session.Run("set TransformComponent.Position 7,8,9 @5000");
+        players.RunUntil(() => players.B.Log.Contains("ScriptVariablesComponent { Script=00000000, RollIndex=3") &&
+                               players.B.Log.Contains("entity id: 8 TransformComponent { Position=<7, 8, 9>"));
+
+        // A script disables the reference in the simulator's game: the other game lets go of its copy.
+        players.A.Session.Run("set PresenceComponent.Flags Disabled @5000");
+        players.RunUntil(() => players.B.Log.Contains("is disabled, let go of its actor") && players.B.Called("EntityActorState.DisableRef", "20480"));
+    }
+
+    /// <summary>The game was last told to run (1) or follow the network (0) for the NPC's actor.</summary>
+    private static bool SimulatesNpc(Player player, int mode) =>
+        player.Log.Split('\n').LastOrDefault(l => l.StartsWith("[game] NpcSimulation.SetMode(")) is { } last && last.TrimEnd().EndsWith($", {mode})");
 }

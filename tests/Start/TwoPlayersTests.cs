@@ -1,4 +1,5 @@
 extern alias relayserver;
+using System.Text.RegularExpressions;
 using GameHost;
 using relayserver::RelayServer;
 
@@ -112,8 +113,8 @@ public class TwoPlayersTests
             RunUntil(relay, a, b, () => a.Output.ToString().Contains("AreaManager.OnJoinedArea") && b.Output.ToString().Contains("AreaManager.OnJoinedArea"));
 
             a.Session.Run("discover 7 100 200");
-            // The NPC entity is in the discovered cell's scope, so the cell actor sync looks for its actor.
-            RunUntil(relay, a, b, () => a.Output.ToString().Contains("No actor found for entity") && a.Output.ToString().Contains("with RefId 100"));
+            // The NPC entity is in the discovered cell's scope, so the cell actor sync links it to the reported actor.
+            RunUntil(relay, a, b, () => Regex.IsMatch(a.Output.ToString(), @"EntityActorState\.SetEntityActor\(0x[0-9A-F]+, id: \d+, 0x[0-9A-F]+, 256, 0\)"));
             Assert.Matches(@"NPC \d+ made for ref 00000100 in cell 0000000000000007 of area Tamriel", relayLog.ToString());
 
             b.Session.Run("discover 7 100 200");
