@@ -176,7 +176,7 @@ internal sealed class Game
     public void SetPlayerValue(Type component, string field, string text)
     {
         var value = PlayerValues.TryGetValue(component.Name, out var known) ? known : Activator.CreateInstance(component)!;
-        var info = component.GetField(field, BindingFlags.Public | BindingFlags.Instance)
+        var info = component.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
                    ?? throw new ArgumentException($"{component.Name} has no field {field}");
         info.SetValue(value, Parse(info.FieldType, text));
         PlayerValues[component.Name] = value;

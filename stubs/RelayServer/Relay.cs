@@ -77,12 +77,12 @@ public sealed class Relay
         listener.ConnectionRequestEvent += OnConnectionRequest;
         listener.PeerConnectedEvent += OnConnected;
         listener.PeerDisconnectedEvent += OnDisconnected;
-        listener.NetworkReceiveEvent += (peer, reader, _, _) =>
+        listener.NetworkReceiveEvent += (peer, reader, channel, _) =>
         {
             if (_clients.TryGetValue(peer, out var client))
-                Receive(client, reader);
+                Receive(client, reader, channel);
         };
-        _net = new NetManager(listener) { IPv6Enabled = false, AutoRecycle = true };
+        _net = new NetManager(listener) { IPv6Enabled = false, AutoRecycle = true, ChannelsCount = RelayWire.Channels };
     }
 
     public int Port => _net.LocalPort;
@@ -178,7 +178,7 @@ public sealed class Relay
         _log($"player {client.Id} disconnected ({info.Reason})");
     }
 
-    private void Receive(Client client, NetPacketReader reader)
+    private void Receive(Client client, NetPacketReader reader, byte channel)
     {
         switch ((RelayOp)reader.GetByte())
         {
@@ -244,7 +244,7 @@ public sealed class Relay
                 foreach (var other in client.Area?.Members ?? [])
                 {
                     if (other != client)
-                        Send(other, relayed);
+                        other.Peer.Send(relayed, channel, DeliveryMethod.ReliableOrdered);
                 }
                 _log($"player {client.Id} -> area: client code {code} relayed");
                 break;

@@ -97,6 +97,12 @@ internal sealed class SyncWorld
         public void AddServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler) { }
 
         public void RemoveServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler) { }
+
+        public void AddClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler) { }
+
+        public void RemoveClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler) { }
+
+        public PlayerId? PlayerId => null;
     }
 
     /// <summary>A networked entity with its metadata.</summary>

@@ -12,5 +12,6 @@ public interface IItems
     /// <summary>
     /// The item is identified by FormId, and the stack is created at a world position.
     /// </summary>
+    /// <remarks>Unlike the older sync API, this takes no durability or charge arguments.</remarks>
     void SpawnDroppedItem(FormId item, int stackSize, Vector3 position);
 }

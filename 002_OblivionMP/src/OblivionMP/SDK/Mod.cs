@@ -34,6 +34,7 @@ internal sealed class Mod : IModEntry {
         _container.Register<IPlayers, Players>();
         _container.Register<IUserInterface, UserInterface>();
         _container.Register<IMarkers, Markers>();
+        _container.Register<IItems, Items>();
 
         // The older contracts map to the same implementation classes, for mods written against them.
         _container.Register<IInputApi, Input>();

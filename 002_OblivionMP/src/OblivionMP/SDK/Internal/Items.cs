@@ -2,7 +2,6 @@ using System.Numerics;
 using Friflo.Engine.ECS;
 using OblivionMP.SDK.Archetypes.Mixins;
 using OblivionMP.SDK.Common.Archetypes;
-using OblivionMP.SDK.Internal.Extensions;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.ECS.Systems;
 using BraviLor.Relay.Common.Oblivion;
@@ -43,7 +42,8 @@ internal class Items : IItems
             droppedItem.BaseId = itemId;
             droppedItem.StackSize = stackSize;
             // The dropped item takes the player's parent cell, not one derived from the given
-            // position.
+            // position. The cell is read from the local main character when the queued work runs,
+            // not when SpawnDroppedItem is called.
             droppedItem.ParentCellX = player.ParentCellX;
             droppedItem.ParentCellY = player.ParentCellY;
             droppedItem.ParentCellKind = player.ParentCellKind;

@@ -1,7 +1,8 @@
 // Part of a stand-in for the multiplayer framework the mod is built on and for its relay server, written from the project's callers.
 //
 // THE RELAY WIRE FORMAT (this file is compiled into both the client and stubs/RelayServer).
-// LiteNetLib over UDP on loopback, reliable-ordered unless a message says otherwise. Every value is
+// LiteNetLib over UDP on loopback, reliable-ordered unless a message says otherwise, on channel 0 unless a
+// client message names channel 1 (each channel keeps its own order). Every value is
 // written with NetDataWriter (little-endian; string = its string; blob = int length, then the bytes).
 // A packet is one byte RelayOp, then the op's fields:
 //   connect request data: string ticket (a GUID), bool noDisconnect.
@@ -19,10 +20,10 @@
 //                    text of length bytes. Lets the server's console set a field by name.
 //   JoinArea         string area                 LeaveArea
 //   SetActiveCells   ushort n, n x ulong cell    (answered by ActiveCells)
-//   EntityCreated    E, made by the client (global)      EntityDeleted   ulong netId
+//   EntityCreated    E, made by the client (global, or of its area when in a scope)   EntityDeleted   ulong netId
 //   ComponentChanged ulong netId, string component, blob value (of an entity the client owns)
 //   ServerRpc        ushort code, payload (decoded and printed by the server)
-//   ClientRpc        ushort code, payload (relayed to the other clients of the sender's area)
+//   ClientRpc        ushort code, payload (relayed to the other clients of the sender's area, on its channel)
 //   NetworkedEvent   string event type full name, its fields (an entity as its ulong netId, any other
 //                    value as a blob of its bytes); accepted and delivered to the other clients of the area
 // server -> client
@@ -80,6 +81,8 @@ internal sealed record WireEntity(ulong NetId, uint Owner, string Archetype, str
 
 internal static class RelayWire
 {
+    public const byte Channels = 2;
+
     public static NetDataWriter Packet(RelayOp op)
     {
         var writer = new NetDataWriter();

@@ -1,6 +1,7 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
 using BraviLor.Api.Async;
 using BraviLor.Api.DI;
+using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.Protocol;
 using BraviLor.Api.Multiplayer.Protocol.Enums;
 using BraviLor.Api.Multiplayer.Serialization;
@@ -17,6 +18,14 @@ public interface IRpcClient
     void AddServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler);
 
     void RemoveServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler);
+
+    /// <summary>Handles the messages another client of the area sent with this code.</summary>
+    void AddClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler);
+
+    void RemoveClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler);
+
+    /// <summary>This client's id on the relay; null until the relay welcomes it, and again once disconnected.</summary>
+    PlayerId? PlayerId { get; }
 }
 
 /// <summary>The entities RPC handlers name in their payloads; the framework registers it for them.</summary>

@@ -27,6 +27,7 @@ namespace BraviLor.SDK.Client.Relay;
 public class HotSwappableRelayClient : IRelayClient, IRpcClient
 {
     private readonly List<(RelayMessageCode Code, Action<ServerEventHeader, NetDataReader> Handler)> _serverHandlers = [];
+    private readonly List<(RelayMessageCode Code, Action<CustomRelayEventHeader, NetDataReader> Handler)> _clientHandlers = [];
     private readonly ReceiveSystem _receiveSystem;
     private readonly ClientReplication _replication;
     private RelayClient? _client;
@@ -54,6 +55,8 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
         {
             foreach (var (code, handler) in _serverHandlers)
                 _client.RemoveServerRpcMessageHandler(code, handler);
+            foreach (var (code, handler) in _clientHandlers)
+                _client.RemoveClientRpcMessageHandler(code, handler);
             _client.OnPingUpdated -= RaisePingUpdated;
             _client.Replication = null;
             _client.EventReceiver = null;
@@ -65,6 +68,8 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
         _replication.Client = client;
         foreach (var (code, handler) in _serverHandlers)
             client.AddServerRpcMessageHandler(code, handler);
+        foreach (var (code, handler) in _clientHandlers)
+            client.AddClientRpcMessageHandler(code, handler);
         client.OnPingUpdated += RaisePingUpdated;
     }
 
@@ -100,6 +105,21 @@ public class HotSwappableRelayClient : IRelayClient, IRpcClient
         _serverHandlers.Remove((code, handler));
         _client?.RemoveServerRpcMessageHandler(code, handler);
     }
+
+    public void AddClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler)
+    {
+        _clientHandlers.Add((code, handler));
+        _client?.AddClientRpcMessageHandler(code, handler);
+    }
+
+    public void RemoveClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler)
+    {
+        _clientHandlers.Remove((code, handler));
+        _client?.RemoveClientRpcMessageHandler(code, handler);
+    }
+
+    /// <summary>Null while no connection is attached.</summary>
+    public PlayerId? PlayerId => _client?.PlayerId;
 
     private void RaisePingUpdated(int ping) => OnPingUpdated?.Invoke(ping);
 }

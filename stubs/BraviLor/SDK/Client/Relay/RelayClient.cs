@@ -44,6 +44,7 @@ public class RelayClient : IRelayClient, IRpcClient
     private readonly bool _noDisconnect;
     private readonly NetManager _net;
     private readonly Dictionary<RelayMessageCode, Action<ServerEventHeader, NetDataReader>?> _serverHandlers = [];
+    private readonly Dictionary<RelayMessageCode, Action<CustomRelayEventHeader, NetDataReader>?> _clientHandlers = [];
     private NetPeer? _server;
 
     /// <remarks>
@@ -66,7 +67,7 @@ public class RelayClient : IRelayClient, IRpcClient
         listener.PeerDisconnectedEvent += (_, info) => OnDisconnected(info);
         listener.NetworkReceiveEvent += (_, reader, _, _) => Receive(reader);
         listener.NetworkLatencyUpdateEvent += (_, latency) => OnPingUpdated?.Invoke(latency);
-        _net = new NetManager(listener) { IPv6Enabled = false, AutoRecycle = true, PingInterval = stats.PingIntervalMilliseconds };
+        _net = new NetManager(listener) { IPv6Enabled = false, AutoRecycle = true, ChannelsCount = RelayWire.Channels, PingInterval = stats.PingIntervalMilliseconds };
         if (noDisconnect)
             _net.DisconnectTimeout = int.MaxValue;
     }
@@ -82,6 +83,8 @@ public class RelayClient : IRelayClient, IRpcClient
 
     /// <summary>Takes the networked events the relay delivers, read past the op.</summary>
     internal Action<NetDataReader>? EventReceiver { get; set; }
+
+    public PlayerId? PlayerId => Replication?.PlayerId;
 
     internal bool IsConnected => _server is { ConnectionState: ConnectionState.Connected };
 
@@ -134,7 +137,7 @@ public class RelayClient : IRelayClient, IRpcClient
         var packet = RelayWire.Packet(message.Routing == MessageRouting.Server ? RelayOp.ServerRpc : RelayOp.ClientRpc);
         packet.Put((ushort)message.Code);
         packet.Put(message.Writer.Data, 0, message.Writer.Length);
-        Send(packet, message.DeliveryMethod);
+        Send(packet, message.DeliveryMethod, message.Channel);
     }
 
     public void AddServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler)
@@ -143,11 +146,17 @@ public class RelayClient : IRelayClient, IRpcClient
     public void RemoveServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler)
         => _serverHandlers[code] = _serverHandlers.GetValueOrDefault(code) - handler;
 
+    public void AddClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler)
+        => _clientHandlers[code] = _clientHandlers.GetValueOrDefault(code) + handler;
+
+    public void RemoveClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler)
+        => _clientHandlers[code] = _clientHandlers.GetValueOrDefault(code) - handler;
+
     /// <summary>While not connected the packet is dropped.</summary>
-    internal void Send(NetDataWriter packet, DeliveryMethod method = DeliveryMethod.ReliableOrdered)
+    internal void Send(NetDataWriter packet, DeliveryMethod method = DeliveryMethod.ReliableOrdered, byte channel = 0)
     {
         if (IsConnected)
-            _server!.Send(packet, method);
+            _server!.Send(packet, channel, method);
         else
             _logger.LogDebug("Relay {Host}:{Port}: not connected; {Op} dropped", _host, _port, (RelayOp)packet.Data[0]);
     }
@@ -174,7 +183,11 @@ public class RelayClient : IRelayClient, IRpcClient
                 EventReceiver?.Invoke(reader);
                 break;
             case RelayOp.ClientRpc:
-                _logger.LogDebug("Relay: client message {Code} from player {Player}; no client handlers here", reader.GetUShort(), reader.GetUInt());
+                var header = new CustomRelayEventHeader((RelayMessageCode)reader.GetUShort(), new PlayerId(reader.GetUInt()));
+                if (_clientHandlers.GetValueOrDefault(header.EventCode) is { } clientHandler)
+                    clientHandler(header, reader);
+                else
+                    _logger.LogDebug("Relay: no handler for client message {Code} from player {Player}", header.EventCode, header.Sender.RawValue);
                 break;
             default:
                 if (op == RelayOp.ActiveCells)

@@ -81,6 +81,8 @@ internal sealed class ClientReplication
     /// <summary>Where changes are sent; null while no connection is attached.</summary>
     public RelayClient? Client { get; set; }
 
+    public PlayerId? PlayerId => _state.LocalPlayerId;
+
     public void Receive(RelayOp op, NetDataReader reader)
     {
         switch (op)
@@ -175,8 +177,11 @@ internal sealed class ClientReplication
         {
             if (!_known.TryGetValue(netId, out var replica))
             {
-                replica = _known[netId] = new Replica(entity, false, local);
-                var made = new WireEntity(netId.RawValue, local.RawValue, ShapeArchetypes.NameOf(archetype) ?? "", "");
+                // One in a scope (the area's, or a cell's) is an entity of the area this client is in.
+                var scoped = entity.TryGetComponent<InScopeComponent>(out var inScope);
+                replica = _known[netId] = new Replica(entity, scoped, local);
+                var made = new WireEntity(netId.RawValue, local.RawValue, ShapeArchetypes.NameOf(archetype) ?? "",
+                    scoped ? _state.CurrentAreaId?.ToString() ?? "" : "") { Scope = scoped ? inScope.ScopeEntity.GetMeta().NetId.RawValue : 0 };
                 foreach (var codec in _networked)
                 {
                     if (codec.TryGet(entity, out var bytes))
