@@ -48,8 +48,13 @@ public class CellsTests
         players.RunUntil(() => SimulatesNpc(players.B, 0));
         players.A.Session.Run("set ScriptVariablesComponent.RollIndex 3 @5000");
         players.A.Session.Run("set TransformComponent.Position 7,8,9 @5000");
+        players.A.Session.Run("set AiStateComponent.Seq 4 @5000");
+        // The server decides the reference's script policy; both games take it as an override.
+        players.Relay.Command("set 8 ScriptPolicyComponent.Policy 2");
         players.RunUntil(() => players.B.Log.Contains("ScriptVariablesComponent { Script=00000000, RollIndex=3") &&
-                               players.B.Log.Contains("entity id: 8 TransformComponent { Position=<7, 8, 9>"));
+                               players.B.Log.Contains("entity id: 8 TransformComponent { Position=<7, 8, 9>") &&
+                               players.B.Log.Contains("AiStateComponent { Seq=4") &&
+                               players.B.Log.Contains("ScriptPolicySyncSystem.SetOverrides(") && players.B.Log.Contains("&{ RefId=20480, Policy=2 }"));
 
         // A script disables the reference in the simulator's game: the other game lets go of its copy.
         players.A.Session.Run("set PresenceComponent.Flags Disabled @5000");

@@ -11,6 +11,9 @@ public class SessionScreensTests
         players.JoinArea();
         players.RunUntil(() => players.A.Called("LobbyStatusWidget.AddPlayer", "\"Player 2\"") && players.B.Called("LobbyStatusWidget.AddPlayer", "\"Player 1\""));
         Assert.Contains("LobbyStatusWidget.SetConnectedCount(0x", players.B.Log);
+        // Each game shows every player's nickname as the relay named it.
+        Assert.Contains("[game] NativeImports.SetPlayerNickname(1, Player 1)", players.B.Log);
+        Assert.Contains("[game] NativeImports.SetPlayerNickname(2, Player 2)", players.A.Log);
 
         // The relay's measured latency reaches each game's ping indicator while connected.
         players.RunUntil(() => players.A.Log.Contains("[game] PingIndicatorWidget.SetPingValue(0x") &&

@@ -39,6 +39,10 @@ public unsafe class StartTests
             Assert.Equal(0, host.Mod.Call("Update", ref deltaTime));
         }
 
+        // Each frame the game occludes markers over the frame's seconds and mirrors the puppets.
+        Assert.Matches(@"\[game\] MarkerOcclusionSystem\.Update\(0x[0-9A-F]+, 0\.0333", host.Output.ToString());
+        Assert.Contains("[game] PuppetMirrorSystem.Callback(0x", host.Output.ToString());
+
         Assert.Equal(1, host.Mod.Call("InitUnreal", 0, 0));
         Assert.Equal(1, host.Mod.Call("Update", 0, 0));
         Assert.Equal(1, host.Mod.Call("BindNative", 0, 1));

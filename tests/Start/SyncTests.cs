@@ -34,6 +34,19 @@ public class SyncTests
     }
 
     [Fact]
+    public void Each_game_publishes_its_players_level_and_takes_the_sessions_scaling_policy()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.RunUntil(() => players.RelayLog.Contains("LevelComponent of 5 set by player 1") && players.RelayLog.Contains("LevelComponent of 6 set by player 2"));
+        Assert.True(players.A.Called("Scaling.SetScalingActive", "0"));
+
+        // The server turns scaling on for the session (the world entity).
+        players.Relay.Command("set 1 ScalingComponent.Policy 1");
+        players.RunUntil(() => players.A.Called("Scaling.SetScalingActive", "1") && players.B.Called("Scaling.SetScalingActive", "1"));
+    }
+
+    [Fact]
     public void The_other_players_shown_position_moves_smoothly_toward_the_new_one()
     {
         using var players = new TwoPlayers();
