@@ -33,6 +33,8 @@ public class CellsTests
         players.A.Session.Run("discover 1 5000 6000");
         players.B.Session.Run("discover 1 5000 6000");
         players.RunUntil(() => players.A.Log.Contains("Npc refId=00005000 is simulated here now") && SimulatesNpc(players.B, 0));
+        // The relay decodes the report at the code the manifest's offset gives it.
+        Assert.Contains("player 1 -> server: DiscoveredCellActors cell Tamriel/0000000000000001: ref 00005000 base 00006000 at <0, 0, 0> rot 0", players.RelayLog);
 
         players.A.Session.Run("key NUM_SIX");
         players.RunUntil(() => players.B.Log.Contains("Npc refId=00005000 is simulated here now") && SimulatesNpc(players.A, 0));
