@@ -9,10 +9,13 @@ internal sealed record Player(ModHost Mod, Game Game, Session Session, StringWri
 {
     public string Log => Output.ToString();
 
-    public static Player Join(int port, string clientId, string? launcherPlayerId = null, string? launcherTicket = null)
+    /// <param name="prepare">Changes the laid-out game folder before the game starts, e.g. a mod's config.</param>
+    public static Player Join(int port, string clientId, string? launcherPlayerId = null, string? launcherTicket = null,
+        Action<string>? prepare = null)
     {
         var dir = Layout.Prepare(new Options(Path.Combine(Path.GetTempPath(), "oblivionmp-test-" + Guid.NewGuid()), port, clientId,
             launcherPlayerId, launcherTicket, 30));
+        prepare?.Invoke(dir);
         var mod = new ModHost(Path.Combine(dir, "OblivionMpCSharpMod.dll"));
         var output = new StringWriter();
         var game = new Game(output);
@@ -94,6 +97,22 @@ internal sealed class TwoPlayers : IDisposable
         RunUntil(() => A.Log.Contains("Bound the local main character"));
         B.Session.Run($"level {area}");
         RunUntil(() => B.Log.Contains("Bound the local main character"));
+    }
+
+    /// <summary>
+    /// Both players in exterior cell 3,4, so each game spawns the other's character; waits until each
+    /// game's actor of it is mapped. The first actor a game spawns is pawn 0x2010 (8208).
+    /// </summary>
+    public void MeetInCell()
+    {
+        foreach (var player in new[] { A, B })
+        {
+            player.Session.Run("set ParentCellComponent.Kind Exterior");
+            player.Session.Run("set ParentCellComponent.X 3");
+            player.Session.Run("set ParentCellComponent.Y 4");
+        }
+
+        RunUntil(() => A.Log.Contains("{ Pawn=8208, NetId=") && B.Log.Contains("{ Pawn=8208, NetId="));
     }
 
     /// <summary>Runs frames of the relay and both games until <paramref name="done"/> holds, at most about 10 s.</summary>
