@@ -39,6 +39,18 @@ internal readonly struct MainCharacterEntity(Entity entity)
     /// </summary>
     public static bool IsMainCharacter(Entity entity) => !entity.IsNull && entity.HasComponent<MainCharacterComponent>();
 
+    // The character's components in place: a write through the reference lands on the entity.
+    public ref AppearanceComponent GetAppearance() => ref Entity.GetComponent<AppearanceComponent>();
+    public ref SkillAttributesComponent GetSkillAttributes() => ref Entity.GetComponent<SkillAttributesComponent>();
+    public ref EffectsAttributesComponent GetEffectsAttributes() => ref Entity.GetComponent<EffectsAttributesComponent>();
+    public ref SocialAttributesComponent GetSocialAttributes() => ref Entity.GetComponent<SocialAttributesComponent>();
+    public ref EquipmentComponent GetEquipment() => ref Entity.GetComponent<EquipmentComponent>();
+    public ref AnimationStateComponent GetAnimationState() => ref Entity.GetComponent<AnimationStateComponent>();
+    public ref QuiverComponent GetQuiver() => ref Entity.GetComponent<QuiverComponent>();
+    public ref PlayerActivityComponent GetPlayerActivity() => ref Entity.GetComponent<PlayerActivityComponent>();
+    public ref TransformComponent GetTrans() => ref Entity.GetComponent<TransformComponent>();
+    public ref VitalsComponent GetVitals() => ref Entity.GetComponent<VitalsComponent>();
+
     /// <summary>
     /// Unchecked, so any actor entity can be read as a main character for its pawn; use
     /// <see cref="IsMainCharacter"/> where the kind matters.

@@ -36,7 +36,9 @@ internal sealed class Mod : IModEntry {
         _container.Register<IMarkers, Markers>();
 
         // The older contracts map to the same implementation classes, for mods written against them.
+        _container.RegisterMany<OblivionSyncApi>();
         _container.Register<IInputApi, Input>();
+        _container.Register<IMarkerApi, Markers>();
         _container.Register<IOblivionGameMessageApi, UserInterface>();
 
         _container.Resolve<IInput>()

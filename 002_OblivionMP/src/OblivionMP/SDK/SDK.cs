@@ -1,12 +1,11 @@
 using DryIoc;
-using OblivionMp.Sdk.Api;
+using OblivionMP.SDK.Api;
 using OblivionMpCSharpMod;
 using BraviLor.Api.DI;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.ECS.Archetypes;
-using BraviLor.Sdk.Common.Api;
 
-namespace OblivionMp.Sdk;
+namespace OblivionMP.SDK;
 
 // Deprecated: prefer constructor injection.
 [Obsolete("Inject your dependencies instead.")]
@@ -16,7 +15,7 @@ public static class SDK
     /// Every property here goes to the global container each time it is read. Nothing is cached.
     /// </summary>
     [Obsolete("Use constructor injection in [Service] classes instead.")]
-    public static IDependencyContainer Services => DI.Instance;
+    public static DependencyContainerBase Services => DI.Instance;
 
     [Obsolete("Use IInput instead.")]
     public static IInputApi Input => DI.Instance.Container.Resolve<IInputApi>();

@@ -1,8 +1,8 @@
-using OblivionMp.Sdk.Entities.Player;
-using OblivionMp.Sdk.Common.Archetypes;
-using OblivionMp.Sdk.Values;
+using OblivionMP.SDK.Entities.Player;
+using OblivionMP.SDK.Common.Archetypes;
+using OblivionMP.SDK.Values;
 
-namespace OblivionMp.Sdk.Api;
+namespace OblivionMP.SDK.Api;
 #pragma warning disable CS0618 // Legacy SDK contracts intentionally retain obsolete methods.
 
 

@@ -1,9 +1,9 @@
-using BraviLor.Sdk.Common.Entities;
+using BraviLor.SDK.Common.Entities;
 using BraviLor.Relay.Common.Oblivion;
-using OblivionMp.Sdk.Entities.DroppedItem;
-using OblivionMp.Sdk.Entities.Player;
+using OblivionMP.SDK.Entities.DroppedItem;
+using OblivionMP.SDK.Entities.Player;
 
-namespace OblivionMp.Sdk.Api;
+namespace OblivionMP.SDK.Api;
 
 /// <summary>
 /// Adds area players, dropped items and item spawning to the general synchronization contract; -1

@@ -3,19 +3,19 @@ using BraviLor.Api.ECS.Worlds;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.ECS.Systems;
 using BraviLor.Api.State;
-using BraviLor.Relay.Client.State;
+using BraviLor.SDK.Client.Relay.State;
 using BraviLor.Relay.Common.Oblivion;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;
-using BraviLor.Sdk.Common.Entities;
-using OblivionMp.Sdk.Entities.DroppedItem;
-using OblivionMp.Sdk.Entities.Player;
+using BraviLor.SDK.Common.Entities;
+using OblivionMP.SDK.Entities.DroppedItem;
+using OblivionMP.SDK.Entities.Player;
 using OblivionMpCSharpMod;
 using OblivionMpCSharpMod.ECS.Entities;
 using OblivionMpCSharpMod.State;
 using Friflo.Engine.ECS;
 
-namespace OblivionMp.Sdk.Api;
+namespace OblivionMP.SDK.Api;
 
 /// <summary>
 /// Older API kept for existing scripts; each call wraps entities in new ReadyMainCharacter or

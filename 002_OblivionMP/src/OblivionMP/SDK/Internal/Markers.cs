@@ -1,17 +1,27 @@
 using System.Numerics;
+using OblivionMP.SDK.Api;
 using OblivionMP.SDK.Archetypes.Mixins;
 using OblivionMP.SDK.Common.Archetypes;
+using OblivionMP.SDK.Entities.Player;
 using OblivionMP.SDK.Values;
 using BraviLor.SDK.Client.Entities;
 
 namespace OblivionMP.SDK.Internal;
 
-internal sealed class Markers : IMarkers
+internal sealed class Markers : IMarkers, IMarkerApi
 {
     public Markers(OblivionMpCSharpMod.NativeMarkerControl native)
     {
         _native = native;
     }
+
+    /// <summary>
+    /// The ReadyMainCharacter overload resolves the pawn through target.Entity. All overloads use
+    /// MarkerStyle.Default when no style is given.
+    /// </summary>
+    [Obsolete("Use the archetype overload instead.")]
+    public MarkerHandle CreateMarker(ReadyMainCharacter target, string text, MarkerColor color)
+        => Create(target.Entity.Pawn, text, color, MarkerStyle.Default);
 
     public MarkerHandle CreateMarker(MainCharacter target, string text, MarkerColor color)
         => Create(target.Pawn, text, color, MarkerStyle.Default);

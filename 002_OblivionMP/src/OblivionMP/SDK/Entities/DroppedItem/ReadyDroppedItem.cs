@@ -3,9 +3,9 @@ using OblivionMpCSharpMod;
 using BraviLor.Api.Multiplayer.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;
-using BraviLor.Sdk.Common.Entities;
+using BraviLor.SDK.Common.Entities;
 
-namespace OblivionMp.Sdk.Entities.DroppedItem;
+namespace OblivionMP.SDK.Entities.DroppedItem;
 
 /// <summary>
 /// Represents a dropped item within the Oblivion multiplayer environment,

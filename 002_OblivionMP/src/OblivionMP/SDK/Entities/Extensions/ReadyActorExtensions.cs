@@ -1,9 +1,9 @@
 using System;
-using OblivionMp.Sdk.Entities.Player;
+using OblivionMP.SDK.Entities.Player;
 using OblivionMpCSharpMod.ECS.Entities;
-using BraviLor.Sdk.Common.Entities;
+using BraviLor.SDK.Common.Entities;
 
-namespace OblivionMp.Sdk.Entities.Extensions;
+namespace OblivionMP.SDK.Entities.Extensions;
 
 [Obsolete("Use the archetype instead.")]
 public static class ReadyActorExtensions

@@ -1,8 +1,8 @@
 using OblivionMpCSharpMod;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
-using BraviLor.Sdk.Common.Entities;
+using BraviLor.SDK.Common.Entities;
 
-namespace OblivionMp.Sdk.Entities.Extensions;
+namespace OblivionMP.SDK.Entities.Extensions;
 
 /// <summary>
 /// Entity extensions related to the ReadyCharacter type.

@@ -3,9 +3,9 @@ using OblivionMpCSharpMod;
 using OblivionMpCSharpMod.Logging;
 using BraviLor.Api.Mapping.Data;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
-using BraviLor.Sdk.Common.Entities;
+using BraviLor.SDK.Common.Entities;
 
-namespace OblivionMp.Sdk.Entities.Extensions;
+namespace OblivionMP.SDK.Entities.Extensions;
 
 /// <summary>
 /// Entity extensions for the ReadyObject type.

@@ -6,8 +6,6 @@ using OblivionMpCSharpMod.ECS.Components;
 using OblivionMpCSharpMod.ECS.Entities;
 using OblivionMpCSharpMod.GameEvents;
 using OblivionMpCSharpMod.Logging;
-using BraviLor.Api;
-using BraviLor.Api.ECS.Systems;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Mapping.Data;
 using BraviLor.Api.Mapping.Events;
@@ -17,10 +15,10 @@ using BraviLor.Api.Multiplayer.ECS.Systems;
 using BraviLor.Relay.Common.Oblivion;
 using BraviLor.Relay.Common.Oblivion.ECS.Components;
 using BraviLor.Relay.Common.Oblivion.ECS.Values;
-using BraviLor.Sdk.Common.Entities;
-using Yooni.Native.Container;
+using BraviLor.SDK.Common.Entities;
+using BraviLor.Native.Container;
 
-namespace OblivionMp.Sdk.Entities.Player;
+namespace OblivionMP.SDK.Entities.Player;
 
 /// <summary>
 /// Represents the main character in the game world, which could be you or another player.

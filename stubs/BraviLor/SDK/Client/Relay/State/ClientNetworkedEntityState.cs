@@ -45,6 +45,13 @@ public class ClientNetworkedEntityState(Store world, ClientState state) : IClien
         return entity;
     }
 
+    /// <summary>An entity in the scope of the area this client is in, so it goes to the area's players and goes when the area is left.</summary>
+    public Entity CreateAreaEntity(ArchetypeId archetype, Action<EntityBuilder> build) => CreateGlobalEntity(archetype, builder =>
+    {
+        builder.Add(new InScopeComponent { ScopeEntity = state.CurrentAreaEntity ?? default });
+        build(builder);
+    });
+
     /// <summary>An entity with the default value of each component of the archetype; an unknown archetype gives a bare entity.</summary>
     internal static Entity CreateWithDefaults(Store world, ArchetypeId archetype)
     {
