@@ -272,6 +272,8 @@ public sealed class Relay
         if (area.Members.Count == 0)
             SetMaster(area, client.Id);
         var character = Make(MainCharacterArchetype, client.Id, name, (MainCharacter, BitConverter.GetBytes(client.Id)));
+        // In the area's scope, where the clients look for the area's players.
+        character.Scope = area.Entity;
         client.MainCharacter = character.NetId;
         foreach (var other in area.Members)
         {

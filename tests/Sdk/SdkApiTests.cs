@@ -1,0 +1,118 @@
+using OblivionMpCSharpMod.Tests.Start;
+
+namespace OblivionMpCSharpMod.Tests.Sdk;
+
+/// <summary>The SDK's APIs as a mod calls them, with the SDK loaded by the mod loader of a game host.</summary>
+[Collection("Game host")]
+public class SdkApiTests
+{
+    private const string Extensions = "OblivionMP.SDK.Archetypes.Extensions.MainCharacterExtensions";
+
+    [Fact]
+    public void A_key_bind_reaches_the_game_with_its_source_and_modifiers_and_runs_its_action_until_disposed()
+    {
+        using var players = new TwoPlayers();
+        var a = players.A;
+        var pressed = 0;
+        var bind = (IDisposable)a.Api("IInput").Call("RegisterKeyBind", a.Enum("Input.ModifierKeys", "Control"), a.Enum("Input.Key", "R"),
+            (Action)(() => pressed++), a.Enum("Input.KeySource", "Polled"))!;
+        Assert.Contains(a.Game.Received["OblivionInputHandler.BindKeydown"], args => $"{args[1]} {args[2]} {args[3]}" == "R Control Polled");
+
+        a.Session.Run("key R Control");
+        players.RunUntil(() => pressed == 1);
+        bind.Dispose();
+        a.Session.Run("key R Control");
+        players.RunUntil(() => a.Log.Contains("[host] key R Control -> handled 0"));
+        Assert.Equal(1, pressed);
+    }
+
+    [Fact]
+    public void The_players_api_gives_the_local_player_its_main_character_and_the_players_of_the_area()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        var (a, api) = (players.A, players.A.Api("IPlayers"));
+        players.RunUntil(() => Sdk.Items(api.Get("AreaPlayers")!).Count == 2);
+
+        var localId = a.Resolve(a.TypeOf("BraviLor.SDK.Client.Relay.State.ClientState")).Get("LocalPlayerId");
+        Assert.NotNull(api.Get("LocalPlayer"));
+        Assert.Equal(localId, Sdk.Of(api.Get("LocalMainCharacter")!).Get("PlayerId"));
+        var entities = a.Resolve(a.TypeOf("BraviLor.SDK.Client.Entities.IEntities")).Target;
+        Assert.Equal(2, Sdk.Items(a.Static("OblivionMP.SDK.IEntitiesExtensions").Call("get_AllPlayers", entities)!).Count);
+    }
+
+    [Fact]
+    public void A_marker_over_a_character_reaches_the_game_with_its_style_sanitized_and_is_changed_through_its_handle()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        var a = players.A;
+        a.Game.Answers["MarkerControl.CreateMarker"] = _ => 7UL;
+        var style = a.Value("Values.MarkerStyle", ("FontSize", 0), ("Background", a.Color(2f, -1f, float.NaN, 0.5f)), ("MaxWidth", -5f),
+            ("OffsetZ", -7f), ("Socket", " "), ("OutlineSize", -3), ("ShowWhenOccluded", true));
+
+        var markers = a.Api("IMarkers");
+        var handle = markers.Call("CreateMarker", a.Api("IPlayers").Get("LocalMainCharacter"), "Hello", a.Color(1f, 0f, 0f, 1f), style);
+        markers.Call("SetMarkerOpacity", handle, 0.5f);
+
+        Assert.True(a.Called("MarkerControl.CreateMarker", "\"Hello\", 1, 0, 0, 1, &{ FontSize=26, BackgroundR=1, BackgroundG=0, BackgroundB=0, " +
+            "BackgroundA=0.5, MaxWidth=0, OffsetZ=-7, OutlineSize=0, OutlineR=0, OutlineG=0, OutlineB=0, OutlineA=1, ShowWhenOccluded=1 }, 0x0"), a.Log);
+        Assert.True(a.Called("MarkerControl.SetMarkerOpacity", "7, 0.5"), a.Log);
+    }
+
+    [Fact]
+    public void The_ui_api_shows_messages_in_the_game()
+    {
+        using var players = new TwoPlayers();
+        var a = players.A;
+        var ui = a.Api("IUserInterface");
+        ui.Call("ShowMessage", "Hi", a.Enum("MessagePosition", "Bottom"), 2f);
+        ui.Call("ShowGameMessage", "one", "two", "");
+
+        Assert.True(a.Called("HudControl.ShowMessage", "\"Hi\", Bottom, 2"), a.Log);
+        Assert.True(a.Called("GameMessageWidget.SetThirdText", "\"\"") && a.Called("GameMessageWidget.SetVisibility", "1"), a.Log);
+    }
+
+    [Fact]
+    public void The_local_player_is_resurrected_and_opens_a_creator_menu_while_another_players_character_is_refused()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        var a = players.A;
+        players.RunUntil(() => Sdk.Items(a.Api("IPlayers").Get("AreaPlayers")!).Count == 2);
+        var own = a.Api("IPlayers").Get("LocalMainCharacter");
+        var other = Sdk.Items(a.Api("IPlayers").Get("AreaPlayers")!).Single(c => !c.Equals(own));
+
+        a.Static(Extensions).Call("ResurrectLocalPlayer", own);
+        a.Static(Extensions).Call("OpenClassMenu", own);
+        a.Static(Extensions).Call("OpenBirthSignMenu", other);
+        players.RunUntil(() => a.Log.Contains("[game] event CharacterRebirthEvent { Actor=4096 }"));
+        Assert.True(a.Called("CharacterCreatorControl.Open", "ClassMenu"), a.Log);
+        Assert.Contains("OpenBirthSignMenu is local-player only and was called on a remote character. Ignoring.", a.Log);
+        Assert.DoesNotContain("BirthSign)", a.Log);
+    }
+
+    [Fact]
+    public void The_obsolete_api_binds_keys_places_markers_and_writes_only_the_local_players_values_which_reach_the_other_game()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        var (a, b) = (players.A, players.B);
+        var sdk = a.Static("OblivionMP.SDK.SDK");
+        var sync = new SdkValue(sdk.Get("Sync"), a.TypeOf("OblivionMP.SDK.Api.IOblivionSyncApi"));
+        players.RunUntil(() => Sdk.Items(sync.Get("AreaPlayers")!).Count == 2);
+        var own = sync.Get("LocalPlayer")!;
+        var other = Sdk.Items(sync.Get("AreaPlayers")!).Single(p => !Equals(Sdk.Of(p).Get("PlayerId"), Sdk.Of(own).Get("PlayerId")));
+
+        Sdk.Of(own).Set("Hp", 50f);
+        Sdk.Of(other).Set("Hp", 1f);
+        new SdkValue(sdk.Get("Markers"), a.TypeOf("OblivionMP.SDK.Api.IMarkerApi")).Call("CreateMarker", own, "Old", a.Color(1f, 1f, 1f, 1f));
+        new SdkValue(sdk.Get("Input"), a.TypeOf("OblivionMP.SDK.Api.IInputApi"))
+            .Call("RegisterKeyBind", a.Enum("Input.Key", "F5"), (Action)(() => { }), a.Enum("Input.KeySource", "GameAndUi"));
+
+        players.RunUntil(() => b.Log.Contains("VitalsComponent { Hp=50,"));
+        Assert.Contains("Attempted to set Hp on a non-owned entity. This is not allowed.", a.Log);
+        Assert.Contains("0x1000, \"Old\", 1, 1, 1, 1, &{ FontSize=26,", a.Log);
+        Assert.Contains(a.Game.Received["OblivionInputHandler.BindKeydown"], args => $"{args[1]} {args[2]} {args[3]}" == "F5 None GameAndUi");
+    }
+}
