@@ -93,11 +93,12 @@ public class SdkApiTests
     }
 
     [Fact]
-    public void The_obsolete_api_binds_keys_places_markers_and_writes_only_the_local_players_values_which_reach_the_other_game()
+    public void The_obsolete_api_binds_keys_places_markers_spawns_items_and_writes_only_the_local_players_values_which_reach_the_other_game()
     {
         using var players = new TwoPlayers();
         players.JoinArea();
         var (a, b) = (players.A, players.B);
+        a.Session.Run("set ParentCellComponent.Kind Exterior");
         var sdk = a.Static("OblivionMP.SDK.SDK");
         var sync = new SdkValue(sdk.Get("Sync"), a.TypeOf("OblivionMP.SDK.Api.IOblivionSyncApi"));
         players.RunUntil(() => Sdk.Items(sync.Get("AreaPlayers")!).Count == 2);
@@ -110,7 +111,10 @@ public class SdkApiTests
         new SdkValue(sdk.Get("Input"), a.TypeOf("OblivionMP.SDK.Api.IInputApi"))
             .Call("RegisterKeyBind", a.Enum("Input.Key", "F5"), (Action)(() => { }), a.Enum("Input.KeySource", "GameAndUi"));
 
-        players.RunUntil(() => b.Log.Contains("VitalsComponent { Hp=50,"));
+        sync.Call("SpawnDroppedItem", Activator.CreateInstance(a.TypeOf("BraviLor.Relay.Common.Oblivion.FormId"), 0xC1u), 2,
+            new System.Numerics.Vector3(4, 5, 6), -1f, -1f);
+
+        players.RunUntil(() => b.Log.Contains("VitalsComponent { Hp=50,") && b.Log.Contains("StackCountComponent { Count=2 }"));
         Assert.Contains("Attempted to set Hp on a non-owned entity. This is not allowed.", a.Log);
         Assert.Contains("0x1000, \"Old\", 1, 1, 1, 1, &{ FontSize=26,", a.Log);
         Assert.Contains(a.Game.Received["OblivionInputHandler.BindKeydown"], args => $"{args[1]} {args[2]} {args[3]}" == "F5 None GameAndUi");
