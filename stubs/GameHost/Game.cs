@@ -29,6 +29,9 @@ internal sealed class Game
     /// <summary>The player id of this game's player, as the mod's metadata of the player's entity gives it.</summary>
     private object? _localPlayer;
 
+    /// <summary>A reference the game creates while it runs gets a runtime id, in the last load order index 0xFF.</summary>
+    private uint _nextRuntimeRefId = 0xFF000800;
+
     public Game(TextWriter output)
     {
         _output = output;
@@ -38,7 +41,7 @@ internal sealed class Game
         {
             // The actor is a new reference of the game's, with a ref id of its own among those the game makes (0xFF...).
             var pawn = _nextPawn += 0x10;
-            _actors[EntityId(args[1])] = (pawn, 0xFF000000u | (uint)pawn);
+            _actors[EntityId(args[1])] = (pawn, _nextRuntimeRefId++);
             return null;
         };
         Answers["EntityActorState.SetEntityActor"] = args =>
@@ -151,6 +154,15 @@ internal sealed class Game
             _localPlayer = owner ?? _localPlayer;
         else if (!mapped && owner is not null && Equals(owner, _localPlayer))
             isPlayer = true;
+
+        // Another player's character gets a puppet actor of its own in this game the first time it is passed unmapped.
+        var mappingIndex = Array.FindIndex(types, t => t.Name.StartsWith("MappingComponent"));
+        if (!isPlayer && mappingIndex >= 0 && types.Any(t => t.Name == "PlayerActivityComponent") &&
+            Equals(types[mappingIndex].GetField("GameObject")!.GetValue(Read(pointers[mappingIndex], types[mappingIndex])), nint.Zero))
+        {
+            Write(pointers[mappingIndex], Activator.CreateInstance(types[mappingIndex], _nextPawn += 0x10)!);
+            _output.WriteLine($"[game] puppet 0x{_nextPawn:X} spawned for entity {entity}");
+        }
 
         for (var i = 0; i < types.Length; i++)
         {

@@ -37,6 +37,7 @@ public unsafe class PingWidgetUpdaterTests
 
         public ReadOnlyMemory<CellId>? RequestedActiveCells => null;
 
+
         public void RequestSetActiveCells(IEnumerable<CellId> cells) { }
 
         public void Measure(int pingMs) => OnPingUpdated?.Invoke(pingMs);
