@@ -68,6 +68,66 @@ internal sealed class Game
     public uint PlayerRefId { get; set; } = 0x14;
     public ushort PlayerLevel { get; set; } = 1;
 
+    /// <summary>A function of the mod's managed binding, by block and name, e.g. ("SpellFormMaterializationSystem", "SetFormId").</summary>
+    public Func<string, string, nint>? ManagedFunction { get; set; }
+
+    /// <summary>The form ids the game gives the forms it makes while it runs, in the runtime range.</summary>
+    private uint _nextFormId = 0xFF000800;
+
+    /// <summary>
+    /// Puts a value in one of the game's outboxes: the next call of the function at <paramref name="path"/>
+    /// (one that "takes the oldest" of them) writes it through its pointer and answers 1; an empty outbox answers 0.
+    /// </summary>
+    public void Queue(string path, object value)
+    {
+        if (!_outboxes.TryGetValue(path, out var outbox))
+        {
+            _outboxes[path] = outbox = new Queue<object>();
+            Answers[path] = args =>
+            {
+                if (!outbox.TryDequeue(out var next))
+                    return 0;
+                Write((nint)args[1]!, next);
+                return 1;
+            };
+        }
+
+        outbox.Enqueue(value);
+    }
+
+    private readonly Dictionary<string, Queue<object>> _outboxes = [];
+
+    /// <summary>
+    /// The game holds one more item of a list that the function at <paramref name="path"/> fills: each
+    /// call adds the items held to the list argument of their type, as the game reads its own state into them.
+    /// </summary>
+    public void Hold(string path, Type[] parameters, object item)
+    {
+        if (!_held.TryGetValue(path, out var items))
+        {
+            _held[path] = items = [];
+            Answers[path] = args =>
+            {
+                for (var i = 0; i < parameters.Length; i++)
+                {
+                    if (parameters[i].GetElementType() is { IsGenericType: true } list && list.Name == "NativeList`1")
+                    {
+                        var boxed = Read((nint)args[i]!, list);
+                        foreach (var held in items.Where(h => h.GetType() == list.GetGenericArguments()[0]))
+                            list.GetMethod("Add")!.Invoke(boxed, [held]);
+                        Write((nint)args[i]!, boxed);
+                    }
+                }
+
+                return null;
+            };
+        }
+
+        items.Add(item);
+    }
+
+    private readonly Dictionary<string, List<object>> _held = [];
+
     /// <summary>Functions the mod handed the game to call back, by the binding path that received them.</summary>
     public Dictionary<string, List<object?[]>> Received { get; } = [];
 
@@ -112,7 +172,7 @@ internal sealed class Game
     /// The local player's components take the game's values; another entity's are shown when they
     /// change, as the game would show them on its actor.
     /// </summary>
-    private void SyncComponents(string path, Type[] parameters, object?[] args)
+    private unsafe void SyncComponents(string path, Type[] parameters, object?[] args)
     {
         var entity = args[^1];
         var types = parameters[1..^1].Select(p => p.GetElementType()!).ToArray();
@@ -177,8 +237,17 @@ internal sealed class Game
                 Write(pointers[i], placed);
                 continue;
             }
-            else if (name.StartsWith("MappingComponent") || name.StartsWith("Local") || name == "MetadataComponent")
+            else if (name.StartsWith("MappingComponent") || name == "LocalRefIdComponent" || name == "MetadataComponent")
             {
+                continue;
+            }
+            else if (name == "LocalDynamicFormComponent" && Read(pointers[i], types[i]) is var form && (uint)types[i].GetField("FormId")!.GetValue(form)! == 0)
+            {
+                // Another player's form not made here yet: the game makes it and hands its id back.
+                var formId = _nextFormId++;
+                var block = path[..path.IndexOf('.')];
+                ((delegate* unmanaged[Cdecl]<int, uint, void>)ManagedFunction!(block, "SetFormId"))(EntityId(entity), formId);
+                _output.WriteLine($"[game] {block}: made form {formId:X8} for entity {entity}");
                 continue;
             }
             else
@@ -223,6 +292,42 @@ internal sealed class Game
         else
             throw new ArgumentException($"{component.Name} has no field {field}");
         PlayerValues[key] = value;
+    }
+
+    /// <summary>
+    /// A value of <paramref name="type"/> from Field=value pairs, a field of a field as Field.Inner=value,
+    /// an inline byte buffer from text; a primitive value from one bare value.
+    /// </summary>
+    public static object Build(Type type, string[] pairs)
+    {
+        if (type.IsPrimitive)
+            return Parse(type, pairs.Single());
+        var value = Activator.CreateInstance(type)!;
+        foreach (var pair in pairs.Select(p => p.Split('=', 2)))
+            SetField(value, pair[0].Split('.'), pair[1]);
+        return value;
+    }
+
+    private static unsafe void SetField(object boxed, string[] path, string text)
+    {
+        var field = boxed.GetType().GetField(path[0]) ?? throw new ArgumentException($"{boxed.GetType().Name} has no field {path[0]}");
+        if (path.Length > 1)
+        {
+            var inner = field.GetValue(boxed)!;
+            SetField(inner, path[1..], text);
+            field.SetValue(boxed, inner);
+        }
+        else if (field.GetCustomAttribute<System.Runtime.CompilerServices.FixedBufferAttribute>() is not null)
+        {
+            var bytes = new byte[Marshal.SizeOf(field.FieldType)];
+            Encoding.UTF8.GetBytes(text).CopyTo(bytes, 0);
+            fixed (byte* buffer = bytes)
+                field.SetValue(boxed, Read((nint)buffer, field.FieldType));
+        }
+        else
+        {
+            field.SetValue(boxed, Parse(field.FieldType, text));
+        }
     }
 
     public static object Parse(Type type, string text)
@@ -271,6 +376,12 @@ internal sealed class Game
         if (fields.Length == 0 && !type.IsPrimitive)
             fields = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0)
                 .Select(p => (p.Name, Value: p.GetValue(value))).ToArray();
+        // A list held in place shows its items.
+        if (type.GetProperty("Count")?.GetValue(value) is int count && type.GetProperty("Item", [typeof(int)]) is { PropertyType.IsByRef: false } item)
+            return $"[{string.Join(", ", Enumerable.Range(0, count).Select(i => FormatFields(item.GetValue(value, [i])!)))}]";
+        // One that shows nothing public shows its own fields.
+        if (fields.Length == 0 && !type.IsPrimitive && !type.IsEnum)
+            fields = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(f => (f.Name, Value: f.GetValue(value))).ToArray();
         if (type.IsPrimitive || type.IsEnum || fields.Length == 0 || type.GetMethod("ToString", Type.EmptyTypes)!.DeclaringType == type)
         {
             return Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";

@@ -52,6 +52,7 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         var managed = Activator.CreateInstance(mod.Type("OblivionMpCSharpMod.ManagedBinding"))!;
         Check("GetManagedBinding", mod.Call("GetManagedBinding", ref managed));
         Managed = managed;
+        game.ManagedFunction = Function;
 
         var count = 0;
         Check("GetNativeComponentCount", mod.Call("GetNativeComponentCount", ref count));
@@ -152,6 +153,16 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                     ((delegate* unmanaged[Cdecl]<nint, int, void*, int, void>)Function("NativeMappedEventManager", "RaiseFromGame"))(
                         Target("NativeMappedEventManager"), ComponentIndex(type.FullName!), memory, context);
                     NativeMemory.Free(memory);
+                    break;
+                case "take" when words.Length >= 3:
+                    // The game puts a value in the outbox a function of its binding takes from, e.g. "take Summon.TakeEnded 7".
+                    game.Queue(words[1], Game.Build(Parameters(words[1])[1].GetElementType()!, words[2..]));
+                    break;
+                case "add" when words.Length >= 3:
+                    // The game holds one more item of the type named, for the function of its binding that lists them.
+                    var parameters = Parameters(words[1]);
+                    var item = parameters.Select(p => p.GetElementType()).First(t => t is { IsGenericType: true } && t.GetGenericArguments()[0].Name == words[2])!;
+                    game.Hold(words[1], parameters, Game.Build(item.GetGenericArguments()[0], words[3..]));
                     break;
                 case "endlevel":
                     ((delegate* unmanaged[Cdecl]<nint, void>)Function("Area", "EndPlay"))(Target("Area"));
@@ -306,6 +317,20 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
     }
 
     private nint Target(string member) => Function(member, "ManagedTarget");
+
+    /// <summary>The parameter types of the game's function at a path of the mod's native binding, e.g. "Summon.TakeRequest".</summary>
+    private Type[] Parameters(string path)
+    {
+        var type = mod.Type("OblivionMpCSharpMod.NativeBinding");
+        System.Reflection.FieldInfo field = null!;
+        foreach (var name in path.Split('.'))
+        {
+            field = type.GetField(name) ?? throw new ArgumentException($"no binding {path}");
+            type = field.FieldType;
+        }
+
+        return field.GetModifiedFieldType().GetFunctionPointerParameterTypes().Select(p => p.UnderlyingSystemType).ToArray();
+    }
 
     /// <summary>A 256-byte inline UTF-8 string, laid out as the mod's own.</summary>
     private struct Text256

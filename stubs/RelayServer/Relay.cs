@@ -26,6 +26,7 @@ public sealed class Relay
     private const string MainCharacter = "BraviLor.Relay.Common.Oblivion.ECS.Components.MainCharacterComponent";
     private const string Nickname = "BraviLor.Relay.Common.Oblivion.ECS.Components.NicknameComponent";
     private const string NpcArchetype = "OblivionMP.SDK.Common.Archetypes.Npc";
+    private const string Shapes = "OblivionMP.SDK.Common.Archetypes.";
     private const string Components = "BraviLor.Relay.Common.Oblivion.ECS.Components.";
     private const byte RejectedByServer = 4, AlreadyConnected = 5, Kicked = 7;
     private const byte Joined = 0, AlreadyInside = 1, Left = 0, Disconnected = 1;
@@ -65,6 +66,11 @@ public sealed class Relay
 
     /// <summary>The cells' scope entities, by area and cell; the NPCs made for reported cell actors go in their cell's scope.</summary>
     private readonly Dictionary<(string Area, ulong Cell), ulong> _cells = [];
+    /// <summary>The summons held for their requesters, by requester and the request id its game gave.</summary>
+    private readonly Dictionary<(uint Player, uint Request), ulong> _summons = [];
+
+    /// <summary>The last ref id handed out in the runtime range, for references the server makes up.</summary>
+    private uint _runtimeRefId = 0xFF000000;
     private uint _nextPlayer = 1;
     private ulong _nextNetId;
 
@@ -123,8 +129,14 @@ public sealed class Relay
             case "set" when words.Length == 4:
                 Set(words[1], words[2], words[3]);
                 break;
+            case "make" when words.Length == 4 && _areas.ContainsKey(words[2]):
+                // The server makes an entity of the load order or its own, e.g. a container or a dropped item, owned by no player.
+                var entity = Make(Shapes + words[1], 0, words[2], (Components + "RefIdComponent", BitConverter.GetBytes(Convert.ToUInt32(words[3], 16))));
+                SendScope(entity, Created(entity), null);
+                _log($"{words[1]} {entity.NetId} made in area {words[2]} for ref {words[3]}");
+                break;
             default:
-                _log("commands: set <netId> <Component>.<Field> <value> | players | entities | quit");
+                _log("commands: set <netId> <Component>.<Field> <value> | make <Archetype> <area> <refHex> | players | entities | quit");
                 break;
         }
         return true;
@@ -375,6 +387,47 @@ public sealed class Relay
             Discovered(client, index, new NetDataReader(payload));
         if (index == 22 && client.Area is { } area)
             SetMaster(area, area.Members[(area.Members.FindIndex(m => m.Id == area.Master) + 1) % area.Members.Count].Id);
+        if (index == 24)
+            Summoned(client, new NetDataReader(payload));
+        if (index == 23 && _summons.Remove((client.Id, new NetDataReader(payload).GetUInt()), out var summon) && _entities.TryGetValue(summon, out var ended))
+            Delete(ended, null);
+    }
+
+    /// <summary>
+    /// The server holds a requested summon as a ServerSummon in the cell's scope, owned by the requester,
+    /// whose game follows it as its own summon. Its ref id is one the server makes up, in the runtime
+    /// range, which names nothing in any game: every game links it to an actor of its own.
+    /// </summary>
+    private void Summoned(Client client, NetDataReader r)
+    {
+        var (area, cell) = (r.GetString(), r.GetULong());
+        var summonedBy = new byte[12];
+        r.GetBytes(summonedBy, 8);
+        var data = SummonRequestData.Deserialize(r);
+        BitConverter.TryWriteBytes(summonedBy.AsSpan(8), data.RequestId);
+        var transform = new byte[24];
+        MemoryMarshal.Write(transform, data.Position);
+        BitConverter.TryWriteBytes(transform.AsSpan(12), data.Rotation);
+        var baseId = new byte[16];
+        BitConverter.GetBytes(data.BaseId).CopyTo(baseId, 8);
+        var summon = Make(Shapes + "ServerSummon", client.Id, area, (Components + "RefIdComponent", BitConverter.GetBytes(++_runtimeRefId)),
+            (Components + "SummonedByComponent", summonedBy), (Components + "BaseIdComponent", baseId), (Components + "TransformComponent", transform));
+        summon.Scope = CellScope(area, cell);
+        _summons[(client.Id, data.RequestId)] = summon.NetId;
+        SendScope(summon, Created(summon), null);
+        _log($"ServerSummon {summon.NetId} made for request {data.RequestId} of player {client.Id}, ref {_runtimeRefId:X8}");
+    }
+
+    /// <summary>The scope entity of a cell of an area, made when the cell is first reported.</summary>
+    private ulong CellScope(string area, ulong cell)
+    {
+        if (!_cells.TryGetValue((area, cell), out var scope))
+        {
+            var made = Make("Cell", 0, area, (Components + "CellDiscoveryComponent", [0]));
+            SendScope(made, Created(made), null);
+            _cells[(area, cell)] = scope = made.NetId;
+        }
+        return scope;
     }
 
     /// <summary>
@@ -385,12 +438,7 @@ public sealed class Relay
     private void Discovered(Client client, int index, NetDataReader r)
     {
         var (area, cell) = (r.GetString(), r.GetULong());
-        if (!_cells.TryGetValue((area, cell), out var scope))
-        {
-            var made = Make("Cell", 0, area, (Components + "CellDiscoveryComponent", [0]));
-            SendScope(made, Created(made), null);
-            _cells[(area, cell)] = scope = made.NetId;
-        }
+        var scope = CellScope(area, cell);
         if (index == 17)
         {
             Change(scope, Components + "CellDiscoveryComponent", [1], null);

@@ -44,7 +44,9 @@
 // leave; a cell's entity (Cell, CellDiscoveryComponent) when a cell is first reported, and an NPC
 // (OblivionMP.SDK.Common.Archetypes.Npc, RefIdComponent, BaseIdComponent, TransformComponent, in the
 // cell's scope) for each reported cell actor whose ref is not one yet; a ref that is an NPC in another
-// area is answered with the server event 19 instead. Its network ids are below 2^32; a client's are
+// area is answered with the server event 19 instead; a summon (OblivionMP.SDK.Common.Archetypes.ServerSummon,
+// owned by its requester, RefIdComponent in the runtime range, SummonedByComponent, BaseIdComponent,
+// TransformComponent, in its cell's scope) for each SummonRequested, deleted on its SummonEnded. Its network ids are below 2^32; a client's are
 // (playerId << 32) | count.
 using LiteNetLib.Utils;
 
