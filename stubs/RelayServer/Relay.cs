@@ -66,6 +66,7 @@ public sealed class Relay
 
     /// <summary>The cells' scope entities, by area and cell; the NPCs made for reported cell actors go in their cell's scope.</summary>
     private readonly Dictionary<(string Area, ulong Cell), ulong> _cells = [];
+
     /// <summary>The summons held for their requesters, by requester and the request id its game gave.</summary>
     private readonly Dictionary<(uint Player, uint Request), ulong> _summons = [];
 
