@@ -20,6 +20,15 @@ internal sealed class Game
 
     private nint _nextPawn = 0x2000;
 
+    /// <summary>The actors the game has placed from its plugins: ref id to pawn.</summary>
+    private readonly Dictionary<uint, nint> _references = [];
+
+    /// <summary>The game places an actor of its plugins, as loading its cell does.</summary>
+    public void Place(uint refId) => _references.TryAdd(refId, _nextPawn += 0x10);
+
+    /// <summary>The player id of this game's player, as the mod's metadata of the player's entity gives it.</summary>
+    private object? _localPlayer;
+
     /// <summary>A reference the game creates while it runs gets a runtime id, in the last load order index 0xFF.</summary>
     private uint _nextRuntimeRefId = 0xFF000800;
 
@@ -30,6 +39,7 @@ internal sealed class Game
         Answers["EntityActorState.GetLocalPlayerRefId"] = _ => PlayerRefId;
         Answers["EntityActorState.StartSpawnEntityActor"] = args =>
         {
+            // The actor is a new reference of the game's, with a ref id of its own among those the game makes (0xFF...).
             var pawn = _nextPawn += 0x10;
             _actors[EntityId(args[1])] = (pawn, _nextRuntimeRefId++);
             return null;
@@ -44,8 +54,13 @@ internal sealed class Game
         Answers["EntityActorState.GetEntityRefId"] = args => _actors.GetValueOrDefault(EntityId(args[1])).RefId;
         Answers["EntityActorState.TryDespawnActorForEntity"] = args => _actors.Remove(EntityId(args[1])) ? 1 : 0;
         Answers["EntityActorState.ClearEntityActor"] = args => _actors.Remove(EntityId(args[1]));
-        // The game finds a ref's actor among those it has.
-        Answers["TesUeRegistry.FindOwner"] = args => _actors.Values.FirstOrDefault(a => a.RefId == (uint)args[1]!).Pawn;
+        // A ref's actor: one placed from the plugins, or one spawned for the mod.
+        Answers["TesUeRegistry.FindOwner"] = args => _references.TryGetValue((uint)args[1]!, out var placed)
+            ? placed
+            : _actors.Values.FirstOrDefault(a => a.RefId == (uint)args[1]!).Pawn;
+        // The game tells whether an actor's mode (1 simulated here, 0 following the network) changed.
+        var modes = new Dictionary<nint, int>();
+        Answers["NpcSimulation.SetMode"] = args => modes.GetValueOrDefault((nint)args[1]!, -1) != (modes[(nint)args[1]!] = (int)args[2]!) ? 1 : 0;
         Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
         Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
     }
@@ -53,12 +68,72 @@ internal sealed class Game
     /// <summary>Answers to calls that return something, by binding path; the rest answer default.</summary>
     public Dictionary<string, Func<object?[], object?>> Answers { get; } = [];
 
-    /// <summary>The game's own values of the local player, by component type name, set by commands.</summary>
+    /// <summary>The game's own values of the local player, by component type name, and of its references, by name@ref; set by commands.</summary>
     public Dictionary<string, object> PlayerValues { get; } = [];
 
     public nint PlayerPawn { get; set; } = 0x1000;
     public uint PlayerRefId { get; set; } = 0x14;
     public ushort PlayerLevel { get; set; } = 1;
+
+    /// <summary>A function of the mod's managed binding, by block and name, e.g. ("SpellFormMaterializationSystem", "SetFormId").</summary>
+    public Func<string, string, nint>? ManagedFunction { get; set; }
+
+    /// <summary>The form ids the game gives the forms it makes while it runs, in the runtime range.</summary>
+    private uint _nextFormId = 0xFF000800;
+
+    /// <summary>
+    /// Puts a value in one of the game's outboxes: the next call of the function at <paramref name="path"/>
+    /// (one that "takes the oldest" of them) writes it through its pointer and answers 1; an empty outbox answers 0.
+    /// </summary>
+    public void Queue(string path, object value)
+    {
+        if (!_outboxes.TryGetValue(path, out var outbox))
+        {
+            _outboxes[path] = outbox = new Queue<object>();
+            Answers[path] = args =>
+            {
+                if (!outbox.TryDequeue(out var next))
+                    return 0;
+                Write((nint)args[1]!, next);
+                return 1;
+            };
+        }
+
+        outbox.Enqueue(value);
+    }
+
+    private readonly Dictionary<string, Queue<object>> _outboxes = [];
+
+    /// <summary>
+    /// The game holds one more item of a list that the function at <paramref name="path"/> fills: each
+    /// call adds the items held to the list argument of their type, as the game reads its own state into them.
+    /// </summary>
+    public void Hold(string path, Type[] parameters, object item)
+    {
+        if (!_held.TryGetValue(path, out var items))
+        {
+            _held[path] = items = [];
+            Answers[path] = args =>
+            {
+                for (var i = 0; i < parameters.Length; i++)
+                {
+                    if (parameters[i].GetElementType() is { IsGenericType: true } list && list.Name == "NativeList`1")
+                    {
+                        var boxed = Read((nint)args[i]!, list);
+                        foreach (var held in items.Where(h => h.GetType() == list.GetGenericArguments()[0]))
+                            list.GetMethod("Add")!.Invoke(boxed, [held]);
+                        Write((nint)args[i]!, boxed);
+                    }
+                }
+
+                return null;
+            };
+        }
+
+        items.Add(item);
+    }
+
+    private readonly Dictionary<string, List<object>> _held = [];
 
     /// <summary>Functions the mod handed the game to call back, by the binding path that received them.</summary>
     public Dictionary<string, List<object?[]>> Received { get; } = [];
@@ -104,27 +179,44 @@ internal sealed class Game
     /// The local player's components take the game's values; another entity's are shown when they
     /// change, as the game would show them on its actor.
     /// </summary>
-    private void SyncComponents(string path, Type[] parameters, object?[] args)
+    private unsafe void SyncComponents(string path, Type[] parameters, object?[] args)
     {
         var entity = args[^1];
         var types = parameters[1..^1].Select(p => p.GetElementType()!).ToArray();
         var pointers = args[1..^1].Cast<nint>().ToArray();
         var isPlayer = false;
+        object? owner = null;
+        var mapped = false;
+        uint? reference = null;
         for (var i = 0; i < types.Length; i++)
         {
+            // Who the entity belongs to: its metadata's owner, or an area scope's master.
+            if (types[i].Name is "MetadataComponent" or "AreaScopeComponent")
+                owner = (types[i].GetField("Owner") ?? types[i].GetField("MasterClient"))!.GetValue(Read(pointers[i], types[i]));
+            mapped |= types[i].Name.StartsWith("MappingComponent") || types[i].Name == "LocalRefIdComponent";
+
             if (types[i].Name.StartsWith("MappingComponent") &&
                 Read(pointers[i], types[i]) is { } mapping &&
-                Equals(types[i].GetField("GameObject")?.GetValue(mapping), PlayerPawn))
+                types[i].GetField("GameObject")?.GetValue(mapping) is nint pawn)
             {
-                isPlayer = true;
+                isPlayer |= pawn == PlayerPawn;
+                reference ??= _references.FirstOrDefault(r => r.Value == pawn && pawn != 0).Key;
             }
 
             // An entity the mod knows by the player's ref id is the player too, also where no mapping is passed.
-            if (types[i].Name == "LocalRefIdComponent" && Equals(types[i].GetField("RefId")?.GetValue(Read(pointers[i], types[i])), PlayerRefId))
+            if (types[i].Name == "LocalRefIdComponent" && types[i].GetField("RefId")?.GetValue(Read(pointers[i], types[i])) is uint refId)
             {
-                isPlayer = true;
+                isPlayer |= refId == PlayerRefId;
+                reference = refId;
             }
         }
+
+        // The player's own entity tells which player this game is; an unmapped entity of that player's,
+        // such as its player entity or the area it is master of, holds the game's world values.
+        if (isPlayer)
+            _localPlayer = owner ?? _localPlayer;
+        else if (!mapped && owner is not null && Equals(owner, _localPlayer))
+            isPlayer = true;
 
         // Another player's character gets a puppet actor of its own in this game the first time it is passed unmapped.
         var mappingIndex = Array.FindIndex(types, t => t.Name.StartsWith("MappingComponent"));
@@ -155,8 +247,23 @@ internal sealed class Game
 
                 continue;
             }
-            else if (name.StartsWith("MappingComponent") || name.StartsWith("Local") || name == "MetadataComponent")
+            else if (PlayerValues.TryGetValue($"{name}@{reference:X}", out var placed))
             {
+                // The game's side of one of its own references, where a value was set for it.
+                Write(pointers[i], placed);
+                continue;
+            }
+            else if (name.StartsWith("MappingComponent") || name == "LocalRefIdComponent" || name == "MetadataComponent")
+            {
+                continue;
+            }
+            else if (name == "LocalDynamicFormComponent" && Read(pointers[i], types[i]) is var form && (uint)types[i].GetField("FormId")!.GetValue(form)! == 0)
+            {
+                // Another player's form not made here yet: the game makes it and hands its id back.
+                var formId = _nextFormId++;
+                var block = path[..path.IndexOf('.')];
+                ((delegate* unmanaged[Cdecl]<int, uint, void>)ManagedFunction!(block, "SetFormId"))(EntityId(entity), formId);
+                _output.WriteLine($"[game] {block}: made form {formId:X8} for entity {entity}");
                 continue;
             }
             else
@@ -186,14 +293,57 @@ internal sealed class Game
 
     private static unsafe void WriteValue<T>(nint pointer, object value) where T : unmanaged => *(T*)pointer = (T)value;
 
-    /// <summary>Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50".</summary>
-    public void SetPlayerValue(Type component, string field, string text)
+    /// <summary>
+    /// Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50", or of
+    /// one of the game's references, by its ref id in hex.
+    /// </summary>
+    public void SetPlayerValue(Type component, string field, string text, string? reference = null)
     {
-        var value = PlayerValues.TryGetValue(component.Name, out var known) ? known : Activator.CreateInstance(component)!;
-        var info = component.GetField(field, BindingFlags.Public | BindingFlags.Instance)
-                   ?? throw new ArgumentException($"{component.Name} has no field {field}");
-        info.SetValue(value, Parse(info.FieldType, text));
-        PlayerValues[component.Name] = value;
+        var key = reference is null ? component.Name : $"{component.Name}@{Convert.ToUInt32(reference, 16):X}";
+        var value = PlayerValues.TryGetValue(key, out var known) ? known : Activator.CreateInstance(component)!;
+        if (component.GetField(field, BindingFlags.Public | BindingFlags.Instance) is { } info)
+            info.SetValue(value, Parse(info.FieldType, text));
+        else if (component.GetProperty(field, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
+            property.SetValue(value, Parse(property.PropertyType, text));
+        else
+            throw new ArgumentException($"{component.Name} has no field {field}");
+        PlayerValues[key] = value;
+    }
+
+    /// <summary>
+    /// A value of <paramref name="type"/> from Field=value pairs, a field of a field as Field.Inner=value,
+    /// an inline byte buffer from text; a primitive value from one bare value.
+    /// </summary>
+    public static object Build(Type type, string[] pairs)
+    {
+        if (type.IsPrimitive)
+            return Parse(type, pairs.Single());
+        var value = Activator.CreateInstance(type)!;
+        foreach (var pair in pairs.Select(p => p.Split('=', 2)))
+            SetField(value, pair[0].Split('.'), pair[1]);
+        return value;
+    }
+
+    private static unsafe void SetField(object boxed, string[] path, string text)
+    {
+        var field = boxed.GetType().GetField(path[0]) ?? throw new ArgumentException($"{boxed.GetType().Name} has no field {path[0]}");
+        if (path.Length > 1)
+        {
+            var inner = field.GetValue(boxed)!;
+            SetField(inner, path[1..], text);
+            field.SetValue(boxed, inner);
+        }
+        else if (field.GetCustomAttribute<System.Runtime.CompilerServices.FixedBufferAttribute>() is not null)
+        {
+            var bytes = new byte[Marshal.SizeOf(field.FieldType)];
+            Encoding.UTF8.GetBytes(text).CopyTo(bytes, 0);
+            fixed (byte* buffer = bytes)
+                field.SetValue(boxed, Read((nint)buffer, field.FieldType));
+        }
+        else
+        {
+            field.SetValue(boxed, Parse(field.FieldType, text));
+        }
     }
 
     public static object Parse(Type type, string text)
@@ -202,6 +352,11 @@ internal sealed class Game
         {
             var parts = text.Split(',').Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
             return new System.Numerics.Vector3(parts[0], parts[1], parts[2]);
+        }
+
+        if (type == typeof(bool))
+        {
+            return bool.Parse(text);
         }
 
         if (type.IsEnum)
@@ -232,14 +387,24 @@ internal sealed class Game
     public static string FormatFields(object value)
     {
         var type = value.GetType();
-        var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+        // A struct that keeps its fields private shows its public properties instead.
+        var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => (f.Name, Value: f.GetValue(value))).ToArray();
+        if (fields.Length == 0 && !type.IsPrimitive)
+            fields = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0)
+                .Select(p => (p.Name, Value: p.GetValue(value))).ToArray();
+        // A list held in place shows its items.
+        if (type.GetProperty("Count")?.GetValue(value) is int count && type.GetProperty("Item", [typeof(int)]) is { PropertyType.IsByRef: false } item)
+            return $"[{string.Join(", ", Enumerable.Range(0, count).Select(i => FormatFields(item.GetValue(value, [i])!)))}]";
+        // One that shows nothing public shows its own fields.
+        if (fields.Length == 0 && !type.IsPrimitive && !type.IsEnum)
+            fields = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(f => (f.Name, Value: f.GetValue(value))).ToArray();
         if (type.IsPrimitive || type.IsEnum || fields.Length == 0 || type.GetMethod("ToString", Type.EmptyTypes)!.DeclaringType == type)
         {
             return Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
         }
 
         var text = new StringBuilder("{ ");
-        text.AppendJoin(", ", fields.Select(f => $"{f.Name}={FormatFields(f.GetValue(value)!)}"));
+        text.AppendJoin(", ", fields.Select(f => $"{f.Name}={FormatFields(f.Value!)}"));
         return text.Append(" }").ToString();
     }
 }

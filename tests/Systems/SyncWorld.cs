@@ -83,12 +83,12 @@ internal sealed class SyncWorld
 
         public BraviLor.Api.Async.Scheduler Scheduler => receive.Scheduler;
 
+        public PlayerId? PlayerId => null;
+
         /// <summary>Pending until the test answers by setting the client state's active cells and clearing it.</summary>
         public ReadOnlyMemory<CellId>? RequestedActiveCells { get; set; }
 
         public void RequestSetActiveCells(IEnumerable<CellId> cells) => RequestedActiveCells = cells.ToArray();
-
-        public BraviLor.Api.Idents.PlayerId? PlayerId => null;
     }
 
     private sealed class ServerRecorder(List<(ushort Verb, NetDataReader Payload)> sent) : IRpcClient
@@ -99,6 +99,12 @@ internal sealed class SyncWorld
         public void AddServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler) { }
 
         public void RemoveServerRpcMessageHandler(RelayMessageCode code, Action<ServerEventHeader, NetDataReader> handler) { }
+
+        public void AddClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler) { }
+
+        public void RemoveClientRpcMessageHandler(RelayMessageCode code, Action<CustomRelayEventHeader, NetDataReader> handler) { }
+
+        public PlayerId? PlayerId => null;
     }
 
     /// <summary>A networked entity with its metadata.</summary>

@@ -33,9 +33,10 @@ public unsafe class PingWidgetUpdaterTests
 
         public BraviLor.Api.Async.Scheduler Scheduler { get; } = new(NullLogger.Instance);
 
+        public PlayerId? PlayerId => null;
+
         public ReadOnlyMemory<CellId>? RequestedActiveCells => null;
 
-        public BraviLor.Api.Idents.PlayerId? PlayerId => null;
 
         public void RequestSetActiveCells(IEnumerable<CellId> cells) { }
 

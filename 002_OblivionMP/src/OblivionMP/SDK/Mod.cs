@@ -34,9 +34,12 @@ internal sealed class Mod : IModEntry {
         _container.Register<IPlayers, Players>();
         _container.Register<IUserInterface, UserInterface>();
         _container.Register<IMarkers, Markers>();
+        _container.Register<IItems, Items>();
 
         // The older contracts map to the same implementation classes, for mods written against them.
+        _container.RegisterMany<OblivionSyncApi>();
         _container.Register<IInputApi, Input>();
+        _container.Register<IMarkerApi, Markers>();
         _container.Register<IOblivionGameMessageApi, UserInterface>();
 
         _container.Resolve<IInput>()
