@@ -179,6 +179,13 @@ public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
             var entity = ((EntityHandle)value).Entity;
             writer.Put(!entity.IsNull && entity.TryGetComponent(out MetadataComponent metadata) ? metadata.NetId.RawValue : 0UL);
         }
+        else if (Nullable.GetUnderlyingType(type) is { } inner)
+        {
+            // A boxed nullable is its value or null: whether there is one, then the value.
+            writer.Put(value is not null);
+            if (value is not null)
+                Put(writer, value, inner);
+        }
         else if (Raw(type))
             PutRawMethod.MakeGenericMethod(type).Invoke(null, [writer, value]);
         else
@@ -192,6 +199,8 @@ public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
     {
         if (type == typeof(EntityHandle))
             return _entities.TryGetEntityByNetworkId(new(reader.GetULong()), out var entity) ? new EntityHandle(entity.Value) : default;
+        if (Nullable.GetUnderlyingType(type) is { } inner)
+            return reader.GetBool() ? Get(reader, inner) : null!;
         if (Raw(type))
             return GetRawMethod.MakeGenericMethod(type).Invoke(null, [reader])!;
         var value = RuntimeHelpers.GetUninitializedObject(type);
@@ -204,7 +213,7 @@ public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
         => type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(f => f.MetadataToken);
 
     /// <summary>A value with no entity anywhere in it travels as its bytes.</summary>
-    private static bool Raw(Type type) => type != typeof(EntityHandle) &&
+    private static bool Raw(Type type) => type != typeof(EntityHandle) && Nullable.GetUnderlyingType(type) is null &&
         (type.IsPrimitive || type.IsEnum || type.IsValueType && Fields(type).All(f => Raw(f.FieldType)));
 
     private static void PutRaw<T>(NetDataWriter writer, object value) where T : unmanaged

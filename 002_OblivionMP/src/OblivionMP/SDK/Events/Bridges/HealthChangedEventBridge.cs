@@ -62,7 +62,7 @@ internal sealed partial class HealthChangedEventBridge(
         // alike, since the networked event needs a victim.
         if (!entities.TryLookup(ev.Victim, out victimActor) || !victimActor.TryAs<Vitals>(out var victim))
         {
-            logger.LogWarning("Health change {Amount:+0.#} dropped: victim {Victim} has no vitals here", ev.Amount, ev.Victim);
+            logger.LogWarning("Health change {Amount:+0.#;-0.#} dropped: victim {Victim} has no vitals here", ev.Amount, ev.Victim);
             return;
         }
 
@@ -75,7 +75,7 @@ internal sealed partial class HealthChangedEventBridge(
             MappedActor sourceActor = default;
             if (!entities.TryLookup(ev.Source, out sourceActor) || !sourceActor.TryAs<Character>(out var @as))
             {
-                logger.LogWarning("Health change {Amount:+0.#} to {Victim} dropped: source {Source} has no character here", ev.Amount, ev.Victim, ev.Source);
+                logger.LogWarning("Health change {Amount:+0.#;-0.#} to {Victim} dropped: source {Source} has no character here", ev.Amount, ev.Victim, ev.Source);
                 return;
             }
 
