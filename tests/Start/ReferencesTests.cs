@@ -64,6 +64,23 @@ public class ReferencesTests
     }
 
     [Fact]
+    public void What_the_server_sets_on_a_door_and_a_flora_each_game_shows_on_them()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.Relay.Command("make Door Tamriel 7100");
+        players.Relay.Command("make Flora Tamriel 7200");
+        var door = Regex.Match(players.RelayLog, @"Door (\d+) made").Groups[1].Value;
+        var flora = Regex.Match(players.RelayLog, @"Flora (\d+) made").Groups[1].Value;
+        foreach (var field in new[] { "LockComponent.Level 50", "DoorwayComponent._isOpen 1", "SequenceComponent.LastFinished opened", "LinkedPathPointsComponent.State 1" })
+            players.Relay.Command($"set {door} {field}");
+        players.Relay.Command($"set {flora} FloraComponent._isHarvested 1");
+
+        string[] shown = ["LockComponent { Level=50", "DoorwayComponent { IsOpen=True", "SequenceComponent { LastFinished=opened", "LinkedPathPointsComponent { State=", "FloraComponent { IsHarvested=True"];
+        players.RunUntil(() => shown.All(players.A.Log.Contains) && shown.All(players.B.Log.Contains));
+    }
+
+    [Fact]
     public void A_dropped_items_poison_made_by_one_player_is_that_games_own_form_in_each_game()
     {
         using var players = new TwoPlayers();

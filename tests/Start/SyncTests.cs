@@ -31,6 +31,26 @@ public class SyncTests
         foreach (var (set, _) in values)
             players.A.Session.Run($"set {set}");
         players.RunUntil(() => values.All(v => players.B.Log.Contains(v.Shown)));
+        // How visible the other player's character is stays local to each game.
+        Assert.Matches(@"VisibilityUpdateSystem\.Callback: entity id: \d+ LocalVisibilityComponent \{", players.B.Log);
+    }
+
+    [Fact]
+    public void The_lists_and_attribute_rows_the_server_keeps_on_a_players_entities_reach_the_other_game()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        foreach (var field in new[] { "JournalComponent.Quests._items.Stage 30", "JournalComponent.Quests._count 1", "WorldStateComponent.Globals._items.Value 1.5",
+                     "WorldStateComponent.Globals._count 1", "SpokenTopicsComponent.Topics._count 1" })
+            players.Relay.Command($"set 2 {field}");
+        // The first slot of each row of A's character's attributes.
+        foreach (var row in new[] { "Social", "Skill", "Effects" })
+            players.Relay.Command($"set 5 {row}AttributesComponent._values 7");
+
+        string[] shown = ["JournalComponent { Quests=[{ Quest=00000000, Stage=30 }]", "WorldStateComponent { Globals=[{ Global=00000000, Value=1.5 }]",
+            "SpokenTopicsComponent { Topics=[00000000] }", "SocialAttributesComponent { _values={ _element0=7 }", "SkillAttributesComponent { _values={ _element0=7 }",
+            "EffectsAttributesComponent { _values={ _element0=7 }"];
+        players.RunUntil(() => shown.All(players.B.Log.Contains));
     }
 
     [Fact]
