@@ -54,6 +54,19 @@ public class SyncTests
     }
 
     [Fact]
+    public void The_servers_load_order_is_checked_against_the_plugins_file_of_the_game_root_once()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.Relay.Command("set 1 LoadOrderComponent.Plugins._items Oblivion.esm");
+        players.Relay.Command("set 1 LoadOrderComponent.Plugins._count 1");
+        // The game root is two folders above the running executable; this one has no plugins file there.
+        var file = Path.Combine(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Environment.ProcessPath)!, "..", "..")), "Content", "Dev", "ObvData", "Data", "Plugins.txt");
+        players.RunUntil(() => players.A.Log.Contains($"No Plugins.txt at {file}") && players.B.Log.Contains($"No Plugins.txt at {file}"));
+        Assert.Single(players.A.Log.Split('\n'), l => l.Contains("No Plugins.txt at"));
+    }
+
+    [Fact]
     public void Each_game_publishes_its_players_level_and_takes_the_sessions_scaling_policy()
     {
         using var players = new TwoPlayers();
