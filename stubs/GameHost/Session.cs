@@ -198,7 +198,8 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         return true;
     }
 
-    public void Stop()
+    /// <param name="alongside">Run each frame while waiting, such as a relay in the same process that answers the leave.</param>
+    public void Stop(Action? alongside = null)
     {
         Check("BeginCleanUpBeforeUnload", mod.Call("BeginCleanUpBeforeUnload", 0, 0));
         for (var frame = 0; frame < 300; frame++)
@@ -210,6 +211,7 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                 break;
             }
 
+            alongside?.Invoke();
             Frame(1f / 30);
             Thread.Sleep(10);
         }

@@ -139,8 +139,9 @@ internal sealed class TwoPlayers : IDisposable
 
     public void Dispose()
     {
-        A.Session.Stop();
-        B.Session.Stop();
+        // The relay answers each game's leave while it cleans up before the unload.
+        A.Session.Stop(_relayStopped ? null : Relay.Poll);
+        B.Session.Stop(_relayStopped ? null : Relay.Poll);
         if (!_relayStopped)
             StopRelay();
     }
