@@ -36,7 +36,7 @@ public static class LocalRefIdOnCharacter
         /// <summary>Self-receiver setter — sugar for the same store as the assignment accessor.</summary>
         public void SetLocalRefId(uint value)
         {
-            // Extension form of set_LocalRefId; because the shape is passed by in-reference, the write
+            // Extension form of the LocalRefId setter; because the shape is passed by in-reference, the write
             // lands on the entity, not on a copy of the shape.
             var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
             LocalRefIdAccessors.SetRefId(in a, value);

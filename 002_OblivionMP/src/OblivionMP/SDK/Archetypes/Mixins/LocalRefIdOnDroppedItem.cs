@@ -36,7 +36,7 @@ public static class LocalRefIdOnDroppedItem
         /// <summary>Self-receiver setter — sugar for the same store as the assignment accessor.</summary>
         public void SetLocalRefId(uint value)
         {
-            // Extension form of set_LocalRefId; the shape is passed by in-reference and the write goes
+            // Extension form of the LocalRefId setter; the shape is passed by in-reference and the write goes
             // through the entity handle.
             var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
             LocalRefIdAccessors.SetRefId(in a, value);
