@@ -1,7 +1,5 @@
 // Part of a stand-in for the multiplayer framework the mod is built on, written from the project's callers.
 using System.Runtime.InteropServices;
-using System.Text;
-using System.Text.Unicode;
 
 namespace BraviLor.Native.Container;
 
@@ -16,46 +14,19 @@ public unsafe struct NativeString64 : IEquatable<NativeString64>
 
     private fixed byte _bytes[Capacity];
 
-    public NativeString64(string value)
-    {
-        fixed (byte* bytes = _bytes)
-        {
-            // One byte is kept back for the terminator, which the zeroed buffer already holds.
-            Utf8.FromUtf16(value, new Span<byte>(bytes, Capacity - 1), out _, out _);
-        }
-    }
+    public NativeString64(string value) => InlineUtf8.Write(MemoryMarshal.CreateSpan(ref _bytes[0], Capacity), value);
 
     public static implicit operator NativeString64(string value) => new(value);
 
-    public readonly string ToManaged()
-    {
-        fixed (byte* bytes = _bytes)
-        {
-            var span = new ReadOnlySpan<byte>(bytes, Capacity);
-            var length = span.IndexOf((byte)0);
-            return Encoding.UTF8.GetString(length < 0 ? span : span[..length]);
-        }
-    }
+    private readonly ReadOnlySpan<byte> Bytes => MemoryMarshal.CreateReadOnlySpan(in _bytes[0], Capacity);
+
+    public readonly string ToManaged() => InlineUtf8.Read(Bytes);
 
     public override readonly string ToString() => ToManaged();
 
-    public readonly bool Equals(NativeString64 other)
-    {
-        fixed (byte* bytes = _bytes)
-        {
-            return new ReadOnlySpan<byte>(bytes, Capacity).SequenceEqual(new ReadOnlySpan<byte>(other._bytes, Capacity));
-        }
-    }
+    public readonly bool Equals(NativeString64 other) => Bytes.SequenceEqual(other.Bytes);
 
     public override readonly bool Equals(object? obj) => obj is NativeString64 other && Equals(other);
 
-    public override readonly int GetHashCode()
-    {
-        fixed (byte* bytes = _bytes)
-        {
-            var hash = new HashCode();
-            hash.AddBytes(new ReadOnlySpan<byte>(bytes, Capacity));
-            return hash.ToHashCode();
-        }
-    }
+    public override readonly int GetHashCode() => InlineUtf8.Hash(Bytes);
 }
