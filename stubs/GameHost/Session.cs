@@ -140,13 +140,8 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                     // Any game event of the mod's, by type name, with fields set as Field=value, and as context the
                     // entity bound to the actor @pawn if given, e.g. "event CharacterDiedEvent Actor=4096 @4096".
                     var type = mod.Assembly.GetTypes().First(t => t.Name == words[1] && t.Namespace == "OblivionMpCSharpMod.GameEvents");
-                    var value = Activator.CreateInstance(type)!;
+                    var value = Game.Build(type, [.. words[2..].Where(w => !w.StartsWith('@'))]);
                     var context = words[2..].Where(w => w.StartsWith('@')).Select(w => game.EntityOf(nint.Parse(w[1..]))).FirstOrDefault();
-                    foreach (var pair in words[2..].Where(w => !w.StartsWith('@')).Select(w => w.Split('=', 2)))
-                    {
-                        var field = type.GetField(pair[0])!;
-                        field.SetValue(value, Game.Parse(field.FieldType, pair[1]));
-                    }
 
                     var memory = NativeMemory.AllocZeroed((nuint)Marshal.SizeOf(type));
                     Game.Write((nint)memory, value);
