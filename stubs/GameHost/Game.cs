@@ -188,6 +188,8 @@ internal sealed class Game
         object? owner = null;
         var mapped = false;
         uint? reference = null;
+        var mappingIndex = -1;
+        nint? mappedPawn = null;
         for (var i = 0; i < types.Length; i++)
         {
             // Who the entity belongs to: its metadata's owner, or an area scope's master.
@@ -199,6 +201,7 @@ internal sealed class Game
                 Read(pointers[i], types[i]) is { } mapping &&
                 types[i].GetField("GameObject")?.GetValue(mapping) is nint pawn)
             {
+                (mappingIndex, mappedPawn) = (i, pawn);
                 isPlayer |= pawn == PlayerPawn;
                 reference ??= _references.FirstOrDefault(r => r.Value == pawn && pawn != 0).Key;
             }
@@ -219,9 +222,7 @@ internal sealed class Game
             isPlayer = true;
 
         // Another player's character gets a puppet actor of its own in this game the first time it is passed unmapped.
-        var mappingIndex = Array.FindIndex(types, t => t.Name.StartsWith("MappingComponent"));
-        if (!isPlayer && mappingIndex >= 0 && types.Any(t => t.Name == "PlayerActivityComponent") &&
-            Equals(types[mappingIndex].GetField("GameObject")!.GetValue(Read(pointers[mappingIndex], types[mappingIndex])), nint.Zero))
+        if (!isPlayer && mappedPawn == 0 && types.Any(t => t.Name == "PlayerActivityComponent"))
         {
             Write(pointers[mappingIndex], Activator.CreateInstance(types[mappingIndex], _nextPawn += 0x10)!);
             _output.WriteLine($"[game] puppet 0x{_nextPawn:X} spawned for entity {entity}");
