@@ -311,6 +311,9 @@ public static class EntryPoint
 
         try
         {
+            // Reset the frame latch for this restore.
+            _loadReadyFrame = null;
+
             var argsPtr = new Memory(args, sizeBytes);
             var handoff = argsPtr.Read<ReconnectHandoff>();
             // AreaId is ignored unless HasArea is non-zero.

@@ -117,12 +117,15 @@ internal sealed class TwoPlayers : IDisposable
     }
 
     /// <summary>Runs frames of the relay and both games until <paramref name="done"/> holds, at most about 10 s.</summary>
-    public void RunUntil(Func<bool> done)
+    /// <param name="answered">The relay's answers reach the games before their next frame, as from a relay running on its own.</param>
+    public void RunUntil(Func<bool> done, bool answered = false)
     {
         for (var frame = 0; frame < 500 && !done(); frame++)
         {
             if (!_relayStopped)
                 Relay.Poll();
+            if (answered)
+                Thread.Sleep(50);
             A.Session.Frame(1f / 30);
             B.Session.Frame(1f / 30);
             Thread.Sleep(20);

@@ -20,25 +20,34 @@ public class TwoPlayersTests
     }
 
     [Fact]
-    public void A_level_reload_hands_over_connected_and_area_and_the_restore_completes_one_update_after_the_area_is_joined_again()
+    public void Each_level_reload_hands_over_connected_and_area_and_the_restore_completes_one_update_after_the_area_is_joined_again()
     {
         string log;
         using (var players = new TwoPlayers())
         {
             players.A.Session.Run("level Tamriel");
             players.RunUntil(() => players.A.Log.Contains("AreaManager.OnJoinedArea"));
-            players.A.Session.Run("reload");
-            players.RunUntil(() => players.A.Log.Contains("[host] level reloaded"));
+            // A second reload of the session waits as the first did.
+            for (var reload = 1; reload <= 2; reload++)
+            {
+                players.A.Session.Run("reload");
+                players.RunUntil(() => players.A.Log.Split("[host] level reloaded").Length > reload, answered: true);
+            }
+
             log = players.A.Log;
         }
 
         Assert.Contains("[host] hand-off: connected 1, area 1 Tamriel", log);
         // Not complete before the area is joined again; complete one Update after the join.
-        var restore = log[log.IndexOf("[host] BeginRestoreAfterLoad -> 0")..].Split('\n');
-        var rejoined = Array.FindIndex(restore, l => l.Contains("Relay: joined area Tamriel"));
-        string[] Polls(IEnumerable<string> lines) => [.. lines.Where(l => l.StartsWith("[host] IsRestoreAfterLoadComplete")).Select(l => l.TrimEnd()[^1..])];
-        Assert.All(Polls(restore[..rejoined]), p => Assert.Equal("0", p));
-        Assert.Equal(["0", "1"], Polls(restore[rejoined..]));
+        foreach (var begin in log.Split("[host] BeginRestoreAfterLoad -> 0")[1..])
+        {
+            var restore = begin[..begin.IndexOf("[host] level reloaded")].Split('\n');
+            var rejoined = Array.FindIndex(restore, l => l.Contains("Relay: joined area Tamriel"));
+            string[] Polls(IEnumerable<string> lines) => [.. lines.Where(l => l.StartsWith("[host] IsRestoreAfterLoadComplete")).Select(l => l.TrimEnd()[^1..])];
+            Assert.All(Polls(restore[..rejoined]), p => Assert.Equal("0", p));
+            Assert.Equal(["0", "1"], Polls(restore[rejoined..]));
+        }
+
         Assert.DoesNotContain("Exception", log);
     }
 
