@@ -23,8 +23,9 @@ public class ItemsTests
         var sword = Activator.CreateInstance(a.Mod.Type("BraviLor.Relay.Common.Oblivion.FormId"), 0xC1u);
         items.GetType().GetMethod("SpawnDroppedItem")!.Invoke(items, [sword, 3, new Vector3(1, 2, 3)]);
 
-        // B's game is handed the item's stack and placement as for any dropped item of its area.
+        // B's game is handed the item's stack and placement as for any dropped item of its area, with no condition or charge of its own.
         players.RunUntil(() => b.Log.Contains("StackCountComponent { Count=3 }") && b.Log.Contains("TransformComponent { Position=<1, 2, 3>"));
+        players.RunUntil(() => b.Log.Contains("DroppedItemExtraDataComponent { Durability=-1, Charge=-1"));
         Assert.Contains("player 1 made DroppedItem", players.RelayLog);
     }
 }

@@ -5,8 +5,10 @@ using OblivionMP.SDK.Common.Archetypes;
 using BraviLor.Api.Idents;
 using BraviLor.Api.Multiplayer.ECS.Systems;
 using BraviLor.Relay.Common.Oblivion;
+using BraviLor.Relay.Common.Oblivion.ECS.Components;
 using BraviLor.SDK.Client.Entities;
 using BraviLor.SDK.Client.Relay.State;
+using BraviLor.SDK.Entities;
 
 namespace OblivionMP.SDK.Internal;
 
@@ -41,6 +43,8 @@ internal class Items : IItems
             droppedItem.Position = position;
             droppedItem.BaseId = itemId;
             droppedItem.StackSize = stackSize;
+            // No condition or charge of its own (-1), as the old API spawns an item by default.
+            EntityHandle.Of(in droppedItem).GetComponent<DroppedItemExtraDataComponent>() = new DroppedItemExtraDataComponent(-1, -1);
             // The dropped item takes the player's parent cell, not one derived from the given
             // position. The cell is read from the local main character when the queued work runs,
             // not when SpawnDroppedItem is called.
