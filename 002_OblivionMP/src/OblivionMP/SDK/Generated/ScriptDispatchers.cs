@@ -7,14 +7,14 @@ using BraviLor.SDK.Events;
 namespace OblivionMP.SDK.Generated;
 
 /// <summary>
-/// Replays a dock only after it has passed every handler (Post) and only where the event did not
-/// come from the client raising it, so the originator never applies it twice.
+/// Replays a dock at its Network stage, and only where the event did not come from the client
+/// raising it, so the originator never applies it twice.
 /// </summary>
 internal sealed class DockEventHandlers(CharacterEventsBridge characterEventsBridge) : INetworkedEventHandlers<DockEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
     /// <summary>
-    /// Any stage other than Post is ignored, so a cancelled dock is never replayed or reported.
+    /// Any stage other than Network is ignored, so a cancelled dock is never replayed or reported.
     /// </summary>
     public void Run(Stage stage, ref DockEvent networkEvent, EventContext context) { if(stage is Stage.Network && !context.IsRaisingClient) { characterEventsBridge.ReplayDock(in networkEvent); } }
 }
@@ -60,7 +60,7 @@ internal sealed class LockChangeEventHandlers(LockEventsBridge lockEventsBridge)
 }
 
 /// <summary>
-/// Unlike the replay handlers, the Post branch runs for the raising client as well, because
+/// Unlike the replay handlers, the Main branch runs for the raising client as well, because
 /// IsRaisingClient is not checked.
 /// </summary>
 internal sealed class LockpickClaimEventHandlers(LockEventsBridge lockEventsBridge) : INetworkedEventHandlers<LockpickClaimEvent> { // Server
@@ -80,7 +80,7 @@ internal sealed class PlacementChangeEventHandlers(RefStateEventsBridge refState
 }
 
 /// <summary>
-/// Same rule as docking: replayed at Post for everyone except the client that raised it, and
+/// Same rule as docking: replayed at Network for everyone except the client that raised it, and
 /// dropped entirely when cancelled.
 /// </summary>
 internal sealed class PlayerConsumeEventHandlers(CharacterEventsBridge characterEventsBridge) : INetworkedEventHandlers<PlayerConsumeEvent> { // Server
@@ -100,7 +100,7 @@ internal sealed class PresenceChangeEventHandlers(RefStateEventsBridge refStateE
 }
 
 /// <summary>
-/// Post replays to non-raising clients; AfterCancel with ScriptEventReject goes to the rejection
+/// BeforeApply replays to non-raising clients; AfterApply with ScriptEventReject goes to the rejection
 /// path, so one event takes at most one branch.
 /// </summary>
 internal sealed class ScriptActivationEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptActivationEvent> { // Server
@@ -110,7 +110,7 @@ internal sealed class ScriptActivationEventHandlers(ScriptEventsBridge scriptEve
 }
 
 /// <summary>
-/// Replay at Post skips the raising client; a cancellation carrying ScriptEventReject is passed on
+/// Replay at BeforeApply skips the raising client; a cancellation carrying ScriptEventReject is passed on
 /// with its context.
 /// </summary>
 internal sealed class ScriptButtonChosenEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptButtonChosenEvent> { // Server
@@ -120,7 +120,7 @@ internal sealed class ScriptButtonChosenEventHandlers(ScriptEventsBridge scriptE
 }
 
 /// <summary>
-/// Replay at Post skips the raising client; a cancellation carrying ScriptEventReject is passed on
+/// Replay at BeforeApply skips the raising client; a cancellation carrying ScriptEventReject is passed on
 /// with its context.
 /// </summary>
 internal sealed class ScriptDialogueResultEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptDialogueResultEvent> { // Server
@@ -130,7 +130,7 @@ internal sealed class ScriptDialogueResultEventHandlers(ScriptEventsBridge scrip
 }
 
 /// <summary>
-/// Replay at Post skips the raising client; a cancellation carrying ScriptEventReject is passed on
+/// Replay at BeforeApply skips the raising client; a cancellation carrying ScriptEventReject is passed on
 /// with its context.
 /// </summary>
 internal sealed class ScriptHitEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptHitEvent> { // Server
@@ -140,7 +140,7 @@ internal sealed class ScriptHitEventHandlers(ScriptEventsBridge scriptEventsBrid
 }
 
 /// <summary>
-/// Replay at Post skips the raising client; a cancellation carrying ScriptEventReject is passed on
+/// Replay at BeforeApply skips the raising client; a cancellation carrying ScriptEventReject is passed on
 /// with its context.
 /// </summary>
 internal sealed class ScriptHitWithEventHandlers(ScriptEventsBridge scriptEventsBridge) : INetworkedEventHandlers<ScriptHitWithEvent> { // Server
