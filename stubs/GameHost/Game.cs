@@ -188,8 +188,6 @@ internal sealed class Game
         object? owner = null;
         var mapped = false;
         uint? reference = null;
-        var mappingIndex = -1;
-        nint? mappedPawn = null;
         for (var i = 0; i < types.Length; i++)
         {
             // Who the entity belongs to: its metadata's owner, or an area scope's master.
@@ -201,7 +199,6 @@ internal sealed class Game
                 Read(pointers[i], types[i]) is { } mapping &&
                 types[i].GetField("GameObject")?.GetValue(mapping) is nint pawn)
             {
-                (mappingIndex, mappedPawn) = (i, pawn);
                 isPlayer |= pawn == PlayerPawn;
                 reference ??= _references.FirstOrDefault(r => r.Value == pawn && pawn != 0).Key;
             }
@@ -220,13 +217,6 @@ internal sealed class Game
             _localPlayer = owner ?? _localPlayer;
         else if (!mapped && owner is not null && Equals(owner, _localPlayer))
             isPlayer = true;
-
-        // Another player's character gets a puppet actor of its own in this game the first time it is passed unmapped.
-        if (!isPlayer && mappedPawn == 0 && types.Any(t => t.Name == "PlayerActivityComponent"))
-        {
-            Write(pointers[mappingIndex], Activator.CreateInstance(types[mappingIndex], _nextPawn += 0x10)!);
-            _output.WriteLine($"[game] puppet 0x{_nextPawn:X} spawned for entity {entity}");
-        }
 
         for (var i = 0; i < types.Length; i++)
         {

@@ -21,6 +21,8 @@ public class GameplayRpcTests
         a.Session.Run("event MeleeHitEvent Attacker=4096 Struck=8208 IsPowerAttack=1 CritDamageMultiplier=2 ActionIndex=7 @4096");
         players.RunUntil(() => b.Log.Contains("[game] event MeleeHitEvent { Attacker=8208, Struck=4096, IsPowerAttack=1, CritDamageMultiplier=2, ActionIndex=7 }"));
         Assert.Contains("player 1 -> area: client code 1040 relayed", players.RelayLog);
+        // That actor is the only one each game has for the other player's character.
+        Assert.All(new[] { a, b }, p => Assert.True(p.Game.EntityOf(0x2010) != 0 && p.Game.EntityOf(0x2020) == 0));
     }
 
     [Fact]

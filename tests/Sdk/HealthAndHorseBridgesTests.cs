@@ -14,12 +14,12 @@ public class HealthAndHorseBridgesTests
         players.JoinArea();
         players.MeetInCell();
 
-        // A's player (pawn 0x1000) hits B's character, which A's game shows as pawn 0x2020.
-        players.A.Session.Run("event HealthChangedEvent Victim=8224 Source=4096 Amount=-5 @4096");
+        // A's player (pawn 0x1000) hits B's character, which A's game shows as pawn 0x2010.
+        players.A.Session.Run("event HealthChangedEvent Victim=8208 Source=4096 Amount=-5 @4096");
         players.RunUntil(() => players.B.Log.Contains("Networked OblivionMP.SDK.Common.Events.HealthChangedEvent from player 1"));
 
-        players.A.Session.Run("event HealthChangedEvent Victim=8224 Source=2457 Amount=-5 @4096");
-        players.RunUntil(() => players.A.Log.Contains("Health change -5 to 8224 dropped: source 2457 has no character here"));
+        players.A.Session.Run("event HealthChangedEvent Victim=8208 Source=2457 Amount=-5 @4096");
+        players.RunUntil(() => players.A.Log.Contains("Health change -5 to 8208 dropped: source 2457 has no character here"));
     }
 
     [Fact]

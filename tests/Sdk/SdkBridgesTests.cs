@@ -103,10 +103,12 @@ public class SdkBridgesTests
         var rider = Regex.Match(b.Log, @"connected as player (\d+)").Groups[1].Value;
         players.Relay.Command($"set {horse} RiddenByComponent.Rider {rider}");
 
+        // Both stand in exterior cell 0,0, so A's game spawns B's character, its first actor (0x2010), as it arrives.
+        b.Session.Run("set ParentCellComponent.Kind Exterior");
+        a.Session.Run("set ParentCellComponent.Kind Exterior");
         a.Session.Run("level Tamriel");
         players.RunUntil(() => a.Log.Contains("[game] event DockEvent { DockingActor="));
-        var puppet = Regex.Match(a.Log, @"\[game\] puppet 0x([0-9A-F]+) spawned").Groups[1].Value;
-        Assert.Contains($"DockingActor={Convert.ToInt64(puppet, 16)}, DockTarget=", a.Log);
+        Assert.Contains("DockingActor=8208, DockTarget=", a.Log);
         Assert.Contains("SitSleepState=SittingOnFurnitureToEat", a.Log);
     }
 }

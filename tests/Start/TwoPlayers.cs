@@ -101,8 +101,8 @@ internal sealed class TwoPlayers : IDisposable
 
     /// <summary>
     /// Both players in exterior cell 3,4, so each game spawns the other's character; waits until each
-    /// game has its actor of it and that actor's ref id: the first a game spawns, pawn 0x2020 (8224,
-    /// after the puppet 0x2010) and ref FF000800.
+    /// game has its actor of it and that actor's ref id: the first a game spawns, pawn 0x2010 (8208)
+    /// and ref FF000800.
     /// </summary>
     public void MeetInCell()
     {
