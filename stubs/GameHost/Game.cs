@@ -63,6 +63,9 @@ internal sealed class Game
         Answers["NpcSimulation.SetMode"] = args => modes.GetValueOrDefault((nint)args[1]!, -1) != (modes[(nint)args[1]!] = (int)args[2]!) ? 1 : 0;
         Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
         Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
+        // Each marker the game makes over an actor has an id of its own.
+        var markers = 0UL;
+        Answers["MarkerControl.CreateMarker"] = _ => ++markers;
     }
 
     /// <summary>Answers to calls that return something, by binding path; the rest answer default.</summary>

@@ -47,17 +47,21 @@ public class SdkApiTests
         using var players = new TwoPlayers();
         players.JoinArea();
         var a = players.A;
-        a.Game.Answers["MarkerControl.CreateMarker"] = _ => 7UL;
         var style = a.Value("Values.MarkerStyle", ("FontSize", 0), ("Background", a.Color(2f, -1f, float.NaN, 0.5f)), ("MaxWidth", -5f),
             ("OffsetZ", -7f), ("Socket", " "), ("OutlineSize", -3), ("ShowWhenOccluded", true));
 
         var markers = a.Api("IMarkers");
         var handle = markers.Call("CreateMarker", a.Api("IPlayers").Get("LocalMainCharacter"), "Hello", a.Color(1f, 0f, 0f, 1f), style);
         markers.Call("SetMarkerOpacity", handle, 0.5f);
+        markers.Call("SetMarkerText", handle, "Bye", a.Color(0f, 1f, 0f, 1f));
+        markers.Call("DestroyMarker", handle);
+        // The game's second marker has an id of its own.
+        markers.Call("SetMarkerOpacity", markers.Call("CreateMarker", a.Api("IPlayers").Get("LocalMainCharacter"), "Two", a.Color(1f, 1f, 1f, 1f)), 1f);
 
         Assert.True(a.Called("MarkerControl.CreateMarker", "\"Hello\", 1, 0, 0, 1, &{ FontSize=26, BackgroundR=1, BackgroundG=0, BackgroundB=0, " +
             "BackgroundA=0.5, MaxWidth=0, OffsetZ=-7, OutlineSize=0, OutlineR=0, OutlineG=0, OutlineB=0, OutlineA=1, ShowWhenOccluded=1 }, 0x0"), a.Log);
-        Assert.True(a.Called("MarkerControl.SetMarkerOpacity", "7, 0.5"), a.Log);
+        Assert.True(a.Called("MarkerControl.SetMarkerOpacity", "1, 0.5") && a.Called("MarkerControl.SetMarkerText", "1, \"Bye\", 0, 1, 0, 1"), a.Log);
+        Assert.True(a.Called("MarkerControl.DestroyMarker", "1") && a.Called("MarkerControl.SetMarkerOpacity", "2, 1"), a.Log);
     }
 
     [Fact]
