@@ -54,6 +54,20 @@ internal sealed class Game
         Answers["EntityActorState.GetEntityRefId"] = args => _actors.GetValueOrDefault(EntityId(args[1])).RefId;
         Answers["EntityActorState.TryDespawnActorForEntity"] = args => _actors.Remove(EntityId(args[1])) ? 1 : 0;
         Answers["EntityActorState.ClearEntityActor"] = args => _actors.Remove(EntityId(args[1]));
+        // An entity's actor goes with the entity, unless the mod asked the game to keep it: then it stays in the
+        // world as a reference of the game's, and its ref id is handed out once for the server ref id.
+        var keepOnDelete = new Dictionary<int, uint>();
+        var kept = new Dictionary<uint, uint>();
+        Answers["EntityActorState.KeepActorOnDelete"] = args => keepOnDelete[EntityId(args[1])] = (uint)args[2]!;
+        Answers["MappingComponentDeleteImpl.OnDelete"] = args =>
+        {
+            _actors.Remove(EntityId(args[2]), out var actor);
+            if (keepOnDelete.Remove(EntityId(args[2]), out var serverRefId) && actor.Pawn != 0)
+                (_references[actor.RefId], kept[serverRefId]) = (actor.Pawn, actor.RefId);
+            return null;
+        };
+        Answers["EntityActorState.TakeKeptRefId"] = args => kept.Remove((uint)args[1]!, out var refId) ? refId : 0;
+        Answers["EntityActorState.ForgetKeptActor"] = args => kept.Remove((uint)args[1]!);
         // A ref's actor: one placed from the plugins, or one spawned for the mod.
         Answers["TesUeRegistry.FindOwner"] = args => _references.TryGetValue((uint)args[1]!, out var placed)
             ? placed

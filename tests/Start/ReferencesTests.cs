@@ -26,6 +26,12 @@ public class ReferencesTests
         var summon = Regex.Match(players.RelayLog, @"ServerSummon (\d+) made for request 1 of player 1, ref FF000001").Groups[1].Value;
         Assert.True(players.A.Called("EntityActorState.KeepActorOnDelete", "4278190081"));
 
+        // A leaves the area and comes back: the summon's entity is deleted and made again, and takes its kept actor back.
+        players.A.Session.Run("endlevel");
+        players.A.Session.Run("level Tamriel");
+        players.RunUntil(() => players.A.Log.Contains($"Entity NetworkId {{ RawValue = {summon} }} took back its kept actor refId=FF000800"));
+        Assert.Single(Regex.Matches(players.A.Log, @"StartSpawnEntityActor\(.*, 43981, "));
+
         players.A.Session.Run("take Summon.TakeEnded 1");
         players.RunUntil(() => players.RelayLog.Contains($"ServerSummon {summon} deleted") && players.A.Called("EntityActorState.ForgetKeptActor", "4278190081"));
     }
