@@ -86,7 +86,12 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
             if (_reload is null)
                 output.WriteLine("[host] level reloaded");
             else
+            {
+                // The save loads: the game's session resets, and the game calls back what the mod registered for that.
+                foreach (var args in game.Received.GetValueOrDefault("GameFlowControl.RegisterTesSessionReset") ?? [])
+                    ((delegate* unmanaged[Cdecl]<void>)(nint)args[1]!)();
                 Check("BeginRestoreAfterLoad", mod.Call("BeginRestoreAfterLoad", ref _handoff));
+            }
         }
     }
 

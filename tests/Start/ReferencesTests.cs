@@ -52,6 +52,11 @@ public class ReferencesTests
                                players.B.Log.Contains("[game] AlchemyFormMaterializationSystem: made form FF0008") &&
                                players.B.Log.Contains("[game] EnchantedItemFormMaterializationSystem: made form FF0008"));
         Assert.Equal(3, Regex.Matches(players.RelayLog, @"player 1 made (Spell|Alchemy|EnchantedItem)Form").Count);
+
+        // A save load in B's game resets its session: the forms it made are forgotten and made again.
+        players.B.Session.Run("reload");
+        players.RunUntil(() => players.B.Log.Contains("TES session reset: forgot the form IDs of 3 dynamic form entities") &&
+                               Regex.Matches(players.B.Log, @"\[game\] SpellFormMaterializationSystem: made form").Count == 2);
     }
 
     [Fact]
