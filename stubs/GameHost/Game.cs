@@ -76,7 +76,8 @@ internal sealed class Game
         var modes = new Dictionary<nint, int>();
         Answers["NpcSimulation.SetMode"] = args => modes.GetValueOrDefault((nint)args[1]!, -1) != (modes[(nint)args[1]!] = (int)args[2]!) ? 1 : 0;
         Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
-        Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
+        // The player's level is the game's own value, set as the level component's (set LevelComponent.Level 12).
+        Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerValues.TryGetValue("LevelComponent", out var level) ? level.GetType().GetField("Level")!.GetValue(level) : 1;
         // Each marker the game makes over an actor has an id of its own.
         var markers = 0UL;
         Answers["MarkerControl.CreateMarker"] = _ => ++markers;
@@ -90,7 +91,6 @@ internal sealed class Game
 
     public nint PlayerPawn { get; set; } = 0x1000;
     public uint PlayerRefId { get; set; } = 0x14;
-    public ushort PlayerLevel { get; set; } = 1;
 
     /// <summary>A function of the mod's managed binding, by block and name, e.g. ("SpellFormMaterializationSystem", "SetFormId").</summary>
     public Func<string, string, nint>? ManagedFunction { get; set; }

@@ -65,6 +65,22 @@ public class SdkApiTests
     }
 
     [Fact]
+    public void The_level_a_players_game_gives_is_the_level_of_their_character_at_the_relay_and_in_the_other_game()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        var b = players.B;
+        players.A.Session.Run("set LevelComponent.Level 12");
+
+        // What B's game holds of A's character, read as a mod there reads a component of a player's character.
+        var sync = new SdkValue(b.Static("OblivionMP.SDK.SDK").Get("Sync"), b.TypeOf("OblivionMP.SDK.Api.IOblivionSyncApi"));
+        var level = b.TypeOf("BraviLor.Relay.Common.Oblivion.ECS.Components.LevelComponent");
+        players.RunUntil(() => Sdk.Items(sync.Get("AreaPlayers")!).Any(p => GameHost.Game.FormatFields(p.GetType().GetMethod("Get")!.MakeGenericMethod(level).Invoke(p, null)!) == "{ Level=12 }"));
+        // The relay had the level the game started with (1), then 12.
+        Assert.Equal(2, players.RelayLog.Split("LevelComponent of 5 set by player 1").Length - 1);
+    }
+
+    [Fact]
     public void The_ui_api_shows_messages_in_the_game()
     {
         using var players = new TwoPlayers();
