@@ -26,6 +26,9 @@ internal sealed class Game
     /// <summary>The game places an actor of its plugins, as loading its cell does.</summary>
     public void Place(uint refId) => _references.TryAdd(refId, _nextPawn += 0x10);
 
+    /// <summary>A new actor of the game's, such as one it gives the player: its pawn.</summary>
+    public nint Spawn() => _nextPawn += 0x10;
+
     /// <summary>The player id of this game's player, as the mod's metadata of the player's entity gives it.</summary>
     private object? _localPlayer;
 

@@ -124,6 +124,11 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                     Check("BeginCleanUpBeforeUnload", mod.Call("BeginCleanUpBeforeUnload", 0, 0));
                     _reload = "CleanUpBeforeUnload";
                     break;
+                case "pawn":
+                    // The game gives the player a new actor; the mod binds the main character to it.
+                    game.PlayerPawn = game.Spawn();
+                    output.WriteLine($"[game] the player's pawn is 0x{game.PlayerPawn:X}");
+                    break;
                 case "discover" when words.Length == 4:
                     // The game reports one actor of a cell (ref and base form, hex) at the origin, then the cell as discovered.
                     var cell = ulong.Parse(words[1]);

@@ -16,6 +16,11 @@ public class TwoPlayersTests
         Assert.Contains("AreaManager.OnJoinedArea", players.B.Log);
         // The pawn to network id table reaches the game once the main character is bound.
         Assert.Matches(@"NetworkIdRegistry\.Update\(0x[0-9A-F]+, &\{ Pawn=4096, NetId=", players.A.Log);
+
+        // The game gives B's player a new actor: the main character is bound to it.
+        players.B.Session.Run("pawn");
+        players.RunUntil(() => players.B.Log.Contains("Syncing local main character pawn. Area: Tamriel, Pawn: 8208, MainEntityPawn: 4096") &&
+                               Regex.IsMatch(players.B.Log, @"EntityActorState\.SetEntityActor\(0x[0-9A-F]+, id: \d+, 0x2010, 20, 0\)"));
         Assert.DoesNotContain("Exception", players.A.Log + players.B.Log);
     }
 
