@@ -26,6 +26,9 @@ internal sealed class Game
     /// <summary>The game places an actor of its plugins, as loading its cell does.</summary>
     public void Place(uint refId) => _references.TryAdd(refId, _nextPawn += 0x10);
 
+    /// <summary>A new actor of the game's, such as one it gives the player: its pawn.</summary>
+    public nint Spawn() => _nextPawn += 0x10;
+
     /// <summary>The player id of this game's player, as the mod's metadata of the player's entity gives it.</summary>
     private object? _localPlayer;
 
@@ -54,6 +57,20 @@ internal sealed class Game
         Answers["EntityActorState.GetEntityRefId"] = args => _actors.GetValueOrDefault(EntityId(args[1])).RefId;
         Answers["EntityActorState.TryDespawnActorForEntity"] = args => _actors.Remove(EntityId(args[1])) ? 1 : 0;
         Answers["EntityActorState.ClearEntityActor"] = args => _actors.Remove(EntityId(args[1]));
+        // An entity's actor goes with the entity, unless the mod asked the game to keep it: then it stays in the
+        // world as a reference of the game's, and its ref id is handed out once for the server ref id.
+        var keepOnDelete = new Dictionary<int, uint>();
+        var kept = new Dictionary<uint, uint>();
+        Answers["EntityActorState.KeepActorOnDelete"] = args => keepOnDelete[EntityId(args[1])] = (uint)args[2]!;
+        Answers["MappingComponentDeleteImpl.OnDelete"] = args =>
+        {
+            _actors.Remove(EntityId(args[2]), out var actor);
+            if (keepOnDelete.Remove(EntityId(args[2]), out var serverRefId) && actor.Pawn != 0)
+                (_references[actor.RefId], kept[serverRefId]) = (actor.Pawn, actor.RefId);
+            return null;
+        };
+        Answers["EntityActorState.TakeKeptRefId"] = args => kept.Remove((uint)args[1]!, out var refId) ? refId : 0;
+        Answers["EntityActorState.ForgetKeptActor"] = args => kept.Remove((uint)args[1]!);
         // A ref's actor: one placed from the plugins, or one spawned for the mod.
         Answers["TesUeRegistry.FindOwner"] = args => _references.TryGetValue((uint)args[1]!, out var placed)
             ? placed
@@ -62,7 +79,11 @@ internal sealed class Game
         var modes = new Dictionary<nint, int>();
         Answers["NpcSimulation.SetMode"] = args => modes.GetValueOrDefault((nint)args[1]!, -1) != (modes[(nint)args[1]!] = (int)args[2]!) ? 1 : 0;
         Answers["OblivionInputHandler.CanApplyInput"] = _ => 1;
-        Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerLevel;
+        // The player's level is the game's own value, set as the level component's (set LevelComponent.Level 12).
+        Answers["Scaling.GetLocalPlayerLevel"] = _ => PlayerValues.TryGetValue("LevelComponent", out var level) ? level.GetType().GetField("Level")!.GetValue(level) : 1;
+        // Each marker the game makes over an actor has an id of its own.
+        var markers = 0UL;
+        Answers["MarkerControl.CreateMarker"] = _ => ++markers;
     }
 
     /// <summary>Answers to calls that return something, by binding path; the rest answer default.</summary>
@@ -73,7 +94,6 @@ internal sealed class Game
 
     public nint PlayerPawn { get; set; } = 0x1000;
     public uint PlayerRefId { get; set; } = 0x14;
-    public ushort PlayerLevel { get; set; } = 1;
 
     /// <summary>A function of the mod's managed binding, by block and name, e.g. ("SpellFormMaterializationSystem", "SetFormId").</summary>
     public Func<string, string, nint>? ManagedFunction { get; set; }
@@ -188,8 +208,6 @@ internal sealed class Game
         object? owner = null;
         var mapped = false;
         uint? reference = null;
-        var mappingIndex = -1;
-        nint? mappedPawn = null;
         for (var i = 0; i < types.Length; i++)
         {
             // Who the entity belongs to: its metadata's owner, or an area scope's master.
@@ -201,7 +219,6 @@ internal sealed class Game
                 Read(pointers[i], types[i]) is { } mapping &&
                 types[i].GetField("GameObject")?.GetValue(mapping) is nint pawn)
             {
-                (mappingIndex, mappedPawn) = (i, pawn);
                 isPlayer |= pawn == PlayerPawn;
                 reference ??= _references.FirstOrDefault(r => r.Value == pawn && pawn != 0).Key;
             }
@@ -220,13 +237,6 @@ internal sealed class Game
             _localPlayer = owner ?? _localPlayer;
         else if (!mapped && owner is not null && Equals(owner, _localPlayer))
             isPlayer = true;
-
-        // Another player's character gets a puppet actor of its own in this game the first time it is passed unmapped.
-        if (!isPlayer && mappedPawn == 0 && types.Any(t => t.Name == "PlayerActivityComponent"))
-        {
-            Write(pointers[mappingIndex], Activator.CreateInstance(types[mappingIndex], _nextPawn += 0x10)!);
-            _output.WriteLine($"[game] puppet 0x{_nextPawn:X} spawned for entity {entity}");
-        }
 
         for (var i = 0; i < types.Length; i++)
         {

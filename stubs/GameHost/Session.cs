@@ -86,7 +86,12 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
             if (_reload is null)
                 output.WriteLine("[host] level reloaded");
             else
+            {
+                // The save loads: the game's session resets, and the game calls back what the mod registered for that.
+                foreach (var args in game.Received.GetValueOrDefault("GameFlowControl.RegisterTesSessionReset") ?? [])
+                    ((delegate* unmanaged[Cdecl]<void>)(nint)args[1]!)();
                 Check("BeginRestoreAfterLoad", mod.Call("BeginRestoreAfterLoad", ref _handoff));
+            }
         }
     }
 
@@ -118,6 +123,11 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
                     output.WriteLine($"[host] hand-off: connected {_handoff.WasConnected}, area {_handoff.HasArea} {_handoff.Area}");
                     Check("BeginCleanUpBeforeUnload", mod.Call("BeginCleanUpBeforeUnload", 0, 0));
                     _reload = "CleanUpBeforeUnload";
+                    break;
+                case "pawn":
+                    // The game gives the player a new actor; the mod binds the main character to it.
+                    game.PlayerPawn = game.Spawn();
+                    output.WriteLine($"[game] the player's pawn is 0x{game.PlayerPawn:X}");
                     break;
                 case "discover" when words.Length == 4:
                     // The game reports one actor of a cell (ref and base form, hex) at the origin, then the cell as discovered.

@@ -47,17 +47,37 @@ public class SdkApiTests
         using var players = new TwoPlayers();
         players.JoinArea();
         var a = players.A;
-        a.Game.Answers["MarkerControl.CreateMarker"] = _ => 7UL;
         var style = a.Value("Values.MarkerStyle", ("FontSize", 0), ("Background", a.Color(2f, -1f, float.NaN, 0.5f)), ("MaxWidth", -5f),
             ("OffsetZ", -7f), ("Socket", " "), ("OutlineSize", -3), ("ShowWhenOccluded", true));
 
         var markers = a.Api("IMarkers");
         var handle = markers.Call("CreateMarker", a.Api("IPlayers").Get("LocalMainCharacter"), "Hello", a.Color(1f, 0f, 0f, 1f), style);
         markers.Call("SetMarkerOpacity", handle, 0.5f);
+        markers.Call("SetMarkerText", handle, "Bye", a.Color(0f, 1f, 0f, 1f));
+        markers.Call("DestroyMarker", handle);
+        // The game's second marker has an id of its own.
+        markers.Call("SetMarkerOpacity", markers.Call("CreateMarker", a.Api("IPlayers").Get("LocalMainCharacter"), "Two", a.Color(1f, 1f, 1f, 1f)), 1f);
 
         Assert.True(a.Called("MarkerControl.CreateMarker", "\"Hello\", 1, 0, 0, 1, &{ FontSize=26, BackgroundR=1, BackgroundG=0, BackgroundB=0, " +
             "BackgroundA=0.5, MaxWidth=0, OffsetZ=-7, OutlineSize=0, OutlineR=0, OutlineG=0, OutlineB=0, OutlineA=1, ShowWhenOccluded=1 }, 0x0"), a.Log);
-        Assert.True(a.Called("MarkerControl.SetMarkerOpacity", "7, 0.5"), a.Log);
+        Assert.True(a.Called("MarkerControl.SetMarkerOpacity", "1, 0.5") && a.Called("MarkerControl.SetMarkerText", "1, \"Bye\", 0, 1, 0, 1"), a.Log);
+        Assert.True(a.Called("MarkerControl.DestroyMarker", "1") && a.Called("MarkerControl.SetMarkerOpacity", "2, 1"), a.Log);
+    }
+
+    [Fact]
+    public void The_level_a_players_game_gives_is_the_level_of_their_character_at_the_relay_and_in_the_other_game()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        var b = players.B;
+        players.A.Session.Run("set LevelComponent.Level 12");
+
+        // What B's game holds of A's character, read as a mod there reads a component of a player's character.
+        var sync = new SdkValue(b.Static("OblivionMP.SDK.SDK").Get("Sync"), b.TypeOf("OblivionMP.SDK.Api.IOblivionSyncApi"));
+        var level = b.TypeOf("BraviLor.Relay.Common.Oblivion.ECS.Components.LevelComponent");
+        players.RunUntil(() => Sdk.Items(sync.Get("AreaPlayers")!).Any(p => GameHost.Game.FormatFields(p.GetType().GetMethod("Get")!.MakeGenericMethod(level).Invoke(p, null)!) == "{ Level=12 }"));
+        // The relay had the level the game started with (1), then 12.
+        Assert.Equal(2, players.RelayLog.Split("LevelComponent of 5 set by player 1").Length - 1);
     }
 
     [Fact]
