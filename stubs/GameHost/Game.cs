@@ -12,8 +12,14 @@ internal sealed class Game
     private readonly TextWriter _output;
     private readonly Dictionary<string, string> _shown = [];
 
-    /// <summary>The last line printed per binding path, so a call repeated each frame prints once.</summary>
+    /// <summary>The last call per function, target and entity, so a value that stays the same prints once.</summary>
     private readonly Dictionary<string, string> _lastCall = [];
+
+    /// <summary>The frame each call was last made in, so a call repeated each frame prints once.</summary>
+    private readonly Dictionary<string, int> _callFrames = [];
+
+    /// <summary>The frames the game has run; the session counts them.</summary>
+    public int Frames { get; set; }
 
     /// <summary>The actors spawned for the mod's entities: entity id to pawn and ref id.</summary>
     private readonly Dictionary<int, (nint Pawn, uint RefId)> _actors = [];
@@ -153,14 +159,15 @@ internal sealed class Game
         }
 
         var line = $"[game] {path}({string.Join(", ", args.Select((a, i) => Format(parameters[i], a)))})";
-        // Repeats are told apart by the call's first plain argument, such as the player it is about.
-        var first = Array.FindIndex(parameters, p => !p.IsPointer && !p.IsFunctionPointer);
-        var key = first < 0 ? path : $"{path}/{args[first]}";
-        if (_lastCall.GetValueOrDefault(key) != line)
-        {
-            _lastCall[key] = line;
+        // A call made the frame before (or earlier this frame) does not print again; nor does one whose
+        // values are those of the function's last call for its target and entity (or area, or cell). So a
+        // value set back prints, and a notice that carries no value, such as a master change, prints each time.
+        var subjects = args.Where((_, i) => i == 0 || parameters[i].Name == "RawEntity" || parameters[i].Name.EndsWith("Id")).ToArray();
+        var key = $"{path}/{string.Join('/', subjects)}";
+        if (!(_callFrames.TryGetValue(line, out var frame) && frame >= Frames - 1) &&
+            !(subjects.Length < args.Length && _lastCall.GetValueOrDefault(key) == line))
             _output.WriteLine(line);
-        }
+        (_callFrames[line], _lastCall[key]) = (Frames, line);
 
         if (parameters.Any(p => p.IsFunctionPointer))
         {

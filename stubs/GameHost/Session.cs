@@ -73,6 +73,7 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
 
     public void Frame(float deltaTime)
     {
+        game.Frames++;
         Check("Update", mod.Call("Update", ref deltaTime), quiet: true);
         var complete = 0;
         if (_reload is { } step && mod.Call($"Is{step}Complete", ref complete) == 0)

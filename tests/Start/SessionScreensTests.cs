@@ -45,10 +45,15 @@ public class SessionScreensTests
         b.Session.Run("key NUM_SIX");
         players.RunUntil(() => b.AreaFlag("GetIsMasterClient") && !a.AreaFlag("GetIsMasterClient"));
         Assert.Contains("player 2 -> server: RotateCellMasters", players.RelayLog);
-        Assert.Contains("[game] AreaManager.OnMasterChanged(0x", a.Log);
+        // Each game is told of each master change, a second one alike to the first too: A asks for the master back.
+        a.Session.Run("key NUM_SIX");
+        players.RunUntil(() => a.AreaFlag("GetIsMasterClient") &&
+                               new[] { a, b }.All(p => p.Log.Split('\n').Count(l => l.StartsWith("[game] AreaManager.OnMasterChanged(0x")) == 2));
 
         a.Session.Run("endlevel");
         players.RunUntil(() => a.Log.Contains("[game] AreaManager.OnLeftArea(0x") && !a.AreaFlag("GetIsInRoom"));
+        // B's lobby counts A in, then out again: the count going back shows.
+        players.RunUntil(() => b.Log.Split('\n').Where(l => l.Contains("LobbyStatusWidget.SetConnectedCount(")).Select(l => l.TrimEnd()[^2..]).SequenceEqual(["1)", "2)", "1)"]));
         Assert.True(b.AreaFlag("GetIsInRoom") && b.AreaFlag("GetIsMasterClient"));
     }
 
