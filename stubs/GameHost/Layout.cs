@@ -7,7 +7,8 @@ internal static class Layout
 {
     /// <summary>
     /// Copies the installed mod (built beside the host under game/) into the game folder, and
-    /// points its Config.json at the options' port and client id.
+    /// points its Config.json at the options' port and client id. A settings file already in the
+    /// folder (the mod's Config.json, the SDK's config.json) is the player's and kept as edited.
     /// </summary>
     public static string Prepare(Options options)
     {
@@ -17,7 +18,8 @@ internal static class Layout
         {
             var target = Path.Combine(dir, Path.GetRelativePath(source, file));
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-            File.Copy(file, target, overwrite: true);
+            if (!File.Exists(target) || !Path.GetFileName(target).Equals("config.json", StringComparison.OrdinalIgnoreCase))
+                File.Copy(file, target, overwrite: true);
         }
 
         var configPath = Path.Combine(dir, "Config.json");

@@ -19,10 +19,13 @@ public class TimeSkipBridgeTests
     }
 
     [Fact]
-    public void The_wait_menu_stays_shown_when_the_sdk_config_turns_hiding_off()
+    public void The_wait_menu_stays_shown_after_the_player_turns_hiding_off_in_the_sdk_config_of_the_game_folder()
     {
-        var player = Player.Join(0, "66666666-6666-6666-6666-666666666666", prepare: dir =>
-            File.WriteAllText(Path.Combine(dir, "mods", "OblivionMP.SDK", "config.json"), """{ "HideWaitMenu": false }"""));
+        var dir = Path.Combine(Path.GetTempPath(), "oblivionmp-test-" + Guid.NewGuid());
+        Player.Join(0, "66666666-6666-6666-6666-666666666666", dir: dir).Session.Stop();
+        // The player edits the settings the first start laid out; the next start with the same folder keeps the edit.
+        File.WriteAllText(Path.Combine(dir, "mods", "OblivionMP.SDK", "config.json"), """{ "HideWaitMenu": false }""");
+        var player = Player.Join(0, "66666666-6666-6666-6666-666666666666", dir: dir);
         player.Session.Stop();
 
         Assert.True(player.Called("SleepWaitControl.SetHideWaitMenu", "0"));

@@ -9,13 +9,12 @@ internal sealed record Player(ModHost Mod, Game Game, Session Session, StringWri
 {
     public string Log => Output.ToString();
 
-    /// <param name="prepare">Changes the laid-out game folder before the game starts, e.g. a mod's config.</param>
+    /// <param name="dir">The game folder, as <c>--dir</c> gives it: one laid out before, to start again; by default a new one.</param>
     public static Player Join(int port, string clientId, string? launcherPlayerId = null, string? launcherTicket = null,
-        Action<string>? prepare = null)
+        string? dir = null)
     {
-        var dir = Layout.Prepare(new Options(Path.Combine(Path.GetTempPath(), "oblivionmp-test-" + Guid.NewGuid()), port, clientId,
+        dir = Layout.Prepare(new Options(dir ?? Path.Combine(Path.GetTempPath(), "oblivionmp-test-" + Guid.NewGuid()), port, clientId,
             launcherPlayerId, launcherTicket, 30));
-        prepare?.Invoke(dir);
         var mod = new ModHost(Path.Combine(dir, "OblivionMpCSharpMod.dll"));
         var output = new StringWriter();
         var game = new Game(output);
