@@ -5,6 +5,15 @@ namespace GameHost;
 
 internal static class Layout
 {
+    /// <summary>The installed mod, built beside the host; none beside the copy that runs as a game folder's executable.</summary>
+    public static string Installed => Path.Combine(AppContext.BaseDirectory, "game");
+
+    /// <summary>
+    /// The game's executable, two folders below the game folder as in the game, where the mod takes the
+    /// game's root from the running executable to read its plugin list (Content/Dev/ObvData/Data/Plugins.txt).
+    /// </summary>
+    public static string Executable(string dir) => Path.Combine(dir, "Binaries", "Win64", OperatingSystem.IsWindows() ? "GameHost.exe" : "GameHost");
+
     /// <summary>
     /// Copies the installed mod (built beside the host under game/) into the game folder, and
     /// points its Config.json at the options' port and client id. A settings file already in the
@@ -13,7 +22,7 @@ internal static class Layout
     public static string Prepare(Options options)
     {
         var dir = Path.GetFullPath(options.Dir ?? Path.Combine(Path.GetTempPath(), $"oblivionmp-game-{Environment.ProcessId}"));
-        var source = Path.Combine(AppContext.BaseDirectory, "game");
+        var source = Installed;
         foreach (var file in Directory.EnumerateFiles(source, "*", SearchOption.AllDirectories))
         {
             var target = Path.Combine(dir, Path.GetRelativePath(source, file));
@@ -21,6 +30,11 @@ internal static class Layout
             if (!File.Exists(target) || !Path.GetFileName(target).Equals("config.json", StringComparison.OrdinalIgnoreCase))
                 File.Copy(file, target, overwrite: true);
         }
+
+        // The host itself, as the game's executable.
+        var binaries = Directory.CreateDirectory(Path.GetDirectoryName(Executable(dir))!).FullName;
+        foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, "GameHost*"))
+            File.Copy(file, Path.Combine(binaries, Path.GetFileName(file)), overwrite: true);
 
         var configPath = Path.Combine(dir, "Config.json");
         var config = JsonNode.Parse(File.ReadAllText(configPath))!.AsObject();

@@ -1,13 +1,24 @@
 // Stand-in for the game and its native side (stubs/GameHost): lays out a game folder, loads the
 // mod, calls its entry points in the game's order, runs frames and takes typed commands.
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using GameHost;
 
 var options = Options.Parse(args);
 var output = Console.Out;
-var gameDir = Layout.Prepare(options);
-output.WriteLine($"[host] game folder {gameDir}");
+if (Directory.Exists(Layout.Installed))
+{
+    // Started from its build, the host lays out the game folder and runs as the game's executable there,
+    // so the mod finds that folder as the game's root above the running executable, as in the game.
+    var laidOut = Layout.Prepare(options);
+    output.WriteLine($"[host] game folder {laidOut}");
+    using var copy = Process.Start(Layout.Executable(laidOut), args)!;
+    copy.WaitForExit();
+    return copy.ExitCode;
+}
+
+var gameDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", ".."));
 // The game runs in its folder, where the launcher leaves its hand-off file.
 Directory.SetCurrentDirectory(gameDir);
 
@@ -51,6 +62,7 @@ while (running)
 
 session.Stop();
 output.WriteLine("[host] stopped");
+return 0;
 
 namespace GameHost
 {

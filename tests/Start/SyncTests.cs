@@ -1,4 +1,8 @@
+extern alias relayserver;
+using System.Diagnostics;
+using System.Text;
 using System.Text.RegularExpressions;
+using relayserver::RelayServer;
 
 namespace OblivionMpCSharpMod.Tests.Start;
 
@@ -54,16 +58,52 @@ public class SyncTests
     }
 
     [Fact]
-    public void The_servers_load_order_is_checked_against_the_plugins_file_of_the_game_root_once()
+    public void Each_game_checks_the_servers_load_order_once_against_the_plugin_list_of_its_own_game_folder()
     {
-        using var players = new TwoPlayers();
-        players.JoinArea();
-        players.Relay.Command("set 1 LoadOrderComponent.Plugins._items Oblivion.esm");
-        players.Relay.Command("set 1 LoadOrderComponent.Plugins._count 1");
-        // The game root is two folders above the running executable; this one has no plugins file there.
-        var file = Path.Combine(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Environment.ProcessPath)!, "..", "..")), "Content", "Dev", "ObvData", "Data", "Plugins.txt");
-        players.RunUntil(() => players.A.Log.Contains($"No Plugins.txt at {file}") && players.B.Log.Contains($"No Plugins.txt at {file}"));
-        Assert.Single(players.A.Log.Split('\n'), l => l.Contains("No Plugins.txt at"));
+        var relay = new Relay(_ => { }, 1024);
+        relay.Start(0);
+        // Two hosts started as the README says, each running as the game's executable of its own folder, with its plugin list there.
+        var hosts = new[] { ("11111111-aaaa-1111-1111-111111111111", "*Oblivion.esm\n*Mine.esp"), ("22222222-bbbb-2222-2222-222222222222", "*Theirs.esp\n*Oblivion.esm") }
+            .Select(host =>
+            {
+                var dir = Path.Combine(Path.GetTempPath(), "oblivionmp-test-" + Guid.NewGuid());
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "Content", "Dev", "ObvData", "Data")).FullName, "Plugins.txt"), host.Item2);
+                var process = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "GameHost.dll"), "--dir", dir,
+                    "--port", $"{relay.Port}", "--client-id", host.Item1]) { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+                var log = new StringBuilder();
+                process.OutputDataReceived += (_, line) => { lock (log) log.AppendLine(line.Data); };
+                process.BeginOutputReadLine();
+                return (Process: process, Log: log);
+            }).ToArray();
+        string Log(int host) { lock (hosts[host].Log) return hosts[host].Log.ToString(); }
+        void RunUntil(Func<bool> done)
+        {
+            for (var i = 0; i < 3000 && !done(); i++, Thread.Sleep(20))
+                relay.Poll();
+            Assert.True(done(), $"A:\n{Log(0)}\nB:\n{Log(1)}");
+        }
+
+        try
+        {
+            foreach (var (process, _) in hosts)
+                process.StandardInput.WriteLine("level Tamriel");
+            RunUntil(() => Log(0).Contains("Bound the local main character") && Log(1).Contains("Bound the local main character"));
+            relay.Command("set 1 LoadOrderComponent.Plugins._items Oblivion.esm");
+            relay.Command("set 1 LoadOrderComponent.Plugins._count 1");
+            RunUntil(() => Log(0).Contains("The plugin order starts with the server's: Oblivion.esm, Mine.esp") && Log(1).Contains("[game] HudControl.ShowMessage(0x"));
+            Assert.Single(Log(1).Split('\n'), l => l.Contains("The plugin order differs from the server's. Here: Theirs.esp, Oblivion.esm"));
+            Assert.DoesNotContain("[game] HudControl.ShowMessage(0x", Log(0));
+
+            foreach (var (process, _) in hosts)
+                process.StandardInput.WriteLine("quit");
+            RunUntil(() => hosts.All(h => h.Process.HasExited));
+        }
+        finally
+        {
+            foreach (var (process, _) in hosts.Where(h => !h.Process.HasExited))
+                process.Kill(entireProcessTree: true);
+            relay.Stop();
+        }
     }
 
     [Fact]
