@@ -303,19 +303,41 @@ internal sealed class Game
 
     /// <summary>
     /// Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50", or of
-    /// one of the game's references, by its ref id in hex.
+    /// one of the game's references, by its ref id in hex; or calls the component's own method, e.g.
+    /// "SkillAttributesComponent.SetAttribute 0 7", or one of a value it holds in place, e.g. a list's
+    /// "LocalEquipmentComponent._items.Add FormId=1 Worn=1", as the game sets what it keeps in private storage.
     /// </summary>
-    public void SetPlayerValue(Type component, string field, string text, string? reference = null)
+    public void SetPlayerValue(Type component, string member, string[] args, string? reference = null)
     {
         var key = reference is null ? component.Name : $"{component.Name}@{Convert.ToUInt32(reference, 16):X}";
         var value = PlayerValues.TryGetValue(key, out var known) ? known : Activator.CreateInstance(component)!;
-        if (component.GetField(field, BindingFlags.Public | BindingFlags.Instance) is { } info)
-            info.SetValue(value, Parse(info.FieldType, text));
-        else if (component.GetProperty(field, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
-            property.SetValue(value, Parse(property.PropertyType, text));
-        else
-            throw new ArgumentException($"{component.Name} has no field {field}");
+        Apply(value, member.Split('.'), args);
         PlayerValues[key] = value;
+    }
+
+    private static void Apply(object boxed, string[] path, string[] args)
+    {
+        var type = boxed.GetType();
+        if (path.Length > 1 && type.GetField(path[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) is { } holder)
+        {
+            var inner = holder.GetValue(boxed)!;
+            Apply(inner, path[1..], args);
+            holder.SetValue(boxed, inner);
+        }
+        else if (type.GetField(path[0], BindingFlags.Public | BindingFlags.Instance) is { } info)
+            info.SetValue(boxed, Parse(info.FieldType, args.Single()));
+        else if (type.GetProperty(path[0], BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
+            property.SetValue(boxed, Parse(property.PropertyType, args.Single()));
+        else if (type.GetMethods().Where(m => m.Name == path[0]).OrderBy(m => m.GetParameters().Length != args.Length).FirstOrDefault() is { } method)
+        {
+            // One plain value per parameter, or the one item a list takes built from its Field=value pairs.
+            var parameters = method.GetParameters();
+            method.Invoke(boxed, parameters.Length == 1 && args.All(a => a.Contains('='))
+                ? [Build(parameters[0].ParameterType, args)]
+                : [.. parameters.Select((p, i) => Parse(p.ParameterType, args[i]))]);
+        }
+        else
+            throw new ArgumentException($"{type.Name} has no field {path[0]}");
     }
 
     /// <summary>
@@ -395,11 +417,12 @@ internal sealed class Game
     public static string FormatFields(object value)
     {
         var type = value.GetType();
-        // A struct that keeps its fields private shows its public properties instead.
+        // A struct that keeps its fields private shows its public properties instead; one with public fields
+        // shows those properties too that are set as fields are, whose values it keeps privately, such as IsDead.
         var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => (f.Name, Value: f.GetValue(value))).ToArray();
-        if (fields.Length == 0 && !type.IsPrimitive)
-            fields = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0)
-                .Select(p => (p.Name, Value: p.GetValue(value))).ToArray();
+        if (!type.IsPrimitive)
+            fields = [.. fields, .. type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0 && (fields.Length == 0 || p.CanWrite)).Select(p => (p.Name, Value: p.GetValue(value)))];
         // A list held in place shows its items.
         if (type.GetProperty("Count")?.GetValue(value) is int count && type.GetProperty("Item", [typeof(int)]) is { PropertyType.IsByRef: false } item)
             return $"[{string.Join(", ", Enumerable.Range(0, count).Select(i => FormatFields(item.GetValue(value, [i])!)))}]";

@@ -106,8 +106,9 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
             {
                 case "quit":
                     return false;
-                case "set" when words.Length is 3 or 4 && words[1].Split('.') is [var component, var field]:
-                    game.SetPlayerValue(ComponentType(component), field, words[2], words.ElementAtOrDefault(3)?.TrimStart('@'));
+                case "set" when words.Length >= 3 && words[1].Split('.', 2) is [var component, var member]:
+                    var placed = words[^1].StartsWith('@') ? words[^1][1..] : null;
+                    game.SetPlayerValue(ComponentType(component), member, words[2..(placed is null ? words.Length : ^1)], placed);
                     break;
                 case "level" when words.Length == 2:
                     var area = new Text256(words[1]);

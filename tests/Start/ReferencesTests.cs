@@ -72,11 +72,11 @@ public class ReferencesTests
         players.Relay.Command("make Flora Tamriel 7200");
         var door = Regex.Match(players.RelayLog, @"Door (\d+) made").Groups[1].Value;
         var flora = Regex.Match(players.RelayLog, @"Flora (\d+) made").Groups[1].Value;
-        foreach (var field in new[] { "LockComponent.Level 50", "DoorwayComponent._isOpen 1", "SequenceComponent.LastFinished opened", "LinkedPathPointsComponent.State 1" })
+        foreach (var field in new[] { "LockComponent.Level 50", "LockComponent._isLocked 1", "DoorwayComponent._isOpen 1", "SequenceComponent.LastFinished opened", "LinkedPathPointsComponent.State 1" })
             players.Relay.Command($"set {door} {field}");
         players.Relay.Command($"set {flora} FloraComponent._isHarvested 1");
 
-        string[] shown = ["LockComponent { Level=50", "DoorwayComponent { IsOpen=True", "SequenceComponent { LastFinished=opened", "LinkedPathPointsComponent { State=", "FloraComponent { IsHarvested=True"];
+        string[] shown = ["LockComponent { Level=50, IsLocked=True }", "DoorwayComponent { IsOpen=True", "SequenceComponent { LastFinished=opened", "LinkedPathPointsComponent { State=", "FloraComponent { IsHarvested=True"];
         players.RunUntil(() => shown.All(players.A.Log.Contains) && shown.All(players.B.Log.Contains));
     }
 

@@ -31,6 +31,8 @@ public class SyncTests
             ("ParentCellComponent.X 3", "ParentCellComponent { Kind=None, X=3"), ("TimeComponent.GameHour 13.5", "TimeComponent { GameHour=13.5"),
             ("WeatherComponent.TransitionRatio 0.5", "TransitionRatio=0.5"), ("DialogueComponent.TalkingToRefId 42", "TalkingToRefId=42"),
             ("DifficultyComponent.Difficulty 0.25", "Difficulty=0.25"), ("ScriptPolicyDefaultComponent.Policy 2", "ScriptPolicyDefaultComponent { Policy=2"),
+            // A property kept in private storage prints beside the fields; a row the game sets through its own method.
+            ("VitalsComponent.IsDead true", "Fatigue=0, IsDead=True }"), ("SkillAttributesComponent.SetAttribute 0 7", "SkillAttributesComponent { _values={ _element0=7 }"),
         ];
         foreach (var (set, _) in values)
             players.A.Session.Run($"set {set}");
@@ -146,8 +148,10 @@ public class SyncTests
         using var players = new TwoPlayers();
         players.JoinArea();
         players.A.Session.Run("set LocalEquipmentComponent.CurrentPoison 43981");
+        // An item A wears, added to the list the game holds in place.
+        players.A.Session.Run("set LocalEquipmentComponent._items.Add FormId=4660 Count=1 Worn=1");
         players.B.Session.Run("set LocalEquipmentComponent.CurrentPoison 4660");
-        players.RunUntil(() => players.B.Log.Contains("EquipmentComponent { Items=") && players.B.Log.Contains("CurrentPoison=0000ABCD }") &&
+        players.RunUntil(() => players.B.Log.Contains("EquipmentComponent { Items=[{ FormId=00001234, Count=1, Worn=1") && players.B.Log.Contains("CurrentPoison=0000ABCD }") &&
                                players.A.Log.Contains("CurrentPoison=00001234 }"));
     }
 }
