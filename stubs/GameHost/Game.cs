@@ -12,8 +12,14 @@ internal sealed class Game
     private readonly TextWriter _output;
     private readonly Dictionary<string, string> _shown = [];
 
-    /// <summary>The last line printed per binding path, so a call repeated each frame prints once.</summary>
+    /// <summary>The last call per function, target and entity, so a value that stays the same prints once.</summary>
     private readonly Dictionary<string, string> _lastCall = [];
+
+    /// <summary>The frame each call was last made in, so a call repeated each frame prints once.</summary>
+    private readonly Dictionary<string, int> _callFrames = [];
+
+    /// <summary>The frames the game has run; the session counts them.</summary>
+    public int Frames { get; set; }
 
     /// <summary>The actors spawned for the mod's entities: entity id to pawn and ref id.</summary>
     private readonly Dictionary<int, (nint Pawn, uint RefId)> _actors = [];
@@ -173,14 +179,15 @@ internal sealed class Game
         }
 
         var line = $"[game] {path}({string.Join(", ", args.Select((a, i) => Format(parameters[i], a)))})";
-        // Repeats are told apart by the call's first plain argument, such as the player it is about.
-        var first = Array.FindIndex(parameters, p => !p.IsPointer && !p.IsFunctionPointer);
-        var key = first < 0 ? path : $"{path}/{args[first]}";
-        if (_lastCall.GetValueOrDefault(key) != line)
-        {
-            _lastCall[key] = line;
+        // A call made the frame before (or earlier this frame) does not print again; nor does one whose
+        // values are those of the function's last call for its target and entity (or area, or cell). So a
+        // value set back prints, and a notice that carries no value, such as a master change, prints each time.
+        var subjects = args.Where((_, i) => i == 0 || parameters[i].Name == "RawEntity" || parameters[i].Name.EndsWith("Id")).ToArray();
+        var key = $"{path}/{string.Join('/', subjects)}";
+        if (!(_callFrames.TryGetValue(line, out var frame) && frame >= Frames - 1) &&
+            !(subjects.Length < args.Length && _lastCall.GetValueOrDefault(key) == line))
             _output.WriteLine(line);
-        }
+        (_callFrames[line], _lastCall[key]) = (Frames, line);
 
         if (parameters.Any(p => p.IsFunctionPointer))
         {
@@ -306,19 +313,41 @@ internal sealed class Game
 
     /// <summary>
     /// Sets one field of the local player's value of a component, e.g. "VitalsComponent.Hp 50", or of
-    /// one of the game's references, by its ref id in hex.
+    /// one of the game's references, by its ref id in hex; or calls the component's own method, e.g.
+    /// "SkillAttributesComponent.SetAttribute 0 7", or one of a value it holds in place, e.g. a list's
+    /// "LocalEquipmentComponent._items.Add FormId=1 Worn=1", as the game sets what it keeps in private storage.
     /// </summary>
-    public void SetPlayerValue(Type component, string field, string text, string? reference = null)
+    public void SetPlayerValue(Type component, string member, string[] args, string? reference = null)
     {
         var key = reference is null ? component.Name : $"{component.Name}@{Convert.ToUInt32(reference, 16):X}";
         var value = PlayerValues.TryGetValue(key, out var known) ? known : Activator.CreateInstance(component)!;
-        if (component.GetField(field, BindingFlags.Public | BindingFlags.Instance) is { } info)
-            info.SetValue(value, Parse(info.FieldType, text));
-        else if (component.GetProperty(field, BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
-            property.SetValue(value, Parse(property.PropertyType, text));
-        else
-            throw new ArgumentException($"{component.Name} has no field {field}");
+        Apply(value, member.Split('.'), args);
         PlayerValues[key] = value;
+    }
+
+    private static void Apply(object boxed, string[] path, string[] args)
+    {
+        var type = boxed.GetType();
+        if (path.Length > 1 && type.GetField(path[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) is { } holder)
+        {
+            var inner = holder.GetValue(boxed)!;
+            Apply(inner, path[1..], args);
+            holder.SetValue(boxed, inner);
+        }
+        else if (type.GetField(path[0], BindingFlags.Public | BindingFlags.Instance) is { } info)
+            info.SetValue(boxed, Parse(info.FieldType, args.Single()));
+        else if (type.GetProperty(path[0], BindingFlags.Public | BindingFlags.Instance) is { CanWrite: true } property)
+            property.SetValue(boxed, Parse(property.PropertyType, args.Single()));
+        else if (type.GetMethods().Where(m => m.Name == path[0]).OrderBy(m => m.GetParameters().Length != args.Length).FirstOrDefault() is { } method)
+        {
+            // One plain value per parameter, or the one item a list takes built from its Field=value pairs.
+            var parameters = method.GetParameters();
+            method.Invoke(boxed, parameters.Length == 1 && args.All(a => a.Contains('='))
+                ? [Build(parameters[0].ParameterType, args)]
+                : [.. parameters.Select((p, i) => Parse(p.ParameterType, args[i]))]);
+        }
+        else
+            throw new ArgumentException($"{type.Name} has no field {path[0]}");
     }
 
     /// <summary>
@@ -398,11 +427,12 @@ internal sealed class Game
     public static string FormatFields(object value)
     {
         var type = value.GetType();
-        // A struct that keeps its fields private shows its public properties instead.
+        // A struct that keeps its fields private shows its public properties instead; one with public fields
+        // shows those properties too that are set as fields are, whose values it keeps privately, such as IsDead.
         var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => (f.Name, Value: f.GetValue(value))).ToArray();
-        if (fields.Length == 0 && !type.IsPrimitive)
-            fields = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0)
-                .Select(p => (p.Name, Value: p.GetValue(value))).ToArray();
+        if (!type.IsPrimitive)
+            fields = [.. fields, .. type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0 && (fields.Length == 0 || p.CanWrite)).Select(p => (p.Name, Value: p.GetValue(value)))];
         // A list held in place shows its items.
         if (type.GetProperty("Count")?.GetValue(value) is int count && type.GetProperty("Item", [typeof(int)]) is { PropertyType.IsByRef: false } item)
             return $"[{string.Join(", ", Enumerable.Range(0, count).Select(i => FormatFields(item.GetValue(value, [i])!)))}]";
