@@ -360,6 +360,12 @@ internal sealed class Game
             return bool.Parse(text);
         }
 
+        // The text itself, for a struct that wraps it, such as an inline string or an area's id.
+        if (type == typeof(string))
+        {
+            return text;
+        }
+
         if (type.IsEnum)
         {
             return Enum.Parse(type, text);

@@ -85,8 +85,9 @@ public class ReferencesTests
     {
         using var players = new TwoPlayers();
         players.JoinArea();
-        players.A.Session.Run("add LocalPlayerCharacterAlchemyFormSyncSystem.ReadLocalPlayerForms LocalAlchemyFormEntry LocalFormId=4278190082");
+        players.A.Session.Run("add LocalPlayerCharacterAlchemyFormSyncSystem.ReadLocalPlayerForms LocalAlchemyFormEntry LocalFormId=4278190082 Name=Elixir");
         players.RunUntil(() => players.B.Log.Contains("AlchemyFormMaterializationSystem: made form FF000800"));
+        Assert.Contains("AlchemyFormComponent { Value=0, Weight=0, Flags=0, Name=Elixir,", players.B.Log);
         var poison = Regex.Match(players.RelayLog, @"player 1 made AlchemyForm (\d+)").Groups[1].Value;
 
         // The server lays down an item poisoned with it.
