@@ -23,6 +23,15 @@ public class SdkBridgesTests
         return players;
     }
 
+    /// <summary>A struct of the mod's with the fields given, as a mod's code writes one.</summary>
+    private static object Make(Type type, params (string Field, object Value)[] fields)
+    {
+        var value = Activator.CreateInstance(type)!;
+        foreach (var (field, item) in fields)
+            type.GetField(field)!.SetValue(value, item);
+        return value;
+    }
+
     [Fact]
     public void A_runtime_ref_the_game_spawned_for_a_server_entity_is_known_by_the_servers_ref_id_and_one_without_an_entity_is_not()
     {
@@ -40,15 +49,31 @@ public class SdkBridgesTests
     }
 
     [Fact]
-    public void A_presence_change_by_script_reaches_the_other_player_under_the_servers_ref_id()
+    public void A_presence_change_a_sequence_and_script_variables_reach_the_other_player_under_the_servers_ref_id_in_one_poll()
     {
         using var players = WithSpawnedNpc();
-        players.A.Session.Run($"event PresenceChangeRequestedEvent RefId={0xFF000999u} Flag=Disabled Value=1");
-        players.A.Session.Run($"event PresenceChangeRequestedEvent RefId={SpawnedRef} Flag=Disabled Value=1");
-        players.RunUntil(() => players.B.Log.Contains("Networked OblivionMP.SDK.Common.Events.PresenceChangeEvent from player"));
-        Assert.Contains($"Asking the server to set Disabled True on {ServerRef:X8}", players.A.Log);
-        Assert.DoesNotContain("on FF000999", players.A.Log);
-        Assert.Contains("raised PresenceChangeEvent: accepted, delivered to 1 player(s)", players.RelayLog);
+        var a = players.A;
+        a.Session.Run($"event PresenceChangeRequestedEvent RefId={0xFF000999u} Flag=Disabled Value=1");
+        a.Session.Run($"event PresenceChangeRequestedEvent RefId={SpawnedRef} Flag=Disabled Value=1");
+        a.Session.Run($"event SequenceChangeRequestedEvent RefId={SpawnedRef} LastFinished=idle");
+        // A mod raises a script's two variables, its list of them made as the SDK's bridge makes it.
+        var variable = a.TypeOf("BraviLor.Relay.Common.Oblivion.ECS.Values.ScriptVariable");
+        var variables = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(variable))!;
+        foreach (var (index, value) in new[] { (1u, 2.5), (4u, -1.0) })
+            variables.Add(Make(variable, ("Index", index), ("Value", value)));
+        var data = Make(a.TypeOf("OblivionMP.SDK.Common.Events.ScriptVariablesData"), ("Variables", variables), ("RollIndex", 3u));
+        var change = Make(a.TypeOf("OblivionMP.SDK.Common.Events.ScriptVariablesChangeEvent"), ("RefId", ServerRef), ("Variables", data));
+        var events = a.Resolve(a.TypeOf("BraviLor.SDK.Events.INetworkedEvents"));
+        events.Via.GetMethod("Raise")!.MakeGenericMethod(change.GetType()).Invoke(events.Target, [change]);
+
+        players.RunUntil(() => players.B.Log.Contains("Events.ScriptVariablesChangeEvent from player 1: 1 handler(s) ran"));
+        Assert.Contains($"Asking the server to set Disabled True on {ServerRef:X8}", a.Log);
+        Assert.Contains($"Asking the server to record sequence 'idle' on {ServerRef:X8}", a.Log);
+        Assert.DoesNotContain("on FF000999", a.Log);
+        Assert.Contains("Events.PresenceChangeEvent from player 1: 1 handler(s) ran", players.B.Log);
+        Assert.Contains($"Events.SequenceChangeEvent from player 1: 1 handler(s) ran, {{ RefId={ServerRef}, Sequence=idle }}", players.B.Log);
+        Assert.Contains($"{{ RefId={ServerRef}, Script=00000000, Variables={{ Variables=[{{ Index=1, Value=2.5 }}, {{ Index=4, Value=-1 }}], RollIndex=3 }} }}", players.B.Log);
+        Assert.DoesNotContain("Exception", players.B.Log);
     }
 
     [Fact]

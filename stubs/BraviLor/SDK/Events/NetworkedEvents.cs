@@ -78,7 +78,7 @@ public readonly struct RaisedEvent
 /// Raises events and runs their handlers. The raising client runs the stages at once, then the event
 /// goes to the relay (op NetworkedEvent: type name, fields), which delivers it to the other clients
 /// of the area; each runs the stages as it arrives, in the frame. A field that is an entity travels
-/// as its network id, everything else as its bytes.
+/// as its network id, a string as its text, a list as its count and items, everything else as its bytes.
 /// </summary>
 public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
 {
@@ -138,8 +138,17 @@ public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
     private string Deliver<T>(NetDataReader reader, uint player) where T : struct
     {
         var networkEvent = (T)Get(reader, typeof(T));
-        return $"{Run(ref networkEvent, raising: false)} handler(s) ran";
+        return $"{Run(ref networkEvent, raising: false)} handler(s) ran, {Show(networkEvent)}";
     }
+
+    /// <summary>An event's fields as they arrived, e.g. "{ RefId=1, Sequence=idle }", so the log shows what this client was given.</summary>
+    private static string Show(object? value) => value switch
+    {
+        System.Collections.IList list => $"[{string.Join(", ", list.Cast<object>().Select(Show))}]",
+        _ when value is null || value.GetType().IsPrimitive || value.GetType().GetMethod("ToString", Type.EmptyTypes)!.DeclaringType != typeof(ValueType)
+            => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? "null",
+        _ => $"{{ {string.Join(", ", Fields(value.GetType()).Select(f => $"{f.Name}={Show(f.GetValue(value))}"))} }}",
+    };
 
     private int Run<T>(ref T networkEvent, bool raising) where T : struct
     {
@@ -186,6 +195,15 @@ public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
             if (value is not null)
                 Put(writer, value, inner);
         }
+        else if (type == typeof(string))
+            writer.Put((string)value);
+        else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            var list = (System.Collections.IList)value;
+            writer.Put(list.Count);
+            foreach (var item in list)
+                Put(writer, item!, type.GetGenericArguments()[0]);
+        }
         else if (Raw(type))
             PutRawMethod.MakeGenericMethod(type).Invoke(null, [writer, value]);
         else
@@ -201,6 +219,15 @@ public sealed class NetworkedEvents : INetworkedEvents, INetworkedEventRegistry
             return _entities.TryGetEntityByNetworkId(new(reader.GetULong()), out var entity) ? new EntityHandle(entity.Value) : default;
         if (Nullable.GetUnderlyingType(type) is { } inner)
             return reader.GetBool() ? Get(reader, inner) : null!;
+        if (type == typeof(string))
+            return reader.GetString();
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            var list = (System.Collections.IList)Activator.CreateInstance(type)!;
+            for (int i = 0, count = reader.GetInt(); i < count; i++)
+                list.Add(Get(reader, type.GetGenericArguments()[0]));
+            return list;
+        }
         if (Raw(type))
             return GetRawMethod.MakeGenericMethod(type).Invoke(null, [reader])!;
         var value = RuntimeHelpers.GetUninitializedObject(type);
