@@ -80,6 +80,20 @@ public class SyncTests
     }
 
     [Fact]
+    public void After_a_game_load_every_networked_component_of_the_main_character_reaches_the_relay_again()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.RunUntil(() => players.RelayLog.Contains("LevelComponent of 5 set by player 1"));
+        var before = players.RelayLog.Length;
+        players.A.Session.Run("event GameLoadedEvent");
+        // Sixteen components, MainCharacterComponent and LevelComponent among them though equal to what the relay holds.
+        players.RunUntil(() => Regex.Matches(players.RelayLog[before..], @"(\w+) of 5 set by player 1").Select(m => m.Groups[1].Value).Distinct().Count() == 16);
+        Assert.Contains("MainCharacterComponent of 5 set by player 1", players.RelayLog[before..]);
+        Assert.Contains("LevelComponent of 5 set by player 1", players.RelayLog[before..]);
+    }
+
+    [Fact]
     public void The_other_players_shown_position_moves_smoothly_toward_the_new_one()
     {
         using var players = new TwoPlayers();

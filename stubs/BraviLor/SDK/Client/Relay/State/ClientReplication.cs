@@ -20,7 +20,8 @@ namespace BraviLor.SDK.Client.Relay.State;
 /// Keeps this client's world in step with the relay (the wire format is in RelayWire.cs). What the
 /// relay reports goes into <see cref="ClientState"/> through its Set methods and into the world's
 /// networked entities. Each frame the networked components of the entities this client owns are
-/// compared with their value last sent or received, and those that differ are sent; so are the
+/// compared with their value last sent or received, and those that differ or are marked
+/// (<see cref="NetworkedComponentMarks"/>) are sent; so are the
 /// entities this client made itself (<see cref="ClientNetworkedEntityState.CreateGlobalEntity"/>)
 /// and their deletion.
 /// </summary>
@@ -195,7 +196,8 @@ internal sealed class ClientReplication
 
             foreach (var codec in _networked)
             {
-                if (!codec.TryGet(entity, out var bytes) || (replica.Values.TryGetValue(codec.Name, out var last) && bytes.SequenceEqual(last)))
+                if (!codec.TryGet(entity, out var bytes) || (!NetworkedComponentMarks.TakeMark(entity, codec.Type) &&
+                        replica.Values.TryGetValue(codec.Name, out var last) && bytes.SequenceEqual(last)))
                     continue;
                 replica.Values[codec.Name] = bytes.ToArray();
                 var packet = Packet(RelayOp.ComponentChanged, netId);

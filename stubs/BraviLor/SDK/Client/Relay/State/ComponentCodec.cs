@@ -15,6 +15,8 @@ internal abstract class ComponentCodec(Type type)
 {
     public string Name { get; } = type.FullName!;
 
+    public Type Type { get; } = type;
+
     public abstract int Size { get; }
 
     /// <summary>The component's bytes in place; false when the entity has none.</summary>
