@@ -40,14 +40,14 @@ public class SyncTests
     {
         using var players = new TwoPlayers();
         players.JoinArea();
-        foreach (var field in new[] { "JournalComponent.Quests._items.Stage 30", "JournalComponent.Quests._count 1", "WorldStateComponent.Globals._items.Value 1.5",
+        foreach (var field in new[] { "JournalComponent.Quests._items.Stage 30", "JournalComponent.Quests._items[2].Stage 50", "JournalComponent.Quests._count 3", "WorldStateComponent.Globals._items.Value 1.5",
                      "WorldStateComponent.Globals._count 1", "SpokenTopicsComponent.Topics._count 1" })
             players.Relay.Command($"set 2 {field}");
         // The first slot of each row of A's character's attributes.
         foreach (var row in new[] { "Social", "Skill", "Effects" })
             players.Relay.Command($"set 5 {row}AttributesComponent._values 7");
 
-        string[] shown = ["JournalComponent { Quests=[{ Quest=00000000, Stage=30 }]", "WorldStateComponent { Globals=[{ Global=00000000, Value=1.5 }]",
+        string[] shown = ["JournalComponent { Quests=[{ Quest=00000000, Stage=30 }, { Quest=00000000, Stage=0 }, { Quest=00000000, Stage=50 }]", "WorldStateComponent { Globals=[{ Global=00000000, Value=1.5 }]",
             "SpokenTopicsComponent { Topics=[00000000] }", "SocialAttributesComponent { _values={ _element0=7 }", "SkillAttributesComponent { _values={ _element0=7 }",
             "EffectsAttributesComponent { _values={ _element0=7 }"];
         players.RunUntil(() => shown.All(players.B.Log.Contains));

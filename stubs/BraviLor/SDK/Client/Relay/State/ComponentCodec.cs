@@ -52,10 +52,13 @@ internal sealed class ComponentCodec<T>() : ComponentCodec(typeof(T)) where T : 
     /// Where a field lies is measured, not computed: the field is set to all ones in a default value
     /// and the bytes that changed are its place. A struct of one field stands for that field, so ids
     /// and inline strings read as the field holding them. Pointers and other fixed buffers are left out.
+    /// Inline-array storage lists its first item by the storage's path and each other one by its index,
+    /// e.g. Plugins._items[2].
     /// </summary>
     private static void Flatten(Type type, string path, List<FieldInfo> chain, List<(string, int, byte, int)> into)
     {
         var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        var start = into.Count;
         foreach (var field in fields)
         {
             var name = field.Name.StartsWith('<') ? field.Name[1..field.Name.IndexOf('>')] : field.Name;
@@ -80,6 +83,15 @@ internal sealed class ComponentCodec<T>() : ComponentCodec(typeof(T)) where T : 
                 Flatten(field.FieldType, name, chain, into);
             }
             chain.RemoveAt(chain.Count - 1);
+        }
+
+        // The items lie one after another, so each is the first moved along by the item's size.
+        if (type.GetCustomAttribute<InlineArrayAttribute>() is { } array)
+        {
+            var size = (int)typeof(Unsafe).GetMethod(nameof(Unsafe.SizeOf))!.MakeGenericMethod(fields[0].FieldType).Invoke(null, null)!;
+            var first = into.GetRange(start, into.Count - start);
+            for (var i = 1; i < array.Length; i++)
+                into.AddRange(first.Select(f => ($"{path}[{i}]{f.Item1[path.Length..]}", f.Item2 + i * size, f.Item3, f.Item4)));
         }
     }
 
