@@ -1,6 +1,6 @@
 // Part of a stand-in for the game's relay server, written from the project's callers.
 // Start: dotnet run --project stubs/RelayServer -- --port 7777 [--rpc-offset 1024]
-// Console: set <netId> <Component>.<Field> <value> | make <Archetype> <area> <refHex> | players |
+// Console: set <netId> <Component>.<Field> <value> | make <Archetype> <area> <refHex> [<cellHex>] | players |
 // entities | quit. It also quits when its standard input closes, so a relay started by another
 // program ends with it.
 using System.Collections.Concurrent;

@@ -130,14 +130,17 @@ public sealed class Relay
             case "set" when words.Length == 4:
                 Set(words[1], words[2], words[3]);
                 break;
-            case "make" when words.Length == 4 && _areas.ContainsKey(words[2]):
-                // The server makes an entity of the load order or its own, e.g. a container or a dropped item, owned by no player.
-                var entity = Make(Shapes + words[1], 0, words[2], (Components + "RefIdComponent", BitConverter.GetBytes(Convert.ToUInt32(words[3], 16))));
+            case "make" when words.Length == 4 && _areas.ContainsKey(words[2]) && words[3].Split(' ') is [var refHex, .. var cellHex]:
+                // The server makes an entity of the load order or its own, e.g. a container or a dropped item, owned by no player;
+                // given a cell (hex, as cells print), in that cell's scope, whose entity is made first.
+                var scope = cellHex is [var cell] ? CellScope(words[2], Convert.ToUInt64(cell, 16)) : 0;
+                var entity = Make(Shapes + words[1], 0, words[2], (Components + "RefIdComponent", BitConverter.GetBytes(Convert.ToUInt32(refHex, 16))));
+                entity.Scope = scope;
                 SendScope(entity, Created(entity), null);
-                _log($"{words[1]} {entity.NetId} made in area {words[2]} for ref {words[3]}");
+                _log($"{words[1]} {entity.NetId} made in area {words[2]} for ref {refHex}{(scope == 0 ? "" : $" in cell {cellHex[0]}")}");
                 break;
             default:
-                _log("commands: set <netId> <Component>.<Field> <value> | make <Archetype> <area> <refHex> | players | entities | quit");
+                _log("commands: set <netId> <Component>.<Field> <value> | make <Archetype> <area> <refHex> [<cellHex>] | players | entities | quit");
                 break;
         }
         return true;
@@ -434,9 +437,10 @@ public sealed class Relay
     }
 
     /// <summary>
-    /// A cell's reported actors become NPC entities in the cell's scope, unless the ref is already one
-    /// in the area; a ref that is an NPC in another area is answered with the server event 19 (an NPC
-    /// found in another area). A cell marked discovered says so in its scope entity.
+    /// A cell's reported actors become NPC entities in the cell's scope, unless the area holds the
+    /// ref already, as an NPC or an entity the server made; a ref that is an NPC in another area is
+    /// answered with the server event 19 (an NPC found in another area). A cell marked discovered
+    /// says so in its scope entity.
     /// </summary>
     private void Discovered(Client client, int index, NetDataReader r)
     {
@@ -451,9 +455,9 @@ public sealed class Relay
         foreach (var actor in DiscoveredCellActorsData.Deserialize(r).Actors)
         {
             var refId = BitConverter.GetBytes(actor.RefId);
-            var npc = _entities.Values.FirstOrDefault(e => e.Archetype == NpcArchetype && e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId)));
-            if (npc?.Area == area)
+            if (_entities.Values.Any(e => e.Area == area && e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId))))
                 continue;
+            var npc = _entities.Values.FirstOrDefault(e => e.Archetype == NpcArchetype && e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId)));
             if (npc != null)
             {
                 var found = RelayWire.Packet(RelayOp.ServerRpc);

@@ -22,4 +22,23 @@ public class CharacterEventsBridgeTests
         Assert.Single(players.B.Log.Split('\n'), l => l.StartsWith("[game] event ShieldBashHitEvent { Attacker=8224, Struck=4096, ActionIndex=3 }"));
         Assert.DoesNotContain("[game] event ShieldBashHitEvent", players.A.Log);
     }
+
+    [Fact]
+    public void A_dock_on_furniture_the_server_made_in_a_cell_is_replayed_on_that_furniture_in_the_other_game()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.RunUntil(() => players.A.Log.Contains("[game] puppet 0x2010") && players.B.Log.Contains("[game] puppet 0x2010"));
+        players.Relay.Command("make Furniture Tamriel 7300 7");
+        // Each game loads cell 7 with the furniture's reference, which the server holds already, so it makes no NPC of it.
+        foreach (var player in new[] { players.A, players.B })
+            player.Session.Run("discover 7 7300 14");
+        players.RunUntil(() => players.A.Log.Contains(", 0x2020, 29440, 0)") && players.B.Log.Contains(", 0x2020, 29440, 0)"));
+        Assert.DoesNotContain("NPC", players.RelayLog);
+
+        // A's player sits on it: pawn 0x2020 (8224) in both games, where A's character is the puppet 0x2010 (8208) in B's.
+        players.A.Session.Run("event DockEvent DockingActor=4096 DockTarget=8224 MarkerNumber=2 SitSleepState=SittingOnFurnitureToEat @4096");
+        players.RunUntil(() => players.B.Log.Contains("[game] event DockEvent"));
+        Assert.Contains("[game] event DockEvent { DockingActor=8208, DockTarget=8224, MarkerNumber=2,", players.B.Log);
+    }
 }
