@@ -78,6 +78,11 @@ internal sealed class Game
     /// <summary>A function of the mod's managed binding, by block and name, e.g. ("SpellFormMaterializationSystem", "SetFormId").</summary>
     public Func<string, string, nint>? ManagedFunction { get; set; }
 
+    /// <summary>A component's index in the mod's native component catalogue, by which the game names it to the mod.</summary>
+    public Func<Type, int>? ComponentIndex { get; set; }
+
+    private readonly Dictionary<Type, int> _componentIndexes = [];
+
     /// <summary>The form ids the game gives the forms it makes while it runs, in the runtime range.</summary>
     private uint _nextFormId = 0xFF000800;
 
@@ -228,6 +233,10 @@ internal sealed class Game
             _output.WriteLine($"[game] puppet 0x{_nextPawn:X} spawned for entity {entity}");
         }
 
+        // Before it syncs, the game asks which way each component may go: for the player, the world's value goes
+        // to the game only where a mod set it through the API. Then the game takes that sync's values, those of
+        // the components it holds for the player included, such as its local copy of the component set.
+        var toGame = types.Select(t => isPlayer && MaySyncToGame(t, entity)).ToArray();
         for (var i = 0; i < types.Length; i++)
         {
             var name = types[i].Name;
@@ -238,7 +247,7 @@ internal sealed class Game
                 value = types[i].GetField("Current")!.GetValue(Read(pointers[i], types[i]))!;
                 name = $"{value.GetType().Name} shown";
             }
-            else if (isPlayer)
+            else if (isPlayer && !(toGame[i] || toGame.Contains(true) && PlayerValues.ContainsKey(name)))
             {
                 // The game's side of the player, its local components included.
                 if (PlayerValues.TryGetValue(name, out var own))
@@ -270,6 +279,8 @@ internal sealed class Game
             else
             {
                 value = Read(pointers[i], types[i]);
+                if (isPlayer)
+                    PlayerValues[name] = value;
             }
 
             var shown = FormatFields(value);
@@ -280,6 +291,15 @@ internal sealed class Game
                 _output.WriteLine($"[game] {path}: entity {entity} {name} {shown}");
             }
         }
+    }
+
+    /// <summary>Whether the world's value of an entity's component may be written to the game, as the mod's policies answer the game.</summary>
+    private unsafe bool MaySyncToGame(Type component, object? entity)
+    {
+        if (!_componentIndexes.TryGetValue(component, out var index))
+            _componentIndexes[component] = index = ComponentIndex!(component);
+        var ask = (delegate* unmanaged[Cdecl]<nint, int, int, byte>)ManagedFunction!("NativeMappingPolicyDirectory", "CanSyncToGame");
+        return ask(ManagedFunction("NativeMappingPolicyDirectory", "ManagedTarget"), index, EntityId(entity)) != 0;
     }
 
     private static readonly System.Reflection.MethodInfo ReadMethod = typeof(Game).GetMethod(nameof(ReadValue), BindingFlags.NonPublic | BindingFlags.Static)!;

@@ -53,6 +53,7 @@ internal sealed unsafe class Session(ModHost mod, Game game, TextWriter output)
         Check("GetManagedBinding", mod.Call("GetManagedBinding", ref managed));
         Managed = managed;
         game.ManagedFunction = Function;
+        game.ComponentIndex = type => ComponentIndex(type.FullName!);
 
         var count = 0;
         Check("GetNativeComponentCount", mod.Call("GetNativeComponentCount", ref count));

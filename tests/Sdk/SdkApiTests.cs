@@ -99,13 +99,19 @@ public class SdkApiTests
         players.JoinArea();
         var (a, b) = (players.A, players.B);
         a.Session.Run("set ParentCellComponent.Kind Exterior");
+        // A's game has its own values of them, which what the API sets replaces in A's game too.
+        a.Session.Run("set VitalsComponent.Hp 55");
+        a.Session.Run("set LocalEquipmentComponent.CurrentPoison 0");
         var sdk = a.Static("OblivionMP.SDK.SDK");
         var sync = new SdkValue(sdk.Get("Sync"), a.TypeOf("OblivionMP.SDK.Api.IOblivionSyncApi"));
         players.RunUntil(() => Sdk.Items(sync.Get("AreaPlayers")!).Count == 2);
         var own = sync.Get("LocalPlayer")!;
         var other = Sdk.Items(sync.Get("AreaPlayers")!).Single(p => !Equals(Sdk.Of(p).Get("PlayerId"), Sdk.Of(own).Get("PlayerId")));
 
+        players.RunUntil(() => b.Log.Contains("VitalsComponent { Hp=55,"));
         Sdk.Of(own).Set("Hp", 50f);
+        Sdk.Of(own).Set("Position", new System.Numerics.Vector3(7, 8, 9));
+        Sdk.Of(own).Call("AddItemToInventory", Activator.CreateInstance(a.TypeOf("BraviLor.Relay.Common.Oblivion.FormId"), 0xC2u), 7);
         Sdk.Of(other).Set("Hp", 1f);
         new SdkValue(sdk.Get("Markers"), a.TypeOf("OblivionMP.SDK.Api.IMarkerApi")).Call("CreateMarker", own, "Old", a.Color(1f, 1f, 1f, 1f));
         new SdkValue(sdk.Get("Input"), a.TypeOf("OblivionMP.SDK.Api.IInputApi"))
@@ -114,7 +120,17 @@ public class SdkApiTests
         sync.Call("SpawnDroppedItem", Activator.CreateInstance(a.TypeOf("BraviLor.Relay.Common.Oblivion.FormId"), 0xC1u), 2,
             new System.Numerics.Vector3(4, 5, 6), -1f, -1f);
 
-        players.RunUntil(() => b.Log.Contains("VitalsComponent { Hp=50,") && b.Log.Contains("StackCountComponent { Count=2 }"));
+        string[] set = ["VitalsComponent { Hp=50,", "Position=<7, 8, 9>", "Count=7,", "StackCountComponent { Count=2 }"];
+        players.RunUntil(() => set.All(b.Log.Contains) && a.Log.Contains("[game] VitalsSyncSystem.Callback: entity id: 5 VitalsComponent { Hp=50,"));
+        var frames = 0;
+        players.RunUntil(() => ++frames > 30);
+        // What B's game shows last is still what the API set in A's.
+        Assert.Contains("Hp=50,", b.Log.Split('\n').Last(l => l.Contains("VitalsComponent {")));
+        Assert.Contains("Count=7,", b.Log.Split('\n').Last(l => l.Contains(" EquipmentComponent {")));
+        Assert.Contains("Position=<7, 8, 9>", b.Log.Split('\n').Last(l => l.Contains("TransformComponent shown {")));
+        // A's game took them from the API's values of its player, and keeps them.
+        Assert.Contains("[game] TransformSyncSystem.Callback: entity id: 5 TransformComponent { Position=<7, 8, 9>", a.Log);
+        Assert.Contains("[game] EquipmentSyncSystem.Callback: entity id: 5 EquipmentComponent { Items=[{ FormId=000000C2, Count=7,", a.Log);
         Assert.Contains("Attempted to set Hp on a non-owned entity. This is not allowed.", a.Log);
         Assert.Contains("0x1000, \"Old\", 1, 1, 1, 1, &{ FontSize=26,", a.Log);
         Assert.Contains(a.Game.Received["OblivionInputHandler.BindKeydown"], args => $"{args[1]} {args[2]} {args[3]}" == "F5 None GameAndUi");

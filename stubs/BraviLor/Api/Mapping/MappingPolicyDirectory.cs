@@ -19,6 +19,19 @@ public class MappingPolicyDirectory : IMappingPolicyDirectory
     private readonly Dictionary<(Type Mapped, Type Context), object> _dataPolicies = [];
     private readonly Dictionary<(Type Mapped, Type Context), object> _eventPolicies = [];
 
+    /// <summary>
+    /// Components a mod was let set through the API, by entity: the world's value is the one to keep,
+    /// so it goes to the game on the game's next sync of it, instead of the game's own being loaded over it.
+    /// </summary>
+    private readonly HashSet<(Entity Entity, Type Component)> _setFromApi = [];
+
+    internal void SetFromApi(Entity entity, Type component) => _setFromApi.Add((entity, component));
+
+    internal bool IsSetFromApi(Entity entity, Type component) => _setFromApi.Contains((entity, component));
+
+    /// <summary>Whether the component was set through the API; the game takes the value now, so it is its own after.</summary>
+    internal bool TakeSetFromApi(Entity entity, Type component) => _setFromApi.Remove((entity, component));
+
     public void RegisterDefaultData(IMappingDataPolicyFactory factory)
     {
         lock (_lock)

@@ -28,7 +28,7 @@ public class NativeMappingPolicyDirectory(INativeComponentRegistry components, S
         /// <summary>(target, component index, entity) → 1 when the game's value may be read into the world.</summary>
         public delegate* unmanaged[Cdecl]<nint, int, RawEntity, byte> CanLoadFromGame;
 
-        /// <summary>(target, component index, entity) → 1 when the world's value may be written to the game.</summary>
+        /// <summary>(target, component index, entity) → 1 when the world's value may be written to the game; a value a mod set through the API answers 1 once.</summary>
         public delegate* unmanaged[Cdecl]<nint, int, RawEntity, byte> CanSyncToGame;
     }
 
@@ -43,20 +43,20 @@ public class NativeMappingPolicyDirectory(INativeComponentRegistry components, S
     /// <summary>Exceptions must not reach the game, so they are logged and read as "no".</summary>
     [UnmanagedCallersOnly(CallConvs = [typeof(CallConvCdecl)])]
     private static byte CanLoadFromGameNative(nint target, int componentIndex, RawEntity entity)
-        => Ask(target, componentIndex, entity, static (policy, e) => policy.CanLoadFromGame(e));
+        => Ask(target, componentIndex, entity, static (directory, type, policy, e) => !directory.IsSetFromApi(e, type) && policy.CanLoadFromGame(e));
 
     [UnmanagedCallersOnly(CallConvs = [typeof(CallConvCdecl)])]
     private static byte CanSyncToGameNative(nint target, int componentIndex, RawEntity entity)
-        => Ask(target, componentIndex, entity, static (policy, e) => policy.CanSyncToGame(e));
+        => Ask(target, componentIndex, entity, static (directory, type, policy, e) => directory.TakeSetFromApi(e, type) || policy.CanSyncToGame(e));
 
     private static byte Ask(nint target, int componentIndex, RawEntity entity,
-        Func<Policies.Data.IMappingDataPolicy<Entity>, Entity, bool> question)
+        Func<NativeMappingPolicyDirectory, Type, Policies.Data.IMappingDataPolicy<Entity>, Entity, bool> question)
     {
         try
         {
             var directory = (NativeMappingPolicyDirectory)GCHandle.FromIntPtr(target).Target!;
-            var policy = directory.DataPolicy<Entity>(directory._components.GetComponentTypes()[componentIndex]);
-            return question(policy, directory._world.GetEntityByRawEntity(entity)) ? (byte)1 : (byte)0;
+            var type = directory._components.GetComponentTypes()[componentIndex];
+            return question(directory, type, directory.DataPolicy<Entity>(type), directory._world.GetEntityByRawEntity(entity)) ? (byte)1 : (byte)0;
         }
         catch (Exception e)
         {

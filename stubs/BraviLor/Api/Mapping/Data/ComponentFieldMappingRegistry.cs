@@ -38,22 +38,29 @@ public class ComponentFieldMappingRegistry(IMappingPolicyDirectory policies) : I
     /// <summary>Proof that the game's value may be read into the entity's T.</summary>
     public readonly struct LoadFromGameHelper<T> where T : struct, IComponent;
 
+    /// <summary>
+    /// A mod let set the value sets it, through the helper or in place, so from now until the game has
+    /// taken it the world's value goes to the game and the game's is not loaded over it.
+    /// </summary>
     public bool CanSetFromApi<T>(Entity entity, out SetFromApiHelper<T> helper) where T : struct, IComponent
     {
         helper = new SetFromApiHelper<T>(entity);
-        return entity.HasComponent<T>() && _policies.DataPolicy<Entity>(typeof(T)).CanSetFromApi(entity);
+        if (!entity.HasComponent<T>() || !_policies.DataPolicy<Entity>(typeof(T)).CanSetFromApi(entity))
+            return false;
+        _policies.SetFromApi(entity, typeof(T));
+        return true;
     }
 
     public bool CanSyncToGame<T>(Entity entity, out SyncToGameHelper<T> helper) where T : struct, IComponent
     {
         helper = default;
-        return entity.HasComponent<T>() && _policies.DataPolicy<Entity>(typeof(T)).CanSyncToGame(entity);
+        return entity.HasComponent<T>() && (_policies.IsSetFromApi(entity, typeof(T)) || _policies.DataPolicy<Entity>(typeof(T)).CanSyncToGame(entity));
     }
 
     public bool CanLoadFromGame<T>(Entity entity, out LoadFromGameHelper<T> helper) where T : struct, IComponent
     {
         helper = default;
-        return entity.HasComponent<T>() && _policies.DataPolicy<Entity>(typeof(T)).CanLoadFromGame(entity);
+        return entity.HasComponent<T>() && !_policies.IsSetFromApi(entity, typeof(T)) && _policies.DataPolicy<Entity>(typeof(T)).CanLoadFromGame(entity);
     }
 
     /// <summary>The instance fields of T in declaration order, which metadata tokens keep.</summary>
