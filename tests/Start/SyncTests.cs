@@ -46,14 +46,14 @@ public class SyncTests
     {
         using var players = new TwoPlayers();
         players.JoinArea();
-        foreach (var field in new[] { "JournalComponent.Quests._items.Stage 30", "JournalComponent.Quests._count 1", "WorldStateComponent.Globals._items.Value 1.5",
+        foreach (var field in new[] { "JournalComponent.Quests._items.Stage 30", "JournalComponent.Quests._items[2].Stage 50", "JournalComponent.Quests._count 3", "WorldStateComponent.Globals._items.Value 1.5",
                      "WorldStateComponent.Globals._count 1", "SpokenTopicsComponent.Topics._count 1" })
             players.Relay.Command($"set 2 {field}");
         // The first slot of each row of A's character's attributes.
         foreach (var row in new[] { "Social", "Skill", "Effects" })
             players.Relay.Command($"set 5 {row}AttributesComponent._values 7");
 
-        string[] shown = ["JournalComponent { Quests=[{ Quest=00000000, Stage=30 }]", "WorldStateComponent { Globals=[{ Global=00000000, Value=1.5 }]",
+        string[] shown = ["JournalComponent { Quests=[{ Quest=00000000, Stage=30 }, { Quest=00000000, Stage=0 }, { Quest=00000000, Stage=50 }]", "WorldStateComponent { Globals=[{ Global=00000000, Value=1.5 }]",
             "SpokenTopicsComponent { Topics=[00000000] }", "SocialAttributesComponent { _values={ _element0=7 }", "SkillAttributesComponent { _values={ _element0=7 }",
             "EffectsAttributesComponent { _values={ _element0=7 }"];
         players.RunUntil(() => shown.All(players.B.Log.Contains));
@@ -119,6 +119,20 @@ public class SyncTests
         // The server turns scaling on for the session (the world entity).
         players.Relay.Command("set 1 ScalingComponent.Policy 1");
         players.RunUntil(() => players.A.Called("Scaling.SetScalingActive", "1") && players.B.Called("Scaling.SetScalingActive", "1"));
+    }
+
+    [Fact]
+    public void After_a_game_load_every_networked_component_of_the_main_character_reaches_the_relay_again()
+    {
+        using var players = new TwoPlayers();
+        players.JoinArea();
+        players.RunUntil(() => players.RelayLog.Contains("LevelComponent of 5 set by player 1"));
+        var before = players.RelayLog.Length;
+        players.A.Session.Run("event GameLoadedEvent");
+        // Sixteen components, MainCharacterComponent and LevelComponent among them though equal to what the relay holds.
+        players.RunUntil(() => Regex.Matches(players.RelayLog[before..], @"(\w+) of 5 set by player 1").Select(m => m.Groups[1].Value).Distinct().Count() == 16);
+        Assert.Contains("MainCharacterComponent of 5 set by player 1", players.RelayLog[before..]);
+        Assert.Contains("LevelComponent of 5 set by player 1", players.RelayLog[before..]);
     }
 
     [Fact]
