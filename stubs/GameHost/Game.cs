@@ -329,6 +329,8 @@ internal sealed class Game
 
     private static unsafe object ReadValue<T>(nint pointer) where T : unmanaged => *(T*)pointer;
 
+    private static int SizeOf(Type type) => (int)typeof(System.Runtime.CompilerServices.Unsafe).GetMethod("SizeOf")!.MakeGenericMethod(type).Invoke(null, null)!;
+
     private static unsafe void WriteValue<T>(nint pointer, object value) where T : unmanaged => *(T*)pointer = (T)value;
 
     /// <summary>
@@ -386,8 +388,25 @@ internal sealed class Game
 
     private static unsafe void SetField(object boxed, string[] path, string text)
     {
-        var field = boxed.GetType().GetField(path[0]) ?? throw new ArgumentException($"{boxed.GetType().Name} has no field {path[0]}");
-        if (path.Length > 1)
+        // An item of inline-array storage is named by its index, e.g. Variables[1].Value=2.5.
+        var name = path[0].Split('[', ']');
+        var field = boxed.GetType().GetField(name[0]) ?? throw new ArgumentException($"{boxed.GetType().Name} has no field {path[0]}");
+        if (name.Length > 1)
+        {
+            var array = field.GetValue(boxed)!;
+            var item = array.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)[0].FieldType;
+            fixed (byte* buffer = new byte[SizeOf(array.GetType())])
+            {
+                Write((nint)buffer, array);
+                var at = (nint)buffer + int.Parse(name[1]) * SizeOf(item);
+                var value = Read(at, item);
+                if (path.Length > 1)
+                    SetField(value, path[1..], text);
+                Write(at, path.Length > 1 ? value : Parse(item, text));
+                field.SetValue(boxed, Read((nint)buffer, array.GetType()));
+            }
+        }
+        else if (path.Length > 1)
         {
             var inner = field.GetValue(boxed)!;
             SetField(inner, path[1..], text);

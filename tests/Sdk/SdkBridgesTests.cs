@@ -23,15 +23,6 @@ public class SdkBridgesTests
         return players;
     }
 
-    /// <summary>A struct of the mod's with the fields given, as a mod's code writes one.</summary>
-    private static object Make(Type type, params (string Field, object Value)[] fields)
-    {
-        var value = Activator.CreateInstance(type)!;
-        foreach (var (field, item) in fields)
-            type.GetField(field)!.SetValue(value, item);
-        return value;
-    }
-
     [Fact]
     public void A_runtime_ref_the_game_spawned_for_a_server_entity_is_known_by_the_servers_ref_id_and_one_without_an_entity_is_not()
     {
@@ -56,15 +47,7 @@ public class SdkBridgesTests
         a.Session.Run($"event PresenceChangeRequestedEvent RefId={0xFF000999u} Flag=Disabled Value=1");
         a.Session.Run($"event PresenceChangeRequestedEvent RefId={SpawnedRef} Flag=Disabled Value=1");
         a.Session.Run($"event SequenceChangeRequestedEvent RefId={SpawnedRef} LastFinished=idle");
-        // A mod raises a script's two variables, its list of them made as the SDK's bridge makes it.
-        var variable = a.TypeOf("BraviLor.Relay.Common.Oblivion.ECS.Values.ScriptVariable");
-        var variables = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(variable))!;
-        foreach (var (index, value) in new[] { (1u, 2.5), (4u, -1.0) })
-            variables.Add(Make(variable, ("Index", index), ("Value", value)));
-        var data = Make(a.TypeOf("OblivionMP.SDK.Common.Events.ScriptVariablesData"), ("Variables", variables), ("RollIndex", 3u));
-        var change = Make(a.TypeOf("OblivionMP.SDK.Common.Events.ScriptVariablesChangeEvent"), ("RefId", ServerRef), ("Variables", data));
-        var events = a.Resolve(a.TypeOf("BraviLor.SDK.Events.INetworkedEvents"));
-        events.Via.GetMethod("Raise")!.MakeGenericMethod(change.GetType()).Invoke(events.Target, [change]);
+        a.Session.Run($"event ScriptVariablesChangeRequestedEvent RefId={SpawnedRef} RollIndex=3 Count=2 Variables[0].Index=1 Variables[0].Value=2.5 Variables[1].Index=4 Variables[1].Value=-1");
 
         players.RunUntil(() => players.B.Log.Contains("Events.ScriptVariablesChangeEvent from player 1: 1 handler(s) ran"));
         Assert.Contains($"Asking the server to set Disabled True on {ServerRef:X8}", a.Log);
