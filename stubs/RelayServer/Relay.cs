@@ -455,9 +455,10 @@ public sealed class Relay
         foreach (var actor in DiscoveredCellActorsData.Deserialize(r).Actors)
         {
             var refId = BitConverter.GetBytes(actor.RefId);
-            if (_entities.Values.Any(e => e.Area == area && e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId))))
+            var holders = _entities.Values.Where(e => e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId))).ToList();
+            if (holders.Any(e => e.Area == area))
                 continue;
-            var npc = _entities.Values.FirstOrDefault(e => e.Archetype == NpcArchetype && e.Components.Any(c => c.Key == Components + "RefIdComponent" && c.Value.SequenceEqual(refId)));
+            var npc = holders.FirstOrDefault(e => e.Archetype == NpcArchetype);
             if (npc != null)
             {
                 var found = RelayWire.Packet(RelayOp.ServerRpc);
