@@ -31,6 +31,7 @@ public class ReferencesTests
         players.A.Session.Run("level Tamriel");
         players.RunUntil(() => players.A.Log.Contains($"Entity NetworkId {{ RawValue = {summon} }} took back its kept actor refId=FF000800"));
         Assert.Single(Regex.Matches(players.A.Log, @"StartSpawnEntityActor\(.*, 43981, "));
+        Assert.DoesNotContain("refId=00000000", players.A.Log);
 
         players.A.Session.Run("take Summon.TakeEnded 1");
         players.RunUntil(() => players.RelayLog.Contains($"ServerSummon {summon} deleted") && players.A.Called("EntityActorState.ForgetKeptActor", "4278190081"));

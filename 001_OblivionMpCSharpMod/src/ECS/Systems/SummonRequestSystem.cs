@@ -161,7 +161,7 @@ internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, Summ
 
             // A player summon that this client owns but whose master is a different player is
             // brought onto that player. Anything else this client owns is tracked as its own
-            // summon.
+            // summon once its actor has a ref.
             if (summonedBy.MasterPlayer != PlayerId.Invalid && meta.Owner != summonedBy.MasterPlayer)
             {
                 BringPlayerSummon(entity, localRefId, meta.NetId, summonedBy);
@@ -176,7 +176,7 @@ internal partial class SummonRequestSystem : QuerySystem<MetadataComponent, Summ
                 }
                 return;
             }
-            else
+            else if (localRefId != 0)
             {
                 TrackOwnSummon(entity, localRefId, summonedBy.RequestId);
             }
