@@ -36,7 +36,7 @@ internal sealed class DoorTransitionEventHandlers(DoorEventsBridge doorEventsBri
 internal sealed class HorseMountRequestedEventHandlers(HorseEventsBridge horseEventsBridge) : INetworkedEventHandlers<HorseMountRequestedEvent> { // Server
     public string Mod => "OblivionMP.SDK";
     public IReadOnlyList<string> After { get; } = [];
-    public void Run(Stage stage, ref HorseMountRequestedEvent networkEvent, EventContext context) { switch(stage) { case Stage.Final when context.CancellationReason is HorseMountReject __rejection: horseEventsBridge.OnMountRefused(in networkEvent, __rejection, context); break; } }
+    public void Run(Stage stage, ref HorseMountRequestedEvent networkEvent, EventContext context) { switch(stage) { case Stage.Rejected when context.CancellationReason is HorseMountReject __rejection: horseEventsBridge.OnMountRefused(in networkEvent, __rejection, context); break; } }
 }
 
 /// <summary>

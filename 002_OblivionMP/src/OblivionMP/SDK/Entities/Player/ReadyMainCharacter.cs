@@ -262,8 +262,8 @@ public readonly struct ReadyMainCharacter : IReadyEntity<ReadyMainCharacter>,
 				continue;
 
 			itemCount+=inventoryEntry.Count;
-			// Returns on the first match; a matching entry with a negative count reports false.
-			return itemCount >=0;
+			// Returns on the first match; a matching entry with a count of zero or below reports false.
+			return itemCount >0;
 		}
 
 		return false;

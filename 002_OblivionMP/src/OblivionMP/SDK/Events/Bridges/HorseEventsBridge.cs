@@ -65,10 +65,10 @@ internal sealed partial class HorseEventsBridge(
     }
 
     /// <summary>
-    /// Runs at the final stage for a mount request that was refused, with the refusing party in the
+    /// Runs at the rejected stage for a mount request that was refused, with the refusing party in the
     /// context.
     /// </summary>
-    [EventHandler(Stage.Final)]
+    [EventHandler(Stage.Rejected)]
     public void OnMountRefused(in OblivionMP.SDK.Common.Events.HorseMountRequestedEvent ev,
         OblivionMP.SDK.Common.Events.HorseMountReject reason, EventContext ctx)
     {
