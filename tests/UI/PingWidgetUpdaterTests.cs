@@ -67,12 +67,13 @@ public unsafe class PingWidgetUpdaterTests
         clientState.SetDisconnected(DisconnectedReason.Timeout);
         Assert.Equal(0, _visible);
 
-        // The ping arrives on the network thread and is applied on the world's update.
+        // The ping arrives on the network thread and is applied on the world's update; one arriving
+        // after the disconnect leaves the indicator hidden.
         _ping = 0;
         relay.Measure(42);
         Assert.Equal(0, _ping);
         root.Update(new UpdateTick(0.016f));
-        Assert.Equal((42L, 1), (_ping, _visible));
+        Assert.Equal((42L, 0), (_ping, _visible));
 
         updater.Dispose();
         relay.Measure(7);

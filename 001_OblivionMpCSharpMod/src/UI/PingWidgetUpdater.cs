@@ -16,19 +16,20 @@ internal sealed class PingWidgetUpdater(
 ) : IHostedService, IDisposable
 {
     private readonly PingIndicatorWidget _pingWidget = pingWidget;
+    private readonly ClientState _clientState = clientState;
 
     public void OnScopeStart()
     {
         relayClient.OnPingUpdated += OnPingUpdated;
-        clientState.OnConnected += OnConnected;
-        clientState.OnDisconnected += OnDisconnected;
+        _clientState.OnConnected += OnConnected;
+        _clientState.OnDisconnected += OnDisconnected;
     }
 
     public void Dispose()
     {
         relayClient.OnPingUpdated -= OnPingUpdated;
-        clientState.OnConnected -= OnConnected;
-        clientState.OnDisconnected -= OnDisconnected;
+        _clientState.OnConnected -= OnConnected;
+        _clientState.OnDisconnected -= OnDisconnected;
     }
 
     private void OnPingUpdated(int pingMs)
@@ -38,9 +39,9 @@ internal sealed class PingWidgetUpdater(
         receiveSystem.Scheduler.Schedule(static (_, self, ping) =>
         {
             self._pingWidget.SetPingValue(ping);
-            // Each ping update shows the widget again, so one arriving after a disconnect can make
-            // it visible.
-            self._pingWidget.SetVisibility(true);
+            // A ping update shows the widget only while connected, so one arriving after a
+            // disconnect leaves it hidden.
+            self._pingWidget.SetVisibility(self._clientState.IsConnected);
         }, this, pingMs);
     }
 
@@ -51,7 +52,7 @@ internal sealed class PingWidgetUpdater(
 
     private void OnDisconnected(PlayerId playerId, Entity? playerEntity, DisconnectedReason reason)
     {
-        // Disconnect hides the indicator; the next connect or ping update shows it.
+        // Disconnect hides the indicator; the next connect shows it.
         _pingWidget.SetVisibility(false);
     }
 }
