@@ -329,7 +329,7 @@ internal sealed class Game
 
     private static unsafe object ReadValue<T>(nint pointer) where T : unmanaged => *(T*)pointer;
 
-    private static int SizeOf(Type type) => (int)typeof(System.Runtime.CompilerServices.Unsafe).GetMethod("SizeOf")!.MakeGenericMethod(type).Invoke(null, null)!;
+    private static int SizeOf(Type type) => System.Runtime.CompilerServices.RuntimeHelpers.SizeOf(type.TypeHandle);
 
     private static unsafe void WriteValue<T>(nint pointer, object value) where T : unmanaged => *(T*)pointer = (T)value;
 
