@@ -1,5 +1,5 @@
 // Part of a stand-in for the DryIoc container, written from the project's callers (DI.cs,
-// DryDocExtensions*.cs, EntryPoint.cs, the SDK Mod classes); not the real library.
+// DryIocExtensions*.cs, EntryPoint.cs, the SDK Mod classes); not the real library.
 namespace DryIoc;
 
 /// <summary>Looks services up. The generic forms are extension methods on <see cref="Resolver"/>.</summary>

@@ -1,5 +1,5 @@
 // Part of a stand-in for the DryIoc container, written from the project's callers
-// (DryDocExtensions*.cs: Made.Of(() => ReturnThis(Arg.Of<TImpl>()))); not the real library.
+// (DryIocExtensions*.cs: Made.Of(() => ReturnThis(Arg.Of<TImpl>()))); not the real library.
 using System.Linq.Expressions;
 using System.Reflection;
 

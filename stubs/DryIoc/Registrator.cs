@@ -1,5 +1,5 @@
 // Part of a stand-in for the DryIoc container, written from the project's callers (DI.cs,
-// DryDocExtensions*.cs, the SDK Mod classes); not the real library.
+// DryIocExtensions*.cs, the SDK Mod classes); not the real library.
 namespace DryIoc;
 
 /// <summary>The typed registration forms callers write, forwarding to <see cref="IRegistrator"/>.</summary>

@@ -3,7 +3,7 @@ using DryIoc;
 
 namespace OblivionMpCSharpMod;
 
-internal static class DryDocExtensions
+internal static class DryIocExtensions
 {
     /// <summary>
     /// TService forwards to whatever the container resolves for TImpl, cached once as singleton.

@@ -3,7 +3,7 @@ using static DryIoc.Registrator;
 
 namespace OblivionMpCSharpMod;
 
-static class DryDocExtensions
+static class DryIocExtensions
 {
     public static void RegisterReused<TService, TImpl>(this IContainer container)
         where TImpl : TService
