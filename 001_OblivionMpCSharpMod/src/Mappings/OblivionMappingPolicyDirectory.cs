@@ -17,7 +17,7 @@ namespace OblivionMpCSharpMod.Mappings;
 /// Accepts only mapped entities of the main-character archetype; the For* members forward unchanged
 /// to the wrapped policy directory.
 /// </summary>
-internal class OblivionMappingPolicyDirectory(BraviLor.Api.Mapping.IMappingPolicyDirectory policyDir, BraviLor.Api.Mapping.IMappedEntityManager<nint> mappedEntity, ClientOblivionMpArchetypeRegistration oblivionArchetype)
+internal class OblivionMappingPolicyDirectory(BraviLor.Api.Mapping.IMappingPolicyDirectory policyDir, BraviLor.Api.Mapping.IMappedEntityManager<nint> mappedEntities, ClientOblivionMpArchetypeRegistration oblivionArchetype)
 {
 
     public bool IsCharacterMapped(nint? character, [NotNullWhen(true)] out Friflo.Engine.ECS.Entity? entity)
@@ -70,7 +70,7 @@ internal class OblivionMappingPolicyDirectory(BraviLor.Api.Mapping.IMappingPolic
             return false;
         }
 
-        if (!mappedEntity.IsMapped(character.Value, out var _entity))
+        if (!mappedEntities.IsMapped(character.Value, out var entity))
         {
             mainEntity = null;
             return false;
@@ -78,13 +78,13 @@ internal class OblivionMappingPolicyDirectory(BraviLor.Api.Mapping.IMappingPolic
 
         // An entity mapped to this pointer but of another archetype is rejected before being
         // wrapped as a main character.
-        if (_entity.Value.GetComponent<MetadataComponent>().Archetype != oblivionArchetype.MainCharacterArchetype)
+        if (entity.Value.GetComponent<MetadataComponent>().Archetype != oblivionArchetype.MainCharacterArchetype)
         {
             mainEntity = null;
             return false;
         }
 
-        mainEntity = new MainCharacterEntity(_entity.Value);
+        mainEntity = new MainCharacterEntity(entity.Value);
 
         // The wrapper must be non-null and its Pawn must equal the queried pointer; a mapping
         // whose Pawn points elsewhere counts as unmapped.

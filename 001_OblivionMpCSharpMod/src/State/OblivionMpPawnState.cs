@@ -8,14 +8,14 @@ namespace OblivionMpCSharpMod.State;
 partial class OblivionMpPawnState
 {
     readonly Store _world;
-    readonly ComponentIndex<MappingComponent<IntPtr>, IntPtr> _ix;
+    readonly ComponentIndex<MappingComponent<IntPtr>, IntPtr> _entitiesByPawn;
 
     public OblivionMpPawnState(Store world)
     {
         _world = world;
         // Indexing MappingComponent values maps a game-object pointer back to its entity without
         // scanning the world.
-        _ix = world.ComponentIndex<MappingComponent<IntPtr>, IntPtr>();
+        _entitiesByPawn = world.ComponentIndex<MappingComponent<IntPtr>, IntPtr>();
     }
 
     /// <summary>
@@ -24,7 +24,7 @@ partial class OblivionMpPawnState
     /// </summary>
     public Entity? GetEntityByPawn(IntPtr pawn)
     {
-        var entities = _ix[pawn];
+        var entities = _entitiesByPawn[pawn];
         return entities.Count > 0 ? entities[0] : null;
     }
 }

@@ -19,17 +19,17 @@ internal static class MathUtils
     /// <summary>
     /// The third argument is the lerp fraction: 0 returns a, 1 returns b.
     /// </summary>
-    public static Vector2 LerpVector(Vector2 a, Vector2 b, float epsilon = 0.1f)
+    public static Vector2 LerpVector(Vector2 a, Vector2 b, float alpha = 0.1f)
     {
-        return Vector2.Lerp(a, b, epsilon);
+        return Vector2.Lerp(a, b, alpha);
     }
 
-    public static Vector3 LerpVector(Vector3 a, Vector3 b, float epsilon = 0.1f)
+    public static Vector3 LerpVector(Vector3 a, Vector3 b, float alpha = 0.1f)
     {
-        return Vector3.Lerp(a, b, epsilon);
+        return Vector3.Lerp(a, b, alpha);
     }
 
-    public static float LerpAngle(float a, float b, float epsilon = 0.1f)
+    public static float LerpAngle(float a, float b, float alpha = 0.1f)
     {
         // Angles are in degrees. One wrap picks the short way round: a=350, b=10 gives delta -340
         // → 20, so the result is 352 at 0.1. The result is not normalised into 0..360.
@@ -44,15 +44,15 @@ internal static class MathUtils
             delta += 360f;
         }
 
-        return a + delta * epsilon;
+        return a + delta * alpha;
     }
 
-    public static Vector3 LerpRotator(Vector3 a, Vector3 b, float epsilon = 0.1f)
+    public static Vector3 LerpRotator(Vector3 a, Vector3 b, float alpha = 0.1f)
     {
         return new Vector3(
-            LerpAngle(a.X, b.X, epsilon),
-            LerpAngle(a.Y, b.Y, epsilon),
-            LerpAngle(a.Z, b.Z, epsilon)
+            LerpAngle(a.X, b.X, alpha),
+            LerpAngle(a.Y, b.Y, alpha),
+            LerpAngle(a.Z, b.Z, alpha)
         );
     }
 

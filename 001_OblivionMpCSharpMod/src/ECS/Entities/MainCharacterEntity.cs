@@ -48,7 +48,7 @@ internal readonly struct MainCharacterEntity(Entity entity)
     public ref AnimationStateComponent GetAnimationState() => ref Entity.GetComponent<AnimationStateComponent>();
     public ref QuiverComponent GetQuiver() => ref Entity.GetComponent<QuiverComponent>();
     public ref PlayerActivityComponent GetPlayerActivity() => ref Entity.GetComponent<PlayerActivityComponent>();
-    public ref TransformComponent GetTrans() => ref Entity.GetComponent<TransformComponent>();
+    public ref TransformComponent GetTransform() => ref Entity.GetComponent<TransformComponent>();
     public ref VitalsComponent GetVitals() => ref Entity.GetComponent<VitalsComponent>();
 
     /// <summary>

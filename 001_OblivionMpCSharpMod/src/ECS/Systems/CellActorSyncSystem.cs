@@ -120,8 +120,8 @@ internal partial class CellActorSyncSystem : QuerySystem<RefIdComponent, LocalSy
                     return;
                 }
 
-                var entityPtr = _tesUeRegistry.FindOwner(refId);
-                if (entityPtr == nint.Zero) {
+                var actor = _tesUeRegistry.FindOwner(refId);
+                if (actor == nint.Zero) {
                     // Add returns false on later passes, so each entity is warned about only once
                     // until it is linked or leaves.
                     if (_missingActorWarned.Add(metadataComp.NetId)) // Could be an inactive actor, or it comes at a later frame.
@@ -141,7 +141,7 @@ internal partial class CellActorSyncSystem : QuerySystem<RefIdComponent, LocalSy
                 // the ref again.
                 _missingActorWarned.Remove(metadataComp.NetId);
                 _entitiesBrought.Remove(metadataComp.NetId);
-                if (IsPawnTaken(entityPtr, entity, in metadataComp, refId)) return; // Actor belongs to another networked entity.
+                if (IsPawnTaken(actor, entity, in metadataComp, refId)) return; // Actor belongs to another networked entity.
 
                 // This is the first link to the actor, so the actor's position is authoritative.
                 if (entity.HasComponent<TransformComponent>())
@@ -149,10 +149,10 @@ internal partial class CellActorSyncSystem : QuerySystem<RefIdComponent, LocalSy
 
                 // Set replaces the component, so it goes through the store and keeps the pawn
                 // index current.
-                entity.Set(new MappingComponent<nint>(entityPtr));
+                entity.Set(new MappingComponent<nint>(actor));
                 SetLocalRefId(entity, refId);
                 localSyncedComp.IsSynced = true;
-                _entityActorState.SetEntityActor(entity, entityPtr, refId, wasKept: false);
+                _entityActorState.SetEntityActor(entity, actor, refId, wasKept: false);
                 _logger.LogDebug("Mapped networked entity {NetId} to local actor for refId={RefId:X}.", metadataComp.NetId, refId);
             } else { // Synced entities are not forced back to their network-assigned refId. Local actor refs matter.
                 // A server-assigned or zero network ref falls back to the local ref recorded when
@@ -293,15 +293,15 @@ internal partial class CellActorSyncSystem : QuerySystem<RefIdComponent, LocalSy
         var keptRefId = _entityActorState.TakeKeptRefId(refId);
         if (keptRefId == 0) return false;
 
-        var entityPtr = _tesUeRegistry.FindOwner(keptRefId);
-        if (entityPtr == nint.Zero) {
+        var actor = _tesUeRegistry.FindOwner(keptRefId);
+        if (actor == nint.Zero) {
             _logger.LogWarning("Entity {NetId} had its actor refId={RefId:X} kept, but it has no pawn any more, materializing a new one.",
                 metadataComp.NetId, keptRefId);
             return false;
         }
 
-        _entityActorState.SetEntityActor(entity, entityPtr, keptRefId, wasKept: true);
-        entity.Set(new MappingComponent<nint>(entityPtr));
+        _entityActorState.SetEntityActor(entity, actor, keptRefId, wasKept: true);
+        entity.Set(new MappingComponent<nint>(actor));
         SetLocalRefId(entity, keptRefId);
         localSyncedComp.IsSynced = true;
 

@@ -32,10 +32,9 @@ internal sealed class LocalPlayerCharacterEnchantedItemFormSyncSystem : LocalPla
     protected override ArchetypeId FormArchetype => _oblivionArchetype.EnchantedItemFormEntityArchetype;
     protected override uint GetLocalFormId(in LocalEnchantedItemFormEntry entry) => entry.LocalFormId;
     /// <summary>
-    /// The second value is a count, not an end index, despite the tuple name; the base class reads
-    /// it as a count. For example, EffectStart 4 with EffectCount 3 selects effects 4, 5 and 6.
+    /// The second value is a count: EffectStart 4 with EffectCount 3 selects effects 4, 5 and 6.
     /// </summary>
-    protected override (int Start, int End) GetEffectRange(in LocalEnchantedItemFormEntry entry) => (entry.EffectStart, entry.EffectCount);
+    protected override (int Start, int Count) GetEffectRange(in LocalEnchantedItemFormEntry entry) => (entry.EffectStart, entry.EffectCount);
 
     /// <summary>
     /// Item data is copied first, then the effects the base class sliced out for this entry replace

@@ -23,7 +23,7 @@ namespace OblivionMpCSharpMod.ECS.Systems;
 internal abstract class LocalPlayerCharacterFormSyncSystemBase<TEntry> : BaseSystem, INativeBindable<LocalPlayerCharacterFormSyncSystemBase<TEntry>.NativeBinding> where TEntry : unmanaged
 {
     private readonly OblivionMpEventBus _eventBus;
-    private readonly ClientNetworkedEntityState _worldEntity;
+    private readonly ClientNetworkedEntityState _netEntity;
     private readonly State.OblivionMpPlayerState _playerState;
     private readonly ILogger _logger;
     private readonly ComponentIndex<LocalDynamicFormComponent, uint> _formEntitiesByFormId;
@@ -43,7 +43,7 @@ internal abstract class LocalPlayerCharacterFormSyncSystemBase<TEntry> : BaseSys
     /// <summary>
     /// Returns the start index and the count of this entry's effects within the shared effect list.
     /// </summary>
-    protected abstract (int Start, int End) GetEffectRange(in TEntry entry);
+    protected abstract (int Start, int Count) GetEffectRange(in TEntry entry);
 
     [DeriveNativeBinding]
     public struct NativeBinding
@@ -82,7 +82,7 @@ internal abstract class LocalPlayerCharacterFormSyncSystemBase<TEntry> : BaseSys
         ILogger logger) : base()
     {
         _eventBus = eventBus;
-        _worldEntity = netEntity;
+        _netEntity = netEntity;
         _playerState = playerState;
         _logger = logger;
         _formEntitiesByFormId = world.ComponentIndex<LocalDynamicFormComponent, uint>();
@@ -144,7 +144,7 @@ internal abstract class LocalPlayerCharacterFormSyncSystemBase<TEntry> : BaseSys
     /// </summary>
     private void CreateFormEntity(uint localFormId, in TEntry entry)
     {
-        var formEntity = _worldEntity.CreateGlobalEntity(FormArchetype, builder =>
+        var formEntity = _netEntity.CreateGlobalEntity(FormArchetype, builder =>
         {
             builder.Add(new LocalDynamicFormComponent(localFormId));
         });

@@ -30,7 +30,7 @@ internal sealed class LocalPlayerCharacterSpellFormSyncSystem : LocalPlayerChara
 
     protected override ArchetypeId FormArchetype => _oblivionArchetype.SpellFormEntityArchetype;
     protected override uint GetLocalFormId(in LocalSpellFormEntry entry) => entry.LocalFormId;
-    protected override (int Start, int End) GetEffectRange(in LocalSpellFormEntry entry) => (entry.EffectStart, entry.EffectCount);
+    protected override (int Start, int Count) GetEffectRange(in LocalSpellFormEntry entry) => (entry.EffectStart, entry.EffectCount);
 
     /// <summary>
     /// Sets cost, type and flags, then replaces the component's effects with this spell's slice.

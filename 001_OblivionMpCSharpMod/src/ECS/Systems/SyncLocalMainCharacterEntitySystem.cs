@@ -31,7 +31,7 @@ internal class SyncLocalMainCharacterEntitySystem(
         if (_playerState.LocalPlayerEntity is { } localPlayer == false) return;
 
         // Nothing is synced until the client knows its current area.
-        if (_clientState.CurrentAreaId is { } worldId == false) return;
+        if (_clientState.CurrentAreaId is { } areaId == false) return;
 
         if (_playerState.LocalMainCharacter is { } localMainCharacter == false) return;
 
@@ -41,7 +41,7 @@ internal class SyncLocalMainCharacterEntitySystem(
         // frame.
         if (pawn != localMainCharacter.Pawn)
         {
-            OblivionMpCSharpMod.Logging.Logging.LogInformation($"Syncing local main character pawn. Area: {worldId}, Pawn: {pawn}, MainEntityPawn: {localMainCharacter.Pawn}");
+            OblivionMpCSharpMod.Logging.Logging.LogInformation($"Syncing local main character pawn. Area: {areaId}, Pawn: {pawn}, MainEntityPawn: {localMainCharacter.Pawn}");
 
             uint refId;
             // A zero pawn means there is no player actor, so the actor mapping is cleared and the

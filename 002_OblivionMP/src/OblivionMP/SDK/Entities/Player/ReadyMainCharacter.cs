@@ -439,7 +439,7 @@ public readonly struct ReadyMainCharacter : IReadyEntity<ReadyMainCharacter>,
 	/// </summary>
 	public Vector3 Position
 	{
-		get => Entity.GetTrans().Position;
+		get => Entity.GetTransform().Position;
 		set
 		{
 			if(DI.Instance.MappedField.CanSetFromApi<TransformComponent>(Entity.Entity, out var setter))
@@ -454,7 +454,7 @@ public readonly struct ReadyMainCharacter : IReadyEntity<ReadyMainCharacter>,
 	/// </summary>
 	public float Rotation
 	{
-		get => Entity.GetTrans().Rotation;
+		get => Entity.GetTransform().Rotation;
 		set
 		{
 			if(DI.Instance.MappedField.CanSetFromApi<TransformComponent>(Entity.Entity, out var setter))
