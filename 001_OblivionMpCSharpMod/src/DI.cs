@@ -354,7 +354,7 @@ internal sealed class DI : DependencyContainerBase
             Logger.LogDebug("System {} not found in world.", typeof(TSystem).Name);
             return;
         }
-        ((INativeBindable<TNativeBinding>)system).BindNative(nativeBinding);
+        system.BindNative(nativeBinding);
     }
 
     private void RegisterSchemeSmokeTest()

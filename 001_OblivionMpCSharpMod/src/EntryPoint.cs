@@ -599,8 +599,7 @@ public static class EntryPoint
         }
 
         var argsPtr = new Memory(args, sizeBytes);
-        var nativeBinding = argsPtr.Read<NativeBinding>();
-        DI.Instance.BindNative(nativeBinding);
+        DI.Instance.BindNative(argsPtr.Read<NativeBinding>());
 
         return 0;
     }
@@ -614,9 +613,9 @@ public static class EntryPoint
             return 1;
         }
 
-        var native = DI.Instance.GetManagedBinding();
+        var binding = DI.Instance.GetManagedBinding();
         var argsPtr = new Memory(args, sizeBytes);
-        argsPtr.Write(native);
+        argsPtr.Write(binding);
 
         return 0;
     }
@@ -751,10 +750,9 @@ public static class EntryPoint
             return;
         }
 
-        var excep = e.Exception;
         // Cancellations and HTTP errors are not logged, since they are thrown in normal operation
         // and often caught.
-        if (excep is OperationCanceledException or HttpRequestException)
+        if (e.Exception is OperationCanceledException or HttpRequestException)
         {
             return;
         }

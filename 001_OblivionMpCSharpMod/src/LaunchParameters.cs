@@ -31,10 +31,9 @@ internal sealed class LaunchParameters
 
     public LaunchParameters(ILogger logger)
     {
-        var ipcHelper =  new IpcHelper(logger);
         // The whole map is kept so GetParameterOrDefault can serve keys that are not parsed into
         // properties here.
-        var allParameters = _allParameters = ipcHelper.ReadAndDeleteIpcHandshakeFile("oblivion_handshake.env");
+        var allParameters = _allParameters = new IpcHelper(logger).ReadAndDeleteIpcHandshakeFile("oblivion_handshake.env");
         ApiBaseUrl =  allParameters.GetValueOrDefault("API_BASE_URL");
         JwtToken = allParameters.GetValueOrDefault("JWT_TOKEN");
 

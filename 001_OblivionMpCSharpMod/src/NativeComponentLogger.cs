@@ -21,8 +21,7 @@ internal class NativeComponentLogger : IHostedService, IDisposable
 
     public void OnScopeStart()
     {
-        var componentTypes = _registry.GetComponentTypes();
-        foreach (var type in componentTypes)
+        foreach (var type in _registry.GetComponentTypes())
         {
             _logger.LogInformation(
                 "[NativeComponent] C# {ComponentName} Size: {Size} Blittable: {Blittable}",

@@ -14,8 +14,7 @@ internal static class RelayUtils
     /// </summary>
     public static void InitRelay(DI container, string host, int port, ConnectionTicket ticket, bool noDisconnect)
     {
-        var relayClient = CreateRelayNetworked(container, host, port, ticket, noDisconnect);
-        container.RelayClient.Attach(relayClient);
+        container.RelayClient.Attach(CreateRelayNetworked(container, host, port, ticket, noDisconnect));
     }
 
     private static RelayClient CreateRelayNetworked(

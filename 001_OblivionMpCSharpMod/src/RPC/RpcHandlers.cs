@@ -36,7 +36,7 @@ internal partial class RpcHandlers : RpcBase
     /// </summary>
     public void SendDiscoveredCellActors(FullCellId cellId, DiscoveredCellActorsData actors)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)13 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.DiscoveredCellActors + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         // The write order is the wire format: cell id, then actors. The server must read the
         // fields in this order.
@@ -47,7 +47,7 @@ internal partial class RpcHandlers : RpcBase
 
     public void SendDiscoveredCellSpawners(FullCellId cellId, DiscoveredCellSpawnersData spawners)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)14 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.DiscoveredCellSpawners + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         cellId.Serialize(writer);
         spawners.Serialize(writer);
@@ -56,7 +56,7 @@ internal partial class RpcHandlers : RpcBase
 
     public void SendDiscoveredLeveledLists(DiscoveredLeveledListsData lists)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)15 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.DiscoveredLeveledLists + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         lists.Serialize(writer);
         RelayClient.SendMessage(relayMessage);
@@ -67,7 +67,7 @@ internal partial class RpcHandlers : RpcBase
     /// </summary>
     public void SendDiscoveredUnmappedActor(FullCellId cellId, uint refId)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)16 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.DiscoveredUnmappedActor + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         cellId.Serialize(writer);
         writer.Put(refId);
@@ -76,7 +76,7 @@ internal partial class RpcHandlers : RpcBase
 
     public void SendMarkCellDiscovered(FullCellId cellId)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)17 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.MarkCellDiscovered + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         cellId.Serialize(writer);
         RelayClient.SendMessage(relayMessage);
@@ -84,7 +84,7 @@ internal partial class RpcHandlers : RpcBase
 
     public void SendNpcFollowedThroughDoor(uint refId)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)18 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.NpcFollowedThroughDoor + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         relayMessage.Writer.Put(refId);
         RelayClient.SendMessage(relayMessage);
     }
@@ -111,7 +111,7 @@ internal partial class RpcHandlers : RpcBase
     /// </summary>
     public void SendNpcLeftThroughDoor(uint refId, FullCellId destination)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)20 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.NpcLeftThroughDoor + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         writer.Put(refId);
         destination.Serialize(writer);
@@ -120,7 +120,7 @@ internal partial class RpcHandlers : RpcBase
 
     public void SendNpcStayedBehind(uint refId)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)21 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.NpcStayedBehind + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         relayMessage.Writer.Put(refId);
         RelayClient.SendMessage(relayMessage);
     }
@@ -130,13 +130,13 @@ internal partial class RpcHandlers : RpcBase
     /// </summary>
     public void SendRotateCellMasters()
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)22 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.RotateCellMasters + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         RelayClient.SendMessage(relayMessage);
     }
 
     public void SendSummonEnded(uint requestId)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)23 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.SummonEnded + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         relayMessage.Writer.Put(requestId);
         RelayClient.SendMessage(relayMessage);
     }
@@ -146,7 +146,7 @@ internal partial class RpcHandlers : RpcBase
     /// </summary>
     public void SendSummonRequested(FullCellId cellId, PlayerId masterPlayer, uint masterRefId, SummonRequestData request)
     {
-        var relayMessage = RelayMessage.ToServer((RelayMessageCode)((ushort)24 + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
+        var relayMessage = RelayMessage.ToServer((RelayMessageCode)(CoreRpcContracts.SummonRequested + ServerRpcManifest.Offset), DeliveryMethod.ReliableOrdered);
         var writer = relayMessage.Writer;
         cellId.Serialize(writer);
         masterPlayer.Serialize(writer);
@@ -164,7 +164,7 @@ internal partial class RpcHandlers : RpcBase
         // Subtracting Offset recovers the contract index. Any index other than 19 is ignored.
         switch ((ushort)header.EventCode - ServerRpcManifest.Offset)
         {
-            case 19:
+            case CoreRpcContracts.NpcFoundInAnotherArea:
                 {
                     var refId = reader.GetUInt();
                     RunOnGameThread(() => OnNpcFoundInAnotherArea(refId));
@@ -176,12 +176,12 @@ internal partial class RpcHandlers : RpcBase
     protected override void InitRpc()
     {
         // 19 is the only inbound code. DeInitRpc must remove this same code and handler pair.
-        RelayClient.AddServerRpcMessageHandler((RelayMessageCode)((ushort)19 + ServerRpcManifest.Offset), OnServerEvent);
+        RelayClient.AddServerRpcMessageHandler((RelayMessageCode)(CoreRpcContracts.NpcFoundInAnotherArea + ServerRpcManifest.Offset), OnServerEvent);
     }
 
     protected override void DeInitRpc()
     {
-        RelayClient.RemoveServerRpcMessageHandler((RelayMessageCode)((ushort)19 + ServerRpcManifest.Offset), OnServerEvent);
+        RelayClient.RemoveServerRpcMessageHandler((RelayMessageCode)(CoreRpcContracts.NpcFoundInAnotherArea + ServerRpcManifest.Offset), OnServerEvent);
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]

@@ -70,9 +70,8 @@ class OblivionMpAreaState
     {
         try
         {
-            var h = GCHandle.FromIntPtr(areaStatePtr);
-            var areaState = ((OblivionMpAreaState)h.Target!);
-            return areaState.InRoom;
+            var handle = GCHandle.FromIntPtr(areaStatePtr);
+            return ((OblivionMpAreaState)handle.Target!).InRoom;
         }
         catch (Exception e)
         {
@@ -88,9 +87,8 @@ class OblivionMpAreaState
     {
         try
         {
-            var h = GCHandle.FromIntPtr(areaStatePtr);
-            var areaState = ((OblivionMpAreaState)h.Target!);
-            return areaState.IsMasterClient;
+            var handle = GCHandle.FromIntPtr(areaStatePtr);
+            return ((OblivionMpAreaState)handle.Target!).IsMasterClient;
         }
         catch (Exception e)
         {

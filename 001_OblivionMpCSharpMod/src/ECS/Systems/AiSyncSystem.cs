@@ -88,10 +88,9 @@ internal class AiSyncSystem : NativeQuerySystem<
                                 ref LocalAiIntentComponent local,
                                 ref AiStateComponent _, Entity entity) =>
         {
-            ComponentFieldMappingRegistry.LoadFromGameHelper<AiStateComponent> ctx;
             // Entities whose AI state cannot yet be loaded from the game keep their previous local
             // intents.
-            if (!_mappedFieldRegistry.CanLoadFromGame<AiStateComponent>(entity, out ctx)) {
+            if (!_mappedFieldRegistry.CanLoadFromGame<AiStateComponent>(entity, out _)) {
                 return;
             }
 

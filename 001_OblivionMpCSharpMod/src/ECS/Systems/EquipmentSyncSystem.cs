@@ -87,10 +87,10 @@ internal class EquipmentSyncSystem(
 
             // If the poison cannot be resolved, the previous local poison is kept rather than
             // cleared.
-            if (TryResolveIncomingFormId(networkedComponent.CurrentPoison, out var poisonLive,
+            if (TryResolveIncomingFormId(networkedComponent.CurrentPoison, out var localPoison,
                     "the applied poison"))
             {
-                localComponent.CurrentPoison = new FormId(poisonLive);
+                localComponent.CurrentPoison = new FormId(localPoison);
             }
         });
     }
@@ -124,7 +124,7 @@ internal class EquipmentSyncSystem(
             // clearing the poison always propagates.
             if ((uint)local.CurrentPoison == 0)
             {
-                networked.CurrentPoison = (NetworkFormId)local.CurrentPoison;
+                networked.CurrentPoison = local.CurrentPoison;
             }
             else if (TryPrepareOutgoingFormId((uint)local.CurrentPoison, out var poisonNet,
                          "the applied poison"))
@@ -181,12 +181,12 @@ internal class EquipmentSyncSystem(
             return false;
         }
 
-        if (!TryPrepareOutgoingFormId(localEntry.FormId, out var clientNetworkFormId, "an inventory item"))
+        if (!TryPrepareOutgoingFormId(localEntry.FormId, out var networkFormId, "an inventory item"))
         {
             return false;
         }
 
-        entry.FormId = clientNetworkFormId;
+        entry.FormId = networkFormId;
         // An unresolvable poison is sent as default; the item still goes out.
         entry.Poison = localEntry.Poison == 0 ||
             !TryPrepareOutgoingFormId(localEntry.Poison, out var poison, "the applied poison")

@@ -58,8 +58,7 @@ internal abstract class FormMaterializationSystemBase<TFormComponent>
         {
             // The static entry has no instance, so the entity is found through the world held by
             // DI.
-            var e = DI.Instance.World.GetEntityByRawEntity(entity);
-            SetFormId(e, formId);
+            SetFormId(DI.Instance.World.GetEntityByRawEntity(entity), formId);
         }
         catch (Exception e)
         {
@@ -72,9 +71,7 @@ internal abstract class FormMaterializationSystemBase<TFormComponent>
         Entity entity,
         uint formId)
     {
-        Entity e = entity;
-        LocalDynamicFormComponent localDynamicFormComponent = new LocalDynamicFormComponent(formId);
-        e.Set(ref localDynamicFormComponent);
+        entity.Set(new LocalDynamicFormComponent(formId));
     }
     
     protected override void OnUpdateGroup()

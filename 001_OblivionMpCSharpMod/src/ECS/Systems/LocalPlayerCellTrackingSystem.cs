@@ -57,7 +57,7 @@ internal class LocalPlayerCellTrackingSystem(
             case ParentCellKind.Interior:
                 cellId = _interiorCellId;
                 return true;
-            case ParentCellKind.Unknown:
+            case ParentCellKind.None:
                 cellId = default;
                 return false;
             default:
@@ -83,9 +83,7 @@ internal class LocalPlayerCellTrackingSystem(
 
         // While a request is pending, the cell and main character state from the last scan are
         // kept unchanged.
-        var requestingActiveCells = relayClient.RequestedActiveCells.HasValue;
-
-        if (requestingActiveCells)
+        if (relayClient.RequestedActiveCells.HasValue)
         {
             return;
         }
@@ -94,7 +92,7 @@ internal class LocalPlayerCellTrackingSystem(
 
         // Reset before scanning, so if no owned main character is found the kind stays Unknown and
         // no request is made.
-        _localKind = ParentCellKind.Unknown;
+        _localKind = ParentCellKind.None;
 
         Query.ForEachEntity((ref meta, ref parentCell, ref mainCharacter, entity) =>
         {
@@ -147,7 +145,7 @@ internal class LocalPlayerCellTrackingSystem(
                 _newInteriorActiveCell[0] = _interiorCellId;
                 newActiveCells = _newInteriorActiveCell;
                 break;
-            case ParentCellKind.Unknown:
+            case ParentCellKind.None:
                 return;
             default:
                 throw new ArgumentOutOfRangeException(nameof(_localKind), _localKind,
@@ -184,7 +182,7 @@ internal class LocalPlayerCellTrackingSystem(
                 return _localKind is ParentCellKind.Exterior && IsCellActive(x, y);
             case ParentCellKind.Interior:
                 return _localKind is ParentCellKind.Interior;
-            case ParentCellKind.Unknown:
+            case ParentCellKind.None:
                 return false;
             default:
                 throw new ArgumentOutOfRangeException(nameof(kind), kind, "Unhandled parent cell kind.");

@@ -150,7 +150,7 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
                 !entity.TryGetComponent(out ParentCellComponent parent))
                 return;
             switch (parent.Kind) {
-                case ParentCellKind.WorldspaceExterior:
+                case ParentCellKind.Exterior:
                     _localPlayerCell = OblivionCellIds.Exterior(parent.X, parent.Y);
                     _localPlayerCellKnown = true;
                     break;
@@ -177,12 +177,12 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
         var refIdValue = refId.RefId;
         if (refIdValue == 0u || OblivionRefIds.IsServerAssigned(refIdValue)) return;
         _placedNpcsSeen.Add(refIdValue);
-        if (_clientState.LocalPlayerId is { } owner
+        if (_clientState.LocalPlayerId is { } localPlayerId
             && entity.TryGetComponent(out DoorFollowComponent follow)) {
             // Only the first tick that marks a follower of another player logs; the copy itself is
             // disabled later, once the entity goes unseen.
             if (follow.Result == DoorFollowResult.LeaveTargetGone
-                && follow.FollowedPlayer != owner) {
+                && follow.FollowedPlayer != localPlayerId) {
                 if (_followersOfOthers.Add(refIdValue))
                     Logging.Logging.LogInformation(
                         $"Npc refId={refIdValue:X8} took a load door after {follow.FollowedPlayer}, our copy goes once its entity leaves our scope");
@@ -191,7 +191,7 @@ internal partial class NpcSimulationOwnershipSystem : QuerySystem<MetadataCompon
             // Applies only to copies owned by another client; a local owner's npc falls through
             // and has its markers cleared.
             if (follow.Result == DoorFollowResult.LeftOnOwn
-                && entity.GetComponent<MetadataComponent>().Owner != owner) {
+                && entity.GetComponent<MetadataComponent>().Owner != localPlayerId) {
                 if (_copiesDisabledForLeave.Add(refIdValue)) {
                     Logging.Logging.LogInformation(
                         $"Npc refId={refIdValue:X8} left through a load door on its own, disabling our copy until its entity reaches a cell we have");

@@ -7,7 +7,7 @@ namespace OblivionMpCSharpMod.ECS.Values;
 /// Inline room for the 64 script variables a change request can carry, the request's Capacity;
 /// held by value so the request stays blittable for the game.
 /// </summary>
-[InlineArray(64)]
+[InlineArray(GameEvents.ScriptVariablesChangeRequestedEvent.Capacity)]
 public struct ScriptVariableBuffer
 {
     private ScriptVariable _element0;
