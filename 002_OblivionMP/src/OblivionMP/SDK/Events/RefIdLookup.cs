@@ -18,11 +18,11 @@ internal sealed class RefIdLookup(IEntities entities) : IService
     /// </summary>
     public bool TryGetEntityRefId(uint localRefId, out uint serverRefId)
     {
-        foreach (var (refIds, localRefIds) in _entities.Query<RefIdMixin, LocalRefId>())
+        foreach (var (serverRef, localRef) in _entities.Query<RefIdMixin, LocalRefId>())
         {
-            if (localRefIds.RefId == localRefId && refIds.RefId != 0)
+            if (localRef.RefId == localRefId && serverRef.RefId != 0)
             {
-                serverRefId = refIds.RefId;
+                serverRefId = serverRef.RefId;
                 return true;
             }
         }
@@ -48,10 +48,10 @@ internal sealed class RefIdLookup(IEntities entities) : IService
     /// </summary>
     public uint LocalRefIdOf(uint serverRefId)
     {
-        foreach (var (refIds, localRefIds) in _entities.Query<RefIdMixin, LocalRefId>())
+        foreach (var (serverRef, localRef) in _entities.Query<RefIdMixin, LocalRefId>())
         {
-            if (refIds.RefId == serverRefId && localRefIds.RefId != 0)
-                return localRefIds.RefId;
+            if (serverRef.RefId == serverRefId && localRef.RefId != 0)
+                return localRef.RefId;
         }
 
         return OblivionMpCSharpMod.ECS.Values.DynamicFormId.IsDynamic(serverRefId) ? 0u : serverRefId;

@@ -21,15 +21,15 @@ public static class LocalRefIdOnCharacter
             {
                 // Resolves the handle for this character shape; the getter and both setters route through
                 // the same handle, so a value written by either setter is what this read returns.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                return LocalRefIdAccessors.GetRefId(in a);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return LocalRefIdAccessors.GetRefId(in handle);
             }
             set
             {
                 // Same store as SetLocalRefId below; the two differ only in call syntax, so a change to
                 // one must be made to the other.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                LocalRefIdAccessors.SetRefId(in a, value);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                LocalRefIdAccessors.SetRefId(in handle, value);
             }
         }
 
@@ -38,8 +38,8 @@ public static class LocalRefIdOnCharacter
         {
             // Extension form of the LocalRefId setter; because the shape is passed by in-reference, the write
             // lands on the entity, not on a copy of the shape.
-            var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-            LocalRefIdAccessors.SetRefId(in a, value);
+            var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+            LocalRefIdAccessors.SetRefId(in handle, value);
         }
     }
 }

@@ -21,15 +21,15 @@ public static class LocalRefIdOnDroppedItem
             {
                 // Resolves the handle for this dropped-item shape; the getter and both setters share the
                 // one accessor, so reads always see the last write from either setter.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                return LocalRefIdAccessors.GetRefId(in a);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return LocalRefIdAccessors.GetRefId(in handle);
             }
             set
             {
                 // Same store as SetLocalRefId below; the two differ only in call syntax, so a change to
                 // one must be made to the other.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                LocalRefIdAccessors.SetRefId(in a, value);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                LocalRefIdAccessors.SetRefId(in handle, value);
             }
         }
 
@@ -38,8 +38,8 @@ public static class LocalRefIdOnDroppedItem
         {
             // Extension form of the LocalRefId setter; the shape is passed by in-reference and the write goes
             // through the entity handle.
-            var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-            LocalRefIdAccessors.SetRefId(in a, value);
+            var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+            LocalRefIdAccessors.SetRefId(in handle, value);
         }
     }
 }

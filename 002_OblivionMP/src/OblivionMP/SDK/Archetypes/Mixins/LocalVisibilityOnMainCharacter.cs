@@ -21,15 +21,15 @@ public static class LocalVisibilityOnMainCharacter
             get
             {
                 // Goes through the handle, not a chunk. This read expects the MainCharacter to already
-                // have the component, since only Extend on line 308 attaches it.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                return LocalVisibilityAccessors.GetHidden(in a);
+                // have the component, since only LocalVisibilityExtends.Register attaches it.
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return LocalVisibilityAccessors.GetHidden(in handle);
             }
             set
             {
                 // Same store as SetHidden below; the two differ only in call syntax.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                LocalVisibilityAccessors.SetHidden(in a, value);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                LocalVisibilityAccessors.SetHidden(in handle, value);
             }
         }
 
@@ -37,8 +37,8 @@ public static class LocalVisibilityOnMainCharacter
         public void SetHidden(float value)
         {
             // Extension form of set_Hidden; the write goes through the entity handle.
-            var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-            LocalVisibilityAccessors.SetHidden(in a, value);
+            var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+            LocalVisibilityAccessors.SetHidden(in handle, value);
         }
     }
 }

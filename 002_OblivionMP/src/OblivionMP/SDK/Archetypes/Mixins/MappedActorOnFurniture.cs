@@ -20,9 +20,9 @@ public static class MappedActorOnFurniture
         {
             get
             {
-                // Read-only accessor; the pawn comes from the mapping component that line 463 registers.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                return MappedActorAccessors.GetPawn(in a);
+                // Read-only accessor; the pawn comes from the mapping component that MappedActorExtends registers.
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return MappedActorAccessors.GetPawn(in handle);
             }
         }
     }

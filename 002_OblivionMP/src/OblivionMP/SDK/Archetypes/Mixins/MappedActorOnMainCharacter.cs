@@ -22,8 +22,8 @@ public static class MappedActorOnMainCharacter
             {
                 // The pawn read here is what MainCharacterExtensions compares with the local player pawn
                 // to refuse remote characters.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                return MappedActorAccessors.GetPawn(in a);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return MappedActorAccessors.GetPawn(in handle);
             }
         }
     }

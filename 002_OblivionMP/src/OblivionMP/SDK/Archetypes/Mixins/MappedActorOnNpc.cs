@@ -21,8 +21,8 @@ public static class MappedActorOnNpc
             get
             {
                 // Read-only accessor; there is no setter for pawn on this or any other shape.
-                var a = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
-                return MappedActorAccessors.GetPawn(in a);
+                var handle = global::BraviLor.SDK.Entities.EntityHandle.Of(in shape);
+                return MappedActorAccessors.GetPawn(in handle);
             }
         }
     }

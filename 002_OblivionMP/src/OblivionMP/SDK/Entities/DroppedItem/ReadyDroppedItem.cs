@@ -32,9 +32,9 @@ public readonly struct ReadyDroppedItem : IReadyEntity<ReadyDroppedItem>, IReady
     /// <summary>
     /// Converts a <see cref="ReadyDroppedItem"/> instance into a <see cref="ReadyObject"/> instance.
     /// </summary>
-    /// <param name="mainCharacter">The <see cref="ReadyDroppedItem"/> instance to convert.</param>
-    /// <returns>A <see cref="ReadyObject"/> instance constructed from the synchronization context and entity of the <paramref name="mainCharacter"/>.</returns>
-    public static implicit operator ReadyObject(ReadyDroppedItem mainCharacter) => new(mainCharacter.Api, mainCharacter.Entity);
+    /// <param name="droppedItem">The <see cref="ReadyDroppedItem"/> instance to convert.</param>
+    /// <returns>A <see cref="ReadyObject"/> instance constructed from the synchronization context and entity of the <paramref name="droppedItem"/>.</returns>
+    public static implicit operator ReadyObject(ReadyDroppedItem droppedItem) => new(droppedItem.Api, droppedItem.Entity);
 
     /// Converts a <see cref="ReadyObject"/> instance into a <see cref="ReadyDroppedItem"/> instance.
     /// <param name="obj">The <see cref="ReadyObject"/> instance to convert.</param>
@@ -52,9 +52,9 @@ public readonly struct ReadyDroppedItem : IReadyEntity<ReadyDroppedItem>, IReady
     /// <summary>
     /// Converts a <see cref="ReadyDroppedItem"/> instance into a <see cref="ReadyCharacter"/> instance.
     /// </summary>
-    /// <param name="mainCharacter">The <see cref="ReadyDroppedItem"/> instance to convert.</param>
-    /// <returns>A <see cref="ReadyCharacter"/> instance constructed from the synchronization context and entity of the <paramref name="mainCharacter"/>.</returns>
-    public static implicit operator ReadyCharacter(ReadyDroppedItem mainCharacter) => new(mainCharacter.Api, mainCharacter.Entity);
+    /// <param name="droppedItem">The <see cref="ReadyDroppedItem"/> instance to convert.</param>
+    /// <returns>A <see cref="ReadyCharacter"/> instance constructed from the synchronization context and entity of the <paramref name="droppedItem"/>.</returns>
+    public static implicit operator ReadyCharacter(ReadyDroppedItem droppedItem) => new(droppedItem.Api, droppedItem.Entity);
 
     /// Converts a <see cref="ReadyCharacter"/> instance into a <see cref="ReadyDroppedItem"/> instance.
     /// <param name="character">The <see cref="ReadyCharacter"/> instance to convert.</param>

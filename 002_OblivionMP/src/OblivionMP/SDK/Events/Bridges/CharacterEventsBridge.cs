@@ -123,7 +123,7 @@ internal sealed class CharacterEventsBridge(
     {
         // The entity found with the pawn is passed to InvokeInGameIfApplicable, so both halves of
         // the mapping must exist before the game is touched.
-        if (!TryFindPawn(ev.Character, "docking character", out nint character, out Entity entity))
+        if (!TryFindPawn(ev.Character, "docking character", out nint pawn, out Entity entity))
             return;
 
         // The furniture entity can exist without a game reference on this client, so a default
@@ -135,14 +135,14 @@ internal sealed class CharacterEventsBridge(
         {
             _logger.LogError(
                 "Dock of {Pawn} dropped: the furniture has no game reference here",
-                character
+                pawn
             );
             return;
         }
 
         // The argument order of the game event differs from the networked fields: marker number
         // and index come before the sit/sleep state.
-        DockEvent game = new(character, target.Pawn, ev.MarkerNumber, ev.MarkerIndex, ev.SitSleepState, ev.HorseEntryPoint);
+        DockEvent game = new(pawn, target.Pawn, ev.MarkerNumber, ev.MarkerIndex, ev.SitSleepState, ev.HorseEntryPoint);
         _eventManager.InvokeInGameIfApplicable(ref game, entity);
     }
 
@@ -158,9 +158,9 @@ internal sealed class CharacterEventsBridge(
     [EventHandler(Stage.Network, SkipOnRaisingClient = true)]
     public void ReplayUndock(in OblivionMP.SDK.Common.Events.UndockEvent ev)
     {
-        if (TryFindPawn(ev.Character, "undocking character", out nint character, out Entity entity))
+        if (TryFindPawn(ev.Character, "undocking character", out nint pawn, out Entity entity))
         {
-            UndockEvent game = new(character);
+            UndockEvent game = new(pawn);
             _eventManager.InvokeInGameIfApplicable(ref game, entity);
         }
     }
@@ -188,14 +188,14 @@ internal sealed class CharacterEventsBridge(
     [EventHandler(Stage.Network, SkipOnRaisingClient = true)]
     public void ReplayPlayerConsume(in OblivionMP.SDK.Common.Events.PlayerConsumeEvent ev)
     {
-        if (!TryFindPawn(ev.Character, "consuming character", out nint character, out Entity entity))
+        if (!TryFindPawn(ev.Character, "consuming character", out nint pawn, out Entity entity))
             return;
 
         // Materialized is the only result that lets the consume reach the game here.
         if (!TryResolveIncomingFormId(ev.Item, out uint formId, "consume"))
             return;
 
-        PlayerConsumeEvent game = new(character, formId, ev.Kind);
+        PlayerConsumeEvent game = new(pawn, formId, ev.Kind);
         _eventManager.InvokeInGameIfApplicable(ref game, entity);
     }
 

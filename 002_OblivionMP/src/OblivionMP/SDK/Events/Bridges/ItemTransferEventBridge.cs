@@ -154,11 +154,11 @@ internal sealed partial class ItemTransferEventBridge(
         var resolved = localRefId;
         // Scans every entity with a local refId, when several match the last one with a non-zero
         // server refId wins.
-        foreach (var (refIdMixin, localRefIdForm) in entities.Query<RefIdMixin, LocalRefId>())
+        foreach (var (refIdMixin, localRefIdMixin) in entities.Query<RefIdMixin, LocalRefId>())
         {
             // A server refId of 0 is skipped, so an unassigned entity leaves the local refId in
             // place.
-            if (localRefIdForm.RefId == localRefId && refIdMixin.RefId != 0)
+            if (localRefIdMixin.RefId == localRefId && refIdMixin.RefId != 0)
             {
                 resolved = refIdMixin.RefId;
             }

@@ -95,7 +95,7 @@ internal sealed class LockEventsBridge(
     {
         // Claims are seen for every player's character; only the one whose picker is this client's
         // player lets the local game go ahead, and with no player id yet none does.
-        if (relayClient.PlayerId is not { } always || ev.Picker.PlayerId != always)
+        if (relayClient.PlayerId is not { } localPlayer || ev.Picker.PlayerId != localPlayer)
         {
             return;
         }
@@ -208,11 +208,11 @@ internal sealed class LockEventsBridge(
     /// </summary>
     private bool TryFindOwnCharacter(out MainCharacter character)
     {
-        if (relayClient.PlayerId is { } always)
+        if (relayClient.PlayerId is { } localPlayer)
         {
             foreach (var found in entities.Query<MainCharacter>())
             {
-                if (found.PlayerId == always)
+                if (found.PlayerId == localPlayer)
                 {
                     character = found;
                     return true;
