@@ -118,7 +118,7 @@ internal sealed class OblivionSyncApi : IOblivionSyncApi
         // The parent cell is read now, before scheduling, so the item is placed in the cell the
         // local character was in at call time.
         ParentCellComponent localCell = _state.LocalMainCharacter.Value.Entity.GetComponent<ParentCellComponent>();
-        IClientEntityManager manager = DryIoc.Resolver.Resolve<IClientEntityManager>(DI.Instance.Container);
+        IClientEntityManager manager = DI.Instance.Resolve<IClientEntityManager>();
         var archetype = DI.Instance.OblivionArchetypes.DroppedItemArchetype;
         // Creation is deferred to the receive system's scheduler; the item does not exist when
         // this method returns.
@@ -126,7 +126,7 @@ internal sealed class OblivionSyncApi : IOblivionSyncApi
         {
             var transform = new TransformComponent { Position = position };
             b.Add(ref transform);
-            var baseId = new BaseIdComponent { BaseId = (NetworkFormId)item };
+            var baseId = new BaseIdComponent { BaseId = item };
             b.Add(ref baseId);
             var stackCount = new StackCountComponent(stackSize);
             b.Add(ref stackCount);

@@ -94,7 +94,7 @@ internal sealed class Markers : IMarkers, IMarkerApi
         OutlineG = style.OutlineColor.G,
         OutlineB = style.OutlineColor.B,
         OutlineA = style.OutlineColor.A,
-        ShowWhenOccluded = style.ShowWhenOccluded != false ? 1 : 0,
+        ShowWhenOccluded = style.ShowWhenOccluded ? 1 : 0,
     };
 
     private readonly OblivionMpCSharpMod.NativeMarkerControl _native;

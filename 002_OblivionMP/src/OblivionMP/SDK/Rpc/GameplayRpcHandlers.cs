@@ -199,7 +199,7 @@ internal class GameplayRpcHandlers : RpcBase
             return false;
 
         foreach (var entity in _world.Query<AreaScopeComponent>().Entities)
-            return entity.GetComponent<AreaScopeComponent>().MasterClient == RelayClient.PlayerId!.Value;
+            return entity.GetComponent<AreaScopeComponent>().MasterClient == localPlayerId;
         return false;
     }
 
@@ -214,7 +214,7 @@ internal class GameplayRpcHandlers : RpcBase
         if (RelayClient.PlayerId is not { } localPlayerId)
             return;
 
-        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(13 + ServerRpcManifest.ClientOffset),
+        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(GameplayRpcContracts.BowRelease + ServerRpcManifest.ClientOffset),
             localPlayerId, 0, DeliveryMethod.ReliableOrdered);
         var writer = message.Writer;
         shooter.Serialize(writer);
@@ -240,7 +240,7 @@ internal class GameplayRpcHandlers : RpcBase
         if (RelayClient.PlayerId is not { } localPlayerId)
             return;
 
-        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(14 + ServerRpcManifest.ClientOffset),
+        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(GameplayRpcContracts.CharacterDied + ServerRpcManifest.ClientOffset),
             localPlayerId, 0, DeliveryMethod.ReliableOrdered);
         var writer = message.Writer;
         character.Serialize(writer);
@@ -260,7 +260,7 @@ internal class GameplayRpcHandlers : RpcBase
         if (RelayClient.PlayerId is not { } localPlayerId)
             return;
 
-        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(15 + ServerRpcManifest.ClientOffset),
+        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(GameplayRpcContracts.GroupTimeSkip + ServerRpcManifest.ClientOffset),
             localPlayerId, 1, DeliveryMethod.ReliableOrdered);
         var writer = message.Writer;
         writer.Put(gameHour);
@@ -291,7 +291,7 @@ internal class GameplayRpcHandlers : RpcBase
         if (RelayClient.PlayerId is not { } localPlayerId)
             return;
 
-        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(16 + ServerRpcManifest.ClientOffset),
+        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(GameplayRpcContracts.MeleeHit + ServerRpcManifest.ClientOffset),
             localPlayerId, 0, DeliveryMethod.ReliableOrdered);
         var writer = message.Writer;
         attacker.Serialize(writer);
@@ -330,7 +330,7 @@ internal class GameplayRpcHandlers : RpcBase
         if (RelayClient.PlayerId is not { } localPlayerId)
             return;
 
-        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(17 + ServerRpcManifest.ClientOffset),
+        var message = RelayMessage.ByRelayMode((RelayMessageCode)(ushort)(GameplayRpcContracts.ProjectileAimUpdate + ServerRpcManifest.ClientOffset),
             localPlayerId, 0, DeliveryMethod.ReliableOrdered);
         var writer = message.Writer;
         caster.Serialize(writer);
@@ -359,7 +359,7 @@ internal class GameplayRpcHandlers : RpcBase
         var localCode = (RelayMessageCode)(ushort)((int)header.EventCode - ServerRpcManifest.ClientOffset);
         switch (localCode)
         {
-            case (RelayMessageCode)13:
+            case (RelayMessageCode)GameplayRpcContracts.BowRelease:
             {
                 var sender = header.Sender;
                 var shooter = default(NetworkId);
@@ -372,7 +372,7 @@ internal class GameplayRpcHandlers : RpcBase
                 RunOnGameThread(() => OnBowRelease(sender, shooter, direction, spawnPosition, drawDuration, isSwimming, actionIndex));
                 break;
             }
-            case (RelayMessageCode)14:
+            case (RelayMessageCode)GameplayRpcContracts.CharacterDied:
             {
                 var sender = header.Sender;
                 var character = default(NetworkId);
@@ -380,7 +380,7 @@ internal class GameplayRpcHandlers : RpcBase
                 RunOnGameThread(() => OnCharacterDied(sender, character));
                 break;
             }
-            case (RelayMessageCode)15:
+            case (RelayMessageCode)GameplayRpcContracts.GroupTimeSkip:
             {
                 var sender = header.Sender;
                 var gameHour = reader.GetFloat();
@@ -389,7 +389,7 @@ internal class GameplayRpcHandlers : RpcBase
                 RunOnGameThread(() => OnGroupTimeSkip(sender, gameHour, gameDaysPassed, timeScale));
                 break;
             }
-            case (RelayMessageCode)16:
+            case (RelayMessageCode)GameplayRpcContracts.MeleeHit:
             {
                 var sender = header.Sender;
                 var attacker = default(NetworkId);
@@ -402,7 +402,7 @@ internal class GameplayRpcHandlers : RpcBase
                 RunOnGameThread(() => OnMeleeHit(sender, attacker, struck, isPowerAttack, critDamageMultiplier, actionIndex));
                 break;
             }
-            case (RelayMessageCode)17:
+            case (RelayMessageCode)GameplayRpcContracts.ProjectileAimUpdate:
             {
                 var sender = header.Sender;
                 var caster = default(NetworkId);
@@ -418,20 +418,20 @@ internal class GameplayRpcHandlers : RpcBase
 
     protected override void InitRpc()
     {
-        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(13 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(14 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(15 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(16 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(17 + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.BowRelease + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.CharacterDied + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.GroupTimeSkip + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.MeleeHit + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.AddClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.ProjectileAimUpdate + ServerRpcManifest.ClientOffset), OnClientEvent);
     }
 
     protected override void DeInitRpc()
     {
-        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(13 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(14 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(15 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(16 + ServerRpcManifest.ClientOffset), OnClientEvent);
-        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(17 + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.BowRelease + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.CharacterDied + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.GroupTimeSkip + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.MeleeHit + ServerRpcManifest.ClientOffset), OnClientEvent);
+        RelayClient.RemoveClientRpcMessageHandler((RelayMessageCode)(ushort)(GameplayRpcContracts.ProjectileAimUpdate + ServerRpcManifest.ClientOffset), OnClientEvent);
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]

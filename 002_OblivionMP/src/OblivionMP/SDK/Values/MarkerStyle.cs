@@ -141,7 +141,7 @@ public readonly record struct MarkerStyle
     {
         // Each field is corrected on its own and the rest are kept, so a style that is already
         // valid comes back unchanged.
-        var style = this with
+        return this with
         {
             FontSize = FontSize >= 1 ? FontSize : DefaultFontSize,
             Background = Clamp(Background),
@@ -151,7 +151,6 @@ public readonly record struct MarkerStyle
             OutlineSize = Math.Max(OutlineSize, 0),
             OutlineColor = Clamp(OutlineColor),
         };
-        return style;
     }
 
     /// <summary>

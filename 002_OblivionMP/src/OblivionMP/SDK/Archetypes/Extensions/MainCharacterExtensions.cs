@@ -24,7 +24,7 @@ public static class MainCharacterExtensions
         // The pawn is read here on the caller's thread only to gate the call. It is read again
         // later, inside the scheduled action.
         var localPawn = DI.Instance.EntityActorState.GetLocalPlayerPawn();
-        if (MappedActorOnMainCharacter.get_Pawn(in main) != localPawn)
+        if (main.Pawn != localPawn)
         {
             Logging.LogWarning("ResurrectLocalPlayer is local-player only and was called on a remote character. Ignoring.");
             return;
@@ -34,7 +34,7 @@ public static class MainCharacterExtensions
         // keeps it on the thread that scheduler runs.
         DI.Instance.Resolve<ReceiveSystem>().Scheduler.Schedule((_) =>
         {
-            // Reread when the action runs, not captured from line 587, so the event goes to
+            // Reread when the action runs, not captured from the check above, so the event goes to
             // whatever pawn is local at that time.
             var pawn = DI.Instance.EntityActorState.GetLocalPlayerPawn();
             var rebirth = new CharacterRebirthEvent(pawn);
@@ -82,7 +82,7 @@ public static class MainCharacterExtensions
     static void OpenLocalMenu(MainCharacter main, CharacterMenu menu, string caller)
     {
         var localPawn = DI.Instance.EntityActorState.GetLocalPlayerPawn();
-        if (MappedActorOnMainCharacter.get_Pawn(in main) != localPawn)
+        if (main.Pawn != localPawn)
         {
             Logging.LogWarning(
                 "{Method} is local-player only and was called on a remote character. Ignoring.",

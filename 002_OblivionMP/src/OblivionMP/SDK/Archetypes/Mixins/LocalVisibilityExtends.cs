@@ -6,8 +6,8 @@ using OblivionMP.SDK.Common.Archetypes;
 namespace OblivionMP.SDK.Archetypes.Mixins;
 
 /// <summary>
-/// Extension registrations from the <c>ArchetypeDef</c>s — code, not data
-/// (§5.10); the cross-type shape is reachable only through the abstract
+/// Extension registrations from the <c>ArchetypeDef</c>s — code, not data;
+/// the cross-type shape is reachable only through the abstract
 /// base. Generated; regenerate rather than editing.
 /// </summary>
 [EditorBrowsable(EditorBrowsableState.Never)]

@@ -74,7 +74,7 @@ public readonly struct ReadyMainCharacter : IReadyEntity<ReadyMainCharacter>,
 	{
 		// The setter is used only as an ownership check; the write then goes straight to the
 		// component.
-		if (!DI.Instance.MappedField.CanSetFromApi<SkillAttributesComponent>(Entity.Entity, out var setter))
+		if (!DI.Instance.MappedField.CanSetFromApi<SkillAttributesComponent>(Entity.Entity, out _))
 		{
 			Logging.LogError("Attempted to call {Method} on a non-owned entity. This is not allowed.", "SetAttribute");
 			return;
@@ -93,7 +93,7 @@ public readonly struct ReadyMainCharacter : IReadyEntity<ReadyMainCharacter>,
 	/// </summary>
 	public void SetEffectValue(CharacterEffect effect, float value)
 	{
-		if (!DI.Instance.MappedField.CanSetFromApi<EffectsAttributesComponent>(Entity.Entity, out var setter))
+		if (!DI.Instance.MappedField.CanSetFromApi<EffectsAttributesComponent>(Entity.Entity, out _))
 		{
 			Logging.LogError("Attempted to call {Method} on a non-owned entity. This is not allowed.", "SetEffectValue");
 			return;
@@ -112,7 +112,7 @@ public readonly struct ReadyMainCharacter : IReadyEntity<ReadyMainCharacter>,
 	/// </summary>
 	public void SetSocialAttribute(CharacterSocialAttribute attribute, float value)
 	{
-		if (!DI.Instance.MappedField.CanSetFromApi<SocialAttributesComponent>(Entity.Entity, out var setter))
+		if (!DI.Instance.MappedField.CanSetFromApi<SocialAttributesComponent>(Entity.Entity, out _))
 		{
 			Logging.LogError("Attempted to call {Method} on a non-owned entity. This is not allowed.", "SetSocialAttribute");
 			return;

@@ -57,10 +57,9 @@ internal sealed partial class HealthChangedEventBridge(
     {
         // The victim is the character taking the damage: resolve the mapped actor first, then take the vitals view off of it.
 
-        MappedActor victimActor = default;
         // Both steps must succeed: an unmapped pawn and a mapped actor without vitals drop the hit
         // alike, since the networked event needs a victim.
-        if (!entities.TryLookup(ev.Victim, out victimActor) || !victimActor.TryAs<Vitals>(out var victim))
+        if (!entities.TryLookup(ev.Victim, out MappedActor victimActor) || !victimActor.TryAs<Vitals>(out var victim))
         {
             logger.LogWarning("Health change {Amount:+0.#;-0.#} dropped: victim {Victim} has no vitals here", ev.Amount, ev.Victim);
             return;
@@ -72,14 +71,13 @@ internal sealed partial class HealthChangedEventBridge(
         // A zero source means no actor caused the change, so only a non-zero source is looked up.
         if (ev.Source != IntPtr.Zero)
         {
-            MappedActor sourceActor = default;
-            if (!entities.TryLookup(ev.Source, out sourceActor) || !sourceActor.TryAs<Character>(out var @as))
+            if (!entities.TryLookup(ev.Source, out MappedActor sourceActor) || !sourceActor.TryAs<Character>(out var sourceCharacter))
             {
                 logger.LogWarning("Health change {Amount:+0.#;-0.#} to {Victim} dropped: source {Source} has no character here", ev.Amount, ev.Victim, ev.Source);
                 return;
             }
 
-            attacker = @as;
+            attacker = sourceCharacter;
         }
 
         events.Raise(new OblivionMP.SDK.Common.Events.HealthChangedEvent

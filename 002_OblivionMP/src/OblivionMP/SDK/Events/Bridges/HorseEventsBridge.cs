@@ -77,10 +77,9 @@ internal sealed partial class HorseEventsBridge(
         logger.LogInformation("{Mod} refused {Rider} the saddle of horse {RefId:X}: {Reason}", ctx.CancelledBy,
             ev.Rider, ev.Horse.RefId, reason);
 
-        MappedActor actor = default;
         // Only a rider still mapped to a live pawn can be handed back to the game, a non-actor
         // rider or a zero pawn skips it.
-        if (ev.Rider.TryAs<MappedActor>(out actor) && actor.Pawn != IntPtr.Zero)
+        if (ev.Rider.TryAs(out MappedActor actor) && actor.Pawn != IntPtr.Zero)
         {
             var refused = new HorseMountRefusedEvent(actor.Pawn);
             eventManager.InvokeInGameIfApplicable(ref refused, default(EmptyContext));
@@ -98,10 +97,9 @@ internal sealed partial class HorseEventsBridge(
 
     private bool TryFindRider(IntPtr pawn, string what, out Character rider)
     {
-        MappedActor actor = default;
         // The lookup and the type check both have to pass, an entity of another kind counts as not
         // found.
-        if (entities.TryLookup(pawn, out actor) && actor.TryAs(out rider))
+        if (entities.TryLookup(pawn, out MappedActor actor) && actor.TryAs(out rider))
         {
             return true;
         }
@@ -114,8 +112,7 @@ internal sealed partial class HorseEventsBridge(
 
     private bool TryFindHorse(IntPtr pawn, string what, out Npc horse)
     {
-        MappedActor actor = default;
-        if (entities.TryLookup(pawn, out actor) && actor.TryAs(out horse))
+        if (entities.TryLookup(pawn, out MappedActor actor) && actor.TryAs(out horse))
         {
             return true;
         }
